@@ -1,0 +1,11 @@
+namespace Belretec.Dalretro.CADServices
+{
+    /// <summary>
+    /// Side of the stick log that an axis is drawn on.
+    /// </summary>
+    public enum AxisSide
+    {
+        Left = 0,
+        Right = 1
+    }
+}

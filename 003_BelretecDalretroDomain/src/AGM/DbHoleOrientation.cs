@@ -1,0 +1,35 @@
+using Belretec.Dalretro.Domain.TELVIRIX;
+using Dapper.Contrib.Extensions;
+
+namespace Belretec.Dalretro.Domain.AGM
+{
+    /// <summary>
+    /// Maps to the HoleOrientation table, one row per HORN entry copied over unchanged.
+    /// </summary>
+    [TableAttribute("HoleOrientation")]
+    public class DbHoleOrientation
+    {
+        public int Id { get; set; }
+        public string ProjectId { get; set; }
+        public string BoringId { get; set; }
+        public double? Azimuth { get; set; }
+        public double? Inclination { get; set; }
+
+        public DbHoleOrientation()
+        {
+
+        }
+
+        /// <summary>
+        /// The orientation and inclination are copied with no conversion and no default, so missing
+        /// values stay null.
+        /// </summary>
+        public DbHoleOrientation(string projectId, HORN telvirixHorn)
+        {
+            ProjectId = projectId;
+            BoringId = telvirixHorn.LOCA_ID;
+            Azimuth = telvirixHorn.HORN_ORNT;
+            Inclination = telvirixHorn.HORN_INCL;
+        }
+    }
+}
