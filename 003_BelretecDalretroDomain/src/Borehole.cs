@@ -1,4 +1,3 @@
-using Autodesk.Civil;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Collections.Generic;
