@@ -76,7 +76,7 @@ namespace Belretec.Dalretro.CADServices
             get { return _transactionManager.ObjectDisposer; }
         }
 
-        public Autodesk.AutoCAD.DatabaseServices.DBObject GetObject(Autodesk.AutoCAD.DatabaseServices.ObjectId objId, Autodesk.AutoCAD.DatabaseServices.OpenMode mode, bool openErased)
+        public Autodesk.AutoCAD.DatabaseServices.DBObject GetObject(Autodesk.AutoCAD.DatabaseServices.ObjectId objId, Autodesk.AutoCAD.DatabaseServices.OpenMode mode, bool openErased = false)
         {
             return _transactionManager.Transaction.GetObject(objId, mode, openErased);
         }
@@ -428,6 +428,15 @@ namespace Belretec.Dalretro.CADServices
             // ObjectId.Null is returned when no style matches. The name comparison here is
             // case-sensitive.
             return Autodesk.AutoCAD.DatabaseServices.ObjectId.Null;
+        }
+
+        /// <summary>
+        /// Gets the text style by name, or null when the drawing has none of that name.
+        /// </summary>
+        public Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord GetTextStyle(string style)
+        {
+            var table = (Autodesk.AutoCAD.DatabaseServices.TextStyleTable)GetObject(AcadDoc.Database.TextStyleTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+            return table.Has(style) ? (Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord)GetObject(table[style], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) : null;
         }
 
         /// <summary>

@@ -15,9 +15,9 @@ namespace Belretec.Dalretro.CADServices
         /// </summary>
         /// <param name="colorText">color choice of ACI number or RGB color code</param>
         /// <returns>The parsed color code</returns>
-        public static (Boolean isValid, String error, Color color) ValidateColor(String colorText)
+        public static (Boolean isValid, String error, Autodesk.AutoCAD.Colors.Color color) ValidateColor(String colorText)
         {
-            Color color = null;
+            Autodesk.AutoCAD.Colors.Color color = null;
             // Commas decide the format: one field is an ACI index, three are RGB, any other count
             // is rejected; e.g. "40" or "255, 191, 0".
             var splitStrs = colorText.Split(',').Select(o => o.Trim()).ToList();

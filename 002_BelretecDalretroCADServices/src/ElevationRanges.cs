@@ -24,7 +24,7 @@ namespace Belretec.Dalretro.CADServices
         /// The bands are half-open, taking elevations &gt;= their start and &lt; their end, and
         /// they ascend from startElevation.
         /// </summary>
-        public ElevationRanges(int rangeCount, double startElevation, double endElevation, Color startColor, Color endColor)
+        public ElevationRanges(int rangeCount, double startElevation, double endElevation, System.Drawing.Color startColor, System.Drawing.Color endColor)
         {
             _elevRanges = new ElevationRange[rangeCount];
 
@@ -54,12 +54,12 @@ namespace Belretec.Dalretro.CADServices
                 g = Math.Abs(Convert.ToInt16(startG + (incG * i)));
                 b = Math.Abs(Convert.ToInt16(startB + (incB * i)));
                 if (i == 0)
-                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, Color.FromArgb(r, g, b));
+                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, System.Drawing.Color.FromArgb(r, g, b));
                 else if (i == (rangeCount - 1))
                 {
                     // The last band closes on endElevation itself. For example, 4 bands over
                     // 0..100 give incE 25, starts 0, 25, 50, 75 and ends 25, 50, 75, 100.
-                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, endElevation, Color.FromArgb(r, g, b));
+                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, endElevation, System.Drawing.Color.FromArgb(r, g, b));
                     // Each band's end is only known once the next band is made, so the band before
                     // is closed here with this band's start. This keeps the bands contiguous with
                     // no gaps or overlaps, and it replaces the -1 placeholder.
@@ -67,7 +67,7 @@ namespace Belretec.Dalretro.CADServices
                 }
                 else
                 {
-                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, Color.FromArgb(r, g, b));
+                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, System.Drawing.Color.FromArgb(r, g, b));
                     _elevRanges[i - 1].EndElevation = elev;
                 }
             }
@@ -77,17 +77,17 @@ namespace Belretec.Dalretro.CADServices
         {
             _elevRanges = new ElevationRange[rangeCount];
 
-            Color red = Color.FromArgb(255, 0, 0);
-            Color yellow = Color.FromArgb(255, 255, 0);
-            Color green = Color.FromArgb(0, 255, 0);
-            Color cyan = Color.FromArgb(0, 255, 255);
-            Color blue = Color.FromArgb(0, 0, 255);
+            System.Drawing.Color red = System.Drawing.Color.FromArgb(255, 0, 0);
+            System.Drawing.Color yellow = System.Drawing.Color.FromArgb(255, 255, 0);
+            System.Drawing.Color green = System.Drawing.Color.FromArgb(0, 255, 0);
+            System.Drawing.Color cyan = System.Drawing.Color.FromArgb(0, 255, 255);
+            System.Drawing.Color blue = System.Drawing.Color.FromArgb(0, 0, 255);
             // n runs from 0 for the first band to 1 for the last. With 5 bands it takes 0, 0.25,
             // 0.5, 0.75 and 1, which give red, yellow, green, cyan and blue.
             double incI = (double)1 / (rangeCount - 1);
             double incE = (endElevation - startElevation) / rangeCount;
 
-            Color c1, c2;
+            System.Drawing.Color c1, c2;
             double n, x;
             int r, g, b;
             double elev;
@@ -135,15 +135,15 @@ namespace Belretec.Dalretro.CADServices
                 b = c1.B + Convert.ToInt16(Math.Floor((c2.B - c1.B) * x));
                 elev = startElevation + (incE * i);
                 if (i == 0)
-                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, Color.FromArgb(r, g, b));
+                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, System.Drawing.Color.FromArgb(r, g, b));
                 else if (i == (rangeCount - 1))
                 {
-                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, endElevation, Color.FromArgb(r, g, b));
+                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, endElevation, System.Drawing.Color.FromArgb(r, g, b));
                     _elevRanges[i - 1].EndElevation = elev;
                 }
                 else
                 {
-                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, Color.FromArgb(r, g, b));
+                    _elevRanges[i] = new ElevationRange(ElevationRangeOperators.GreaterThanEqualTo, elev, ElevationRangeOperators.LessThan, -1d, System.Drawing.Color.FromArgb(r, g, b));
                     _elevRanges[i - 1].EndElevation = elev;
                 }
             }
@@ -160,7 +160,7 @@ namespace Belretec.Dalretro.CADServices
 
         public double EndElevation { get; set; }
 
-        public Color Color { get; set; }
+        public System.Drawing.Color Color { get; set; }
 
         /// <summary>
         /// This overload leaves StartOperator and EndOperator null.

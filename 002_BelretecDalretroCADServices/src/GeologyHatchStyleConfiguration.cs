@@ -209,7 +209,7 @@ public class GeologyHatchStyleConfiguration
             {
                 HatchPattern = "SOLID",
                 HatchScale = 1,
-                HatchColor = Color.FromColorIndex(ColorMethod.ByAci, 8)
+                HatchColor = Autodesk.AutoCAD.Colors.Color.FromColorIndex(ColorMethod.ByAci, 8)
             };
 
             DefaultHatchStyle = defaultHatchStyle;
@@ -364,15 +364,15 @@ public class GeologyHatchStyleConfiguration
         _docService.GetFileBasedBlockDefFromFilePathandName(path, OpenMode.ForRead);
     }
 
-    public List<Color> GenerateHatchStyleColors()
+    public List<Autodesk.AutoCAD.Colors.Color> GenerateHatchStyleColors()
     {
-        List<Color> colors = new List<Color>();
+        List<Autodesk.AutoCAD.Colors.Color> colors = new List<Autodesk.AutoCAD.Colors.Color>();
 
         // This takes every tenth chip from 2001 to 2631, which gives 64 colours, and reverses them
         // so the highest number comes first.
         for (int i = 2001; i < 2638; i = i + 10)
         {
-            var color = Color.FromNames($"DIC {i}", "DIC COLOR GUIDE(R) PART II");
+            var color = Autodesk.AutoCAD.Colors.Color.FromNames($"DIC {i}", "DIC COLOR GUIDE(R) PART II");
             colors.Add(color);
         }
 
@@ -381,7 +381,7 @@ public class GeologyHatchStyleConfiguration
         return colors;
     }
 
-    public void GenerateHatchStylesForGeologyNames(Dictionary<string, GeologyHatchStyle> hatchStyleLookup, List<Color> standardHatchColors, IEnumerable<string> geologyNames)
+    public void GenerateHatchStylesForGeologyNames(Dictionary<string, GeologyHatchStyle> hatchStyleLookup, List<Autodesk.AutoCAD.Colors.Color> standardHatchColors, IEnumerable<string> geologyNames)
     {
         // Despite its name, this holds the existing styles among the given names. They are used to
         // skip those names and to collect colours already in use.
@@ -453,7 +453,7 @@ public class GeologyHatchStyleConfiguration
             if (hatchStyle == null)
             {
                 // Get and increment the second standard color index and create a hatch style with the next color from the list.
-                Color color = standardHatchColors[index2];
+                Autodesk.AutoCAD.Colors.Color color = standardHatchColors[index2];
                 hatchStyle = new GeologyHatchStyle()
                 {
                     GeologyCode = geologyName,

@@ -186,7 +186,7 @@ public static class GeologyHatchingService
     /// <summary>
     /// Creates an unassociative solid hatch.
     /// </summary>
-    public static Hatch RenderSolidHatch(AcadDocumentService docService, Polyline boundary, Color color = null)
+    public static Hatch RenderSolidHatch(AcadDocumentService docService, Polyline boundary, Autodesk.AutoCAD.Colors.Color color = null)
     {
         // The entity is always appended through the document service and never into a block
         // definition.

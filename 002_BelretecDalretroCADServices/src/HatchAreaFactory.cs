@@ -472,7 +472,7 @@ public class HatchAreaFactory
         {
             // Only the text before the first underscore is used as the shape style name, so
             // several surfaces can share one style.
-            string styleName = kvp.Key.Split("_")[0];
+            string styleName = kvp.Key.Split('_')[0];
             ShapeStyle shapeStyle = _landServices.GetShapeStyle(styleName);
             foreach (List<Point2d> points in kvp.Value)
             {

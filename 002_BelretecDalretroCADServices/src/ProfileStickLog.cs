@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Transactions;
-using Belretec.Dalretro.CADServices.GeometryExtensions;
+using GeometryExtensions;
 using Belretec.Dalretro.Domain;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;

@@ -1,4 +1,4 @@
-using Belretec.Dalretro.CADServices.GeometryExtensions;
+using GeometryExtensions;
 using Belretec.Dalretro.Domain;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;

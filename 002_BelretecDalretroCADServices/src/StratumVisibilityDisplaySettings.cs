@@ -1,5 +1,3 @@
-using Belretec.Dalretro.Domain.Jobs.Commands;
-
 namespace Belretec.Dalretro.CADServices
 {
     /// <summary>

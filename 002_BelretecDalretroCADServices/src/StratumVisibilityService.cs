@@ -65,7 +65,7 @@ namespace Belretec.Dalretro.CADServices
                 var surfaceStyle = ((SurfaceStyle)surfaceStyleId.GetObject(Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead));
 
                 // Lens names are Stratum A to Stratum B should get display name Stratum A
-                string stratumName = surface.Name.Split(" > ")[0];
+                string stratumName = surface.Name.Split(new[] { " > " }, StringSplitOptions.None)[0];
 
                 // Only the first lens surface of each stratum is listed, under the stratum name
                 // but carrying that surface's own name; later lenses of the same stratum get no

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Belretec.Dalretro.Domain;
-using Belretec.Dalretro.CADServices.GeometryExtensions;
+using GeometryExtensions;
 using Belretec.Dalretro.CADServices.ValueObjects;
 
 namespace Belretec.Dalretro.CADServices.Lensing

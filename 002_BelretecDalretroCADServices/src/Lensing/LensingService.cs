@@ -1214,7 +1214,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 			{
 				if (surfaceStratumFolderIds.Contains(surface.FolderId))
 				{
-					string groupName = surface.Name.Split(" > ")[0];
+					string groupName = surface.Name.Split(new[] { " > " }, StringSplitOptions.None)[0];
 					if (surfaceNames.Contains(groupName)) //only delete lens surfaces with current name
 					{
 						if (!surface.IsWriteEnabled)

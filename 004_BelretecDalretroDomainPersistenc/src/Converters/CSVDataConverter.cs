@@ -5,8 +5,6 @@ using Belretec.Dalretro.Domain.AGM;
 using Belretec.Dalretro.Domain.TELVIRIX;
 using Belretec.Dalretro.Domain.CSV;
 
-using Belretec.Dalretro.DomainPersistence.Commands.TransactionCommands;
-using Belretec.Dalretro.DomainPersistence.Queries;
 #endregion
 
 namespace Belretec.Dalretro.DomainPersistence.Converters

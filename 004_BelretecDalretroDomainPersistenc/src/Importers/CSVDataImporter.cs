@@ -1,5 +1,5 @@
 using Belretec.Dalretro.Domain.AGM;
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.Domain.CSV;
 using Belretec.Dalretro.DomainPersistence.Converters;
 using Microsoft.VisualBasic.FileIO;

@@ -2,18 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 
 using Belretec.Dalretro.Domain.AGM;
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.Domain.CSV;
 
-using Belretec.Dalretro.DomainPersistence.Commands.SpReadCommands;
-using Belretec.Dalretro.DomainPersistence.Commands.TransactionCommands;
-using Belretec.Dalretro.DomainPersistence.Commands.SpCreateCommands;
-using Belretec.Dalretro.DomainPersistence.Commands.SpDeleteCommands;
-using Belretec.Dalretro.DomainPersistence.Commands.SpUpdateCommands;
-using Belretec.Dalretro.DomainPersistence.Queries;
 #endregion
 
 namespace Belretec.Dalretro.DomainPersistence.Importers

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
-using System.Reflection.Metadata;
 
 namespace Belretec.Dalretro.DomainPersistence.Importers
 {

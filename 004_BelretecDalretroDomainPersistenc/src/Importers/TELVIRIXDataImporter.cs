@@ -1,7 +1,7 @@
 using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.Domain.AGM;
 using Belretec.Dalretro.Domain.TELVIRIX;
-using Belretec.Dalretro.Domain.TELVIRIX.Base;
+using ProjectData = Belretec.Dalretro.Domain.TELVIRIX.ProjectData;
 using Belretec.Dalretro.Domain.CustomCSV;
 using Belretec.Dalretro.DomainPersistence.Converters;
 using System;

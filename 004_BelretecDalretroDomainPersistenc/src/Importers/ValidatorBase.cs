@@ -96,7 +96,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
         /// came from. Code fields report into the first dictionary and name fields into the second,
         /// each keyed by the field name.
         /// </summary>
-        protected (Dictionary<string, List<string>>, Dictionary<string, List<string>>) ReplaceInvalidStratumNames(List<DbStratum> strata)
+        protected (Dictionary<string, List<string>> Invalids, Dictionary<string, List<string>>) ReplaceInvalidStratumNames(List<DbStratum> strata)
         {
             var replacedValue = false;
 

@@ -1,0 +1,29 @@
+// Stand-in for the CAD host's exception (Autodesk.AutoCAD.Runtime.Exception) and its error status codes.
+namespace Autodesk.AutoCAD.Runtime
+{
+    public enum ErrorStatus
+    {
+        OK = 0,
+        KeyNotFound,
+        DuplicateRecordName,
+        NullObjectId,
+        UnknownHandle,
+        WasErased,
+        NoActiveTransactions,
+        AlreadyInDb,
+        NotInDatabase,
+        FileNotFound,
+        BadDwgFile,
+        InvalidExtents
+    }
+
+    public class Exception : System.Exception
+    {
+        public Exception(ErrorStatus errorStatus) : base("e" + errorStatus)
+        {
+            ErrorStatus = errorStatus;
+        }
+
+        public ErrorStatus ErrorStatus { get; }
+    }
+}
