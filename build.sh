@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
 # Build and test:  ./build.sh test
+# Start the CAD host stand-in with the plug-in:  ./build.sh start [--imperial]  (xvfb-run -a where there is no display)
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -21,8 +22,20 @@ case "${1:-test}" in
     rm -f "$log"
     exit $status
     ;;
+  start)
+    shift
+    host=stubs/AcadHost/bin/Release/net48/AcadHost.exe
+    plugin=001_BelretecDalretroAutoCADPlugin/bin/Release/net48/Belretec.Dalretro.AutoCADPlugin.dll
+    [ -f "$host" ] && [ -f "$plugin" ] || build >&2
+    export PROGRAMDATA="${PROGRAMDATA:-$PWD/.programdata}"
+    data="$PROGRAMDATA/Autodesk/C3D-GeoTechModeler-2026"
+    mkdir -p "$data"
+    cp -rn 001_BelretecDalretroAutoCADPlugin/ProgramData/. "$data/" || true
+    [ -f "$data/Database/GeotechnicalModeler.db" ] || sqlite3 "$data/Database/GeotechnicalModeler.db" < "$data/Database/GeotechnicalModeler.sql"
+    exec mono "$host" "$@" "$plugin"
+    ;;
   *)
-    echo "usage: $0 test" >&2
+    echo "usage: $0 test | start [--imperial]" >&2
     exit 2
     ;;
 esac

@@ -33,7 +33,6 @@ using System.Windows.Forms;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using Platform.Samples.Util;
 using System.Text;
 using System.IO;
 using System.Data;
@@ -882,7 +881,7 @@ namespace Belretec.Dalretro.AutoCADPlugin
                 var exists = userInputProjects.Where(o => existingProjectNames.Contains(o)).ToList();
 
                 msg = "The following projects will be deleted.\r\n\r\n" + string.Join(", ", exists);
-                if (doesNotExist.Any()) { msg += "\r\n\r\n\r\nThe following projects do not exist.\r\n\r\n" + string.Join(',', doesNotExist); }
+                if (doesNotExist.Any()) { msg += "\r\n\r\n\r\nThe following projects do not exist.\r\n\r\n" + string.Join(",", doesNotExist); }
                 msg += "\r\n\r\n\r\n\r\nEnter 'yes' to continue.";
 
                 var inputStringDlg = new InputStringDlg("Delete Projects From Database?", msg, null, 600, 400);

@@ -15,7 +15,7 @@ namespace Belretec.Dalretro.CADServices
         /// </summary>
         /// <param name="colorText">color choice of ACI number or RGB color code</param>
         /// <returns>The parsed color code</returns>
-        public static (Boolean isValid, String error, Autodesk.AutoCAD.Colors.Color color) ValidateColor(String colorText)
+        public static (Boolean BoringIdValid, String error, Autodesk.AutoCAD.Colors.Color Color) ValidateColor(String colorText)
         {
             Autodesk.AutoCAD.Colors.Color color = null;
             // Commas decide the format: one field is an ACI index, three are RGB, any other count

@@ -65,7 +65,7 @@ namespace Belretec.Dalretro.CADServices
         /// Returns the diagram together with the boreholes that could not be projected onto the
         /// profile view.
         /// </summary>
-        public (StickLogDiagram diagram, List<Borehole> boreholesNotDrawn) CreateStickLogDiagram(List<Borehole> boreholes, 
+        public (StickLogDiagram stickLogDiagram, List<Borehole> boreholesBeyondEndsOfAlignment) CreateStickLogDiagram(List<Borehole> boreholes, 
             string csCode, string alignmentName, string profileViewName, StickLogConfiguration config, double drawingScale,
             Matrix3d? displacement)
         {

@@ -388,7 +388,7 @@ namespace Belretec.Dalretro.CADServices
                 }
                 
                 // Log waypoint: User selected boreholes by picking.
-                WaypointHelper.LogSelectProfileViewBoreholes(select_by_offset:false);
+                WaypointHelper.LogSelectProfileViewBoreholes(byOffsetDistance:false);
 
                 return psr.Value.GetObjectIds().Select(oid =>
                     (CogoPoint)oid.GetObject(OpenMode.ForRead)).ToList();
@@ -407,7 +407,7 @@ namespace Belretec.Dalretro.CADServices
                 }
                 
                 // Log waypoint: User selected boreholes by offset distance.
-                WaypointHelper.LogSelectProfileViewBoreholes(select_by_offset:true);
+                WaypointHelper.LogSelectProfileViewBoreholes(byOffsetDistance:true);
 
                 double selectDistance = res.Value;
                 // No null check follows, so an unknown alignment name throws once the first point
@@ -974,7 +974,7 @@ namespace Belretec.Dalretro.CADServices
         }
 
         public SurfaceStyle CopyStratumSurfaceStyle(string existingSurfaceStyleName, string newSurfaceStyleName, 
-            Color color, bool isTemplateStyle)
+            Autodesk.AutoCAD.Colors.Color color, bool isTemplateStyle)
         {
             SurfaceStyle newStyle = this.GetSurfaceStyle(newSurfaceStyleName);
             if (newStyle != null)
@@ -1011,7 +1011,7 @@ namespace Belretec.Dalretro.CADServices
             return newStyle;
         }
         
-        public SurfaceStyle CreateStratumSurfaceStyle(string styleName, Color color)
+        public SurfaceStyle CreateStratumSurfaceStyle(string styleName, Autodesk.AutoCAD.Colors.Color color)
         {
             SurfaceStyle surfaceStyle = this.GetSurfaceStyle(styleName);
             if (surfaceStyle != null)
@@ -1120,7 +1120,7 @@ namespace Belretec.Dalretro.CADServices
             return shapeStyle;
         }
 
-        public ShapeStyle AddShapeStyle(string newStyleName, Color color)
+        public ShapeStyle AddShapeStyle(string newStyleName, Autodesk.AutoCAD.Colors.Color color)
         {
             ShapeStyle shapeStyle = this.GetShapeStyle(newStyleName);
             if (shapeStyle != null)

@@ -244,7 +244,7 @@ public class ProfileService
 
         // The direction enum is compared as an int. Any value other than Right makes the diagram
         // face −X.
-        var desiredVector = (int)diagramDirection == (int)ApplicationSettings.DiagramDirectionType.Right ? Vector3d.XAxis : Vector3d.XAxis * -1;
+        var desiredVector = (int)diagramDirection == (int)ApplicationSettings.DiagramDirectionType.LeftToRight ? Vector3d.XAxis : Vector3d.XAxis * -1;
 
         // The Z rotation turns the diagram's chosen direction onto the straight chord from the
         // alignment start to its end. Curves in the alignment are not followed.

@@ -104,7 +104,7 @@ namespace Belretec.Dalretro.CADServices
         /// Renders every log and counts results; a failed log does not stop the loop. Configuration
         /// and id are stored afterwards even when every log failed or the list is empty.
         /// </summary>
-        public (int passedCount, int failedCount) Render()
+        public (int diagramCount, int boreholeCountWithNoStrata) Render()
         {
             _logger.LogMethod(MethodBase.GetCurrentMethod(), true);
             int successes = 0;

@@ -236,7 +236,7 @@ public class Boreholes3DPresenter : PresenterBase, IBoreholes3DPresenter
             _applicationSettingsRepository.SaveApplicationSettings(
                 _applicationSettings,
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument,
-                ApplicationSettingsRepository.SettingsType.Borehole3DSettings);
+                ApplicationSettingsRepository.SettingsType.Boreholes3D);
         }
         catch (Exception exc)
         {

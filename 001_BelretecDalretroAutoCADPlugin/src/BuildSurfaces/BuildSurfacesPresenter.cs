@@ -9,13 +9,15 @@ using Autodesk.Civil.DatabaseServices;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
 using Belretec.Dalretro.CADServices;
 using Belretec.Dalretro.CADServices.Dialogs;
-using Belretec.Dalretro.CADServices.GeologyHatchingService;
+using static Belretec.Dalretro.CADServices.GeologyHatchingService;
 using Belretec.Dalretro.CADServices.StratumServices;
 using Belretec.Dalretro.CADServices.StratumServices.GraphServices;
 using Belretec.Dalretro.CADServices.Lensing;
 using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.CADServices.ValueObjects;
 using Belretec.Dalretro.DomainPersistence;
+using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+using GraphService = Belretec.Dalretro.CADServices.StratumServices.GraphServices.GraphService;
 
 namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
 {
@@ -440,7 +442,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
                     }
 
                     // Apply visibility settings after building the surfaces.
-                    _stratumVisibilityService.ApplyStratumVisibilitySettings(visibilitySettings, GmSurfaceType.StratumSurface);
+                    _stratumVisibilityService.ApplyStratumVisibilitySettings(visibilitySettings, GmSurfaceType.FullStratum);
                 }
                 catch (CancelRequestedException)
                 {
@@ -496,7 +498,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
 
                     // Settings are written through the active document, so they travel with the
                     // drawing and can be restored by RestoreApplicationSettings on the next load.
-                    _applicationSettingsRepository.SaveApplicationSettings(_applicationSettings, Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument, ApplicationSettingsRepository.SettingsType.Met);
+                    _applicationSettingsRepository.SaveApplicationSettings(_applicationSettings, Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument, ApplicationSettingsRepository.SettingsType.BuildSurfaces);
                 }
                 catch (Exception e)
                 {

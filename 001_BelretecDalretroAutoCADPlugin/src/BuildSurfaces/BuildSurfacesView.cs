@@ -288,7 +288,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
             {
                 if (this.rbInsertPointCalculateElevationFromStratumSlope.Checked)
                 {
-                    return NodeElevationCalculationMethod.CalculateElevationFromStratumSlope;
+                    return NodeElevationCalculationMethod.CalculateFromStratumSlope;
                 }
                 else if (this.rbInsertPointCopyStratumElevation.Checked)
                 {
@@ -301,7 +301,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
             }
             set
             {
-                if (value == NodeElevationCalculationMethod.CalculateElevationFromStratumSlope)
+                if (value == NodeElevationCalculationMethod.CalculateFromStratumSlope)
                 {
                     this.rbInsertPointCalculateElevationFromStratumSlope.Checked = true;
 
@@ -327,7 +327,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
             {
                 if (this.rbExtensionPointCalculateElevationFromStratumSlope.Checked)
                 {
-                    return NodeElevationCalculationMethod.CalculateElevationFromStratumSlope;
+                    return NodeElevationCalculationMethod.CalculateFromStratumSlope;
                 }
                 else
                 {
@@ -336,7 +336,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
             }
             set
             {
-                if (value == NodeElevationCalculationMethod.CalculateElevationFromStratumSlope)
+                if (value == NodeElevationCalculationMethod.CalculateFromStratumSlope)
                 {
                     this.rbExtensionPointCalculateElevationFromStratumSlope.Checked = true;
 
@@ -357,7 +357,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
             {
                 if (this.rbExtensionPointDistanceUserDefined.Checked)
                 {
-                    return ExtensionPointDistanceType.Distance;
+                    return ExtensionPointDistanceType.UserDefined;
                 }
                 else
                 {
@@ -366,7 +366,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
             }
             set
             {
-                if (value == ExtensionPointDistanceType.Distance)
+                if (value == ExtensionPointDistanceType.UserDefined)
                 {
                     this.rbExtensionPointDistanceUserDefined.Checked = true;
                 }
@@ -408,7 +408,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
         /// </summary>
         public LensBoundaryPolylineType LensBoundaryPolylineType
         {
-            get { return rbLensPolylines2d.Checked ? LensBoundaryPolylineType.Polyline : LensBoundaryPolylineType.Polyline3d; }
+            get { return rbLensPolylines2d.Checked ? LensBoundaryPolylineType.Polyline2d : LensBoundaryPolylineType.Polyline3d; }
             set
             {
                 if (value == LensBoundaryPolylineType.Polyline3d)

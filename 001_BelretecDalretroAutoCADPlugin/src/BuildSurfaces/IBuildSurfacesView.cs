@@ -56,7 +56,7 @@ public interface IBuildSurfacesView : IViewBase
 
     public bool BuildStratumSurfaces { get; set; }
 
-    public void DisplayGeologyFields(List<(string Name, int Length, int Order)> geologyFields);
+    public void DisplayGeologyFields(List<(string FieldName, int FieldOrder, int SurfaceCount)> geologyFields);
 
     /// <summary>
     /// Optional name to preselect after the surface list is filled.

@@ -6,7 +6,7 @@ using Belretec.Dalretro.AutoCADPlugin;
 using Belretec.Dalretro.AutoCADPlugin.GeologyHatchStyleEditor;
 using Belretec.Dalretro.CADServices;
 using Belretec.Dalretro.Domain;
-using System.Windows;
+using System.Windows.Forms;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Belretec.Dalretro.AutoCADPlugin.GeologyHatchStyleEditor

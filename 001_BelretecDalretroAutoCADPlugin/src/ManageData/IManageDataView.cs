@@ -16,11 +16,11 @@ public interface IManageDataView : IViewBase
     /// <summary>
     /// Returns either a numeric EPSG code or a proprietary string code; either may be null.
     /// </summary>
-    public (int? CommonCode, string? ProprietaryCode) GetProjectCoordinateSystem();
+    public (int? CommonCode, string? CSCode) GetProjectCoordinateSystem();
 
-    public void SetProjectCoordinateSystem(int? EPSGCode, string? CSCode, string? description);
+    public void SetProjectCoordinateSystem(int? EPSGCode = null, string? CSCode = null, string? description = null);
 
-    public void SetDrawingCoordinateSystem(int? EPSGCode, string? CSCode, string? description);
+    public void SetDrawingCoordinateSystem(int? EPSGCode = null, string? CSCode = null, string? description = null);
 
     /// <summary>
     /// Shows database and drawing counts separately so the user can see how many boreholes are not

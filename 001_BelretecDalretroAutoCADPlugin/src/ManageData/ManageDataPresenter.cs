@@ -465,7 +465,7 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
             case ImportFileType.CustomCSV:
                 ImportBoreholeDataFromCustomCSV();
                 break;
-            case ImportFileType.gINTCSV:
+            case ImportFileType.GintCSV:
                 ImportBoreholeDataFromGintCSV();
                 break;
             default:
@@ -557,7 +557,7 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
         string filePath = openFileDialog1.FileName;
 
         var projectData = new ProjectData();
-        RetrievePreviewDataFromCustomCSV(filePath, ref projectData, CustomCsvTableType.None);
+        RetrievePreviewDataFromCustomCSV(filePath, ref projectData, CustomCsvTableType.Location);
         // The check uses the first line of the first table, upper-cased, so any casing of
         // "**PROJECT" marks the file as gINT CSV and it is refused here.
         if (projectData.Tables.First().DataPreview.TextLines[0].ToUpper().Contains("**PROJECT"))
@@ -577,7 +577,7 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
         if (File.Exists(possibleFilePath))
         {
             geologicDescriptionsFilePath = possibleFilePath;
-            RetrievePreviewDataFromCustomCSV(geologicDescriptionsFilePath, ref projectData, CustomCsvTableType.FieldGeology);
+            RetrievePreviewDataFromCustomCSV(geologicDescriptionsFilePath, ref projectData, CustomCsvTableType.Lithology);
         }
 
         string? orientationFilePath = null;
@@ -684,7 +684,7 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
         var delimiter = projectData.Tables[0].DataPreview.AutoDetectedDelimiter;
         FieldMapConfiguration initialFieldMap = FieldMapConfiguration.CreateForGintCsv(delimiter);
 
-        ImportCustomCSV dlg = new ImportCustomCSV(ImportFileType.gINTCSV);
+        ImportCustomCSV dlg = new ImportCustomCSV(ImportFileType.GintCSV);
         dlg.SetPresenter(this);
         dlg.SetProjectDataPreview(projectData, delimiter);
         dlg.SetPreviewData(initialFieldMap);
@@ -1035,7 +1035,7 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
                     }
 
                     var results = _boreholeManager.ApplyFilterToBoreholes(filteredLocations);
-                    _view.DisplayFilterResults(results.shownCount, results.hiddenCount);
+                    _view.DisplayFilterResults(results.Item1, results.Item2);
                     _docService.AcadDoc.Editor.Regen();
                 }
                 catch (Exception ex)

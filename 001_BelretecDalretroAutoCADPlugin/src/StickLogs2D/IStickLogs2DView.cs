@@ -41,7 +41,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.StickLogs2D
         /// <summary>
         /// Each entry carries a field name, an integer alias and an integer display order.
         /// </summary>
-        void DisplayGeologyFields(List<(string EsriFieldName, int EsriFieldAlias, int EsriFieldOrder)> geologyFields);
+        void DisplayGeologyFields(List<(string Name, int FieldLocationId, int GeologyId)> geologyFields);
 
         void SetPresenter(IStickLogs2DPresenter presenter);
 

@@ -7,6 +7,7 @@ using Belretec.Dalretro.CADServices.StickLog;
 using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.DomainPersistence;
 using Autodesk.AutoCAD.ApplicationServices;
+using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Autodesk.Civil.DatabaseServices;
 
 namespace Belretec.Dalretro.AutoCADPlugin.StickLogs2D

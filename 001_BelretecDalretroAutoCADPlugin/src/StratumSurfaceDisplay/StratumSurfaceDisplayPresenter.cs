@@ -137,7 +137,9 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
                     // Reapplies the settings to every surface type so the new boundary takes
                     // effect at once, and Regen redraws the display to show it.
                     _stratumVisibilityService.ApplyStratumVisibilitySettings(stratumVisibilitySettings,
-                        CADServices.ValueObjects.GmSurfaceType.All);
+                        CADServices.ValueObjects.GmSurfaceType.FullStratum);
+                    _stratumVisibilityService.ApplyStratumVisibilitySettings(stratumVisibilitySettings,
+                        CADServices.ValueObjects.GmSurfaceType.Lens);
                     _docService.AcadDoc.Editor.Regen();
                 }
                 catch (Exception e)
@@ -165,7 +167,9 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
                     _stratumService.RemoveCustomBoundary();
 
                     _stratumVisibilityService.ApplyStratumVisibilitySettings(stratumVisibilitySettings,
-                        CADServices.ValueObjects.GmSurfaceType.All);
+                        CADServices.ValueObjects.GmSurfaceType.FullStratum);
+                    _stratumVisibilityService.ApplyStratumVisibilitySettings(stratumVisibilitySettings,
+                        CADServices.ValueObjects.GmSurfaceType.Lens);
                     _docService.AcadDoc.Editor.Regen();
                 }
                 catch (Exception e)

@@ -8,6 +8,7 @@ using Belretec.Dalretro.CADServices.StratumServices;
 using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.DomainPersistence;
 using Autodesk.AutoCAD.ApplicationServices.Core;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.GisPlatformSamples.Common;
 using System;

@@ -8,6 +8,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
+using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using Autodesk.GisPlatformSamples.Common;
 using System;
 using System.Collections.Generic;
@@ -229,7 +230,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.Tests
                     // The selected ids are copied into a collection, which is the form the 3D
                     // diagram call takes.
                     ObjectIdCollection entities = new ObjectIdCollection(selRes.Value.GetObjectIds());
-                    _profileService.CreateStickLogDiagram3D("Alignment - (2)", "ProfileView - 2", entities, DiagramDirectionType.Vertical);
+                    _profileService.CreateStickLogDiagram3D("Alignment - (2)", "ProfileView - 2", entities, DiagramDirectionType.LeftToRight);
                 }
                 catch (Exception ex)
                 {
@@ -351,7 +352,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.Tests
             // The document is locked as well as transacted, because this command writes entities
             // after interactive prompts.
             using (var transaction = _docService.StartTransaction(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument))
-            using (DocumentLock docLock = _docService.AcadDoc.LockDocument())
+            using (Autodesk.AutoCAD.ApplicationServices.DocumentLock docLock = _docService.AcadDoc.LockDocument())
             {
                 Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
 
@@ -507,7 +508,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.Tests
                     StickLogLabelHeight = 0.1,
                     StickLogWidth = 0.4,
                     StratumProfiles = false,
-                    StratumType = StratumType.Raw,
+                    StratumType = StratumType.Stratum,
                     VerticalExaggeration = 4,
                     WaterContentVisible = false,
                     WaterTableLevelVisible = false,

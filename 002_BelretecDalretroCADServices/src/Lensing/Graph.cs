@@ -22,7 +22,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 
         public Dictionary<string, Face>? FaceLookup { get; set; } = new Dictionary<string, Face>();
 
-        public Graph(string name, Color color)
+        public Graph(string name, Autodesk.AutoCAD.Colors.Color color)
         {
         }
 

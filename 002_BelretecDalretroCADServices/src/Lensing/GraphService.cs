@@ -20,7 +20,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
     public class GraphService
     {
         #region Fields
-        private DocumentServices.AcadDocumentService _docService;
+        private AcadDocumentService _docService;
         private LandServices _landServices;
         private TinSurface _topSurface;
         private BuildLensSurfaceSettings _buildSettings;

@@ -109,7 +109,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 					{
 						Node trimmedNode = linkedNode.GetCopy(true);
 						trimmedNode.StratumDefinitionForLensing = linkedStratum;
-						if (_buildSettings.MatchStrataBy == BuildLensSurfaceSettings.MatchStrataByEnum.TopDepth)
+						if (_buildSettings.MatchStrataBy == ApplicationSettings.MatchStrataMethod.Depth)
 						{
 							// The closest match wins, and on a tie OrderBy keeps the earlier lens.
 							// First() throws if this node had no occurrence of the stratum, but
@@ -203,7 +203,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 						foreach (IGrouping<Point2d, Node> dupNode in dupNodes)
 						{
 							bool isFirst = true;
-							foreach (Node node in dupNode)
+							foreach (Node dup in dupNode)
 							{
 								if (isFirst)
 								{
@@ -211,7 +211,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 								}
 								else
 								{
-									extendNodes.Remove(node);
+									extendNodes.Remove(dup);
 								}
 							}
 						}
@@ -609,7 +609,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 				points.Add(otherPoint);
 			}
 
-			if (_buildSettings.LensBoundaryPolylineType == BuildLensSurfaceSettings.LensBoundaryPolylineTypeEnum.Polyline)
+			if (_buildSettings.LensBoundaryPolylineType == LensBoundaryPolylineType.Polyline2d)
 			{
 				Polyline boundary = new Polyline();
 				_docService.AppendEntity(boundary);

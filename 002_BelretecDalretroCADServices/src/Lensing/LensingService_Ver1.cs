@@ -634,7 +634,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
                         var plines3d = boundaryPlines.Item2;
 
                         //the outer most boundary has the most area
-                        var outerboundary = plines3d.OrderBy(o => o.GetArea()).Last();
+                        var outerboundary = plines3d.OrderBy(o => o.Area).Last();
                         _docService.AppendEntity(outerboundary);
                         outerboundary.ColorIndex = 40;
 
@@ -1034,7 +1034,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
                         var plines3d = boundaryPlines.Item2;
 
                         //the outer most boundary has the most area
-                        var outerboundary = plines3d.OrderBy(o => o.GetArea()).Last();
+                        var outerboundary = plines3d.OrderBy(o => o.Area).Last();
                         _docService.AppendEntity(outerboundary);
                         outerboundary.ColorIndex = 40;
 
@@ -2189,7 +2189,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
             var dir = matchedNode.TopLocation.GetVectorTo(startNode.TopLocation);
 
             //shorten this down a little bit
-            if (matchedNode.NodeType == NodeType.MatchedNode)
+            if (matchedNode.NodeType == NodeType.BoringNode)
             {
                 dir = dir.GetNormal() * dir.Length * (lensExtensionPercent / 100);
             }
@@ -2214,7 +2214,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 
             // Only matched neighbours give a slope; otherwise the borehole's elevations are copied
             // unchanged.
-            if (matchedNode.NodeType == NodeType.MatchedNode)
+            if (matchedNode.NodeType == NodeType.BoringNode)
             {
                 isSlopeCalculated = true;
 
@@ -2323,7 +2323,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
         /// Builds the top or base TIN for a stratum from breaklines along every node link. It hides
         /// everything in a padded box, then shows only the areas inside the lens feature lines.
         /// </summary>
-        private void BuildSurfaceFromNodes(string name, Dictionary<int, List<Node>> groupedNodes, List<FeatureLine> featureLines, bool isTop, Color color, out bool hasInvalidFeatureLines)
+        private void BuildSurfaceFromNodes(string name, Dictionary<int, List<Node>> groupedNodes, List<FeatureLine> featureLines, bool isTop, Autodesk.AutoCAD.Colors.Color color, out bool hasInvalidFeatureLines)
         {
             hasInvalidFeatureLines = false;
             string surfaceName = isTop ? name + " - top" : name + " - base";

@@ -16,7 +16,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices
         private List<StratumNode> _orphanedNodes;
         private List<StratumEdge> _orphanedEdges;
 
-        public StratumGraph(string name, Color color)
+        public StratumGraph(string name, Autodesk.AutoCAD.Colors.Color color)
         {
             Name = name;
             Color = color;

@@ -1,8 +1,6 @@
 using Belretec.Dalretro.CADServices.StratumServices.GraphServices;
-using Belretec.Dalretro.CADServices.TransactionServices;
 using Belretec.Dalretro.CADServices.ValueObjects;
 using Belretec.Dalretro.Domain;
-using Belretec.Dalretro.Persistence.NHibernate;
 using Autodesk.Civil;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
@@ -19,7 +17,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Entity = Autodesk.Civil.DatabaseServices.Entity;
 using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
-using Belretec.Dalretro.CADServices.SurfaceServices;
 
 namespace Belretec.Dalretro.CADServices.StratumServices
 {
@@ -294,6 +291,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices
             }
 
             var surface = _landServices.CreateSurface(surfaceName, null);
+            _landServices.GetOrCreateGeotechModelerFullStratumSurfaceFolder(true).AddEntity(surface.ObjectId);
             surface.StyleId = surfaceStyle.ObjectId;
             XDataRepository.SaveTinSurfaceProperties(_docService, surface,
                 new GmSurfaceProperties(GmSurfaceType.FullStratum, surfaceStyle.Name));
@@ -488,6 +486,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices
                 }
 
                 var surface = _landServices.CreateSurface($"{surfaceName}", null);
+                _landServices.GetOrCreateGeotechModelerFullStratumSurfaceFolder(true).AddEntity(surface.ObjectId);
                 // The style is read from the erased surface; its StyleId still refers to the style
                 // object, which is not erased.
                 var style = (SurfaceStyle)layerDepthSurface.StyleId.GetObject(OpenMode.ForRead);
@@ -495,6 +494,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices
                 XDataRepository.SaveTinSurfaceProperties(_docService, surface,
                     new GmSurfaceProperties(GmSurfaceType.FullStratum, style.Name));
                 surface.BreaklinesDefinition.ImportBreaklinesFromFile(breaklinesFile);
+                surface.Rebuild();
                 File.Delete(breaklinesFile);
                 
                 if (HostApplicationServices.Current.UserBreak())

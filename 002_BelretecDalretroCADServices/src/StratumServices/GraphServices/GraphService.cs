@@ -226,7 +226,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices.GraphServices
         public TinSurface CreateMasterSurfaceFromPointGroup(SurfaceStyle surfaceStyle)
         {
             var pointGroupName = "GM - Subsurface Triangle Points";
-            const uint r = 173, g = 173, b = 173;
+            const int r = 173, g = 173, b = 173;
             var hiddenPointStyle = _landServices.PointGroupManager.GetHiddenPointStyle();
             var hiddenLabelStyle = _landServices.PointGroupManager.GetHiddenPointLabelStyle();
 

@@ -29,7 +29,7 @@ namespace Autodesk.AutoCAD.Runtime
         private static readonly Dictionary<string, string> Names = new Dictionary<string, string>
         {
             ["DBText"] = "Text", ["DBObject"] = "Object", ["DBDictionary"] = "Dictionary", ["Polyline3d"] = "3dPolyline",
-            ["Solid3d"] = "3dSolid", ["Alignment"] = "VAlignment", ["ProfileView"] = "GraphProfile"
+            ["Solid3d"] = "3dSolid", ["Profile"] = "VAlignment", ["ProfileView"] = "GraphProfile"
         };
 
         private RXClass(Type type)

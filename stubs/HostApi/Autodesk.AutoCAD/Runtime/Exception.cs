@@ -14,7 +14,8 @@ namespace Autodesk.AutoCAD.Runtime
         NotInDatabase,
         FileNotFound,
         BadDwgFile,
-        InvalidExtents
+        InvalidExtents,
+        NotApplicable
     }
 
     public class Exception : System.Exception

@@ -153,6 +153,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             IntersectWith(entityPointer, intersectType, points);
 
         // Gives a derived entity (a piece of an exploded one) this entity's layer, colour and linetype.
+        // Entities that do not break into simpler ones here say so.
+        public virtual void Explode(DBObjectCollection entitySet) => throw new Runtime.Exception(ErrorStatus.NotApplicable);
+
         internal T WithPropertiesOf<T>(T target) where T : Entity
         {
             target._layer = _layer;

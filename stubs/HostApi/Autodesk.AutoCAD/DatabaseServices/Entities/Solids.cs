@@ -136,7 +136,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         // A region of several separate faces breaks into one region per face; a single face into its edges as lines.
-        public void Explode(DBObjectCollection entitySet)
+        public override void Explode(DBObjectCollection entitySet)
         {
             var faces = Faces();
             Plane ocs = CurveMath.Ocs(_normal);
