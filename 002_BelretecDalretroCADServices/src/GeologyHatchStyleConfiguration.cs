@@ -342,7 +342,7 @@ public class GeologyHatchStyleConfiguration
         var availablePatterns = _docService.GetHatchPatterns();
         var availableBlocks = _docService.GetBlockDefinitions();
 
-        foreach (var hatchStyle in HatchStyleLookup.Values)
+        foreach (var hatchStyle in HatchStyleLookup.Values.Append(DefaultHatchStyle).Where(o => o != null))
         {
             // Existence flags are only ever set to true here and never reset to false.
             if (!string.IsNullOrWhiteSpace(hatchStyle.HatchPattern) && availablePatterns.Contains(hatchStyle.HatchPattern))

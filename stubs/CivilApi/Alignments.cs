@@ -300,16 +300,27 @@ namespace Autodesk.Civil.DatabaseServices
         // Automatic: the alignment's stations, and the whole units around its profiles' elevations.
         private List<Profile> Profiles => Alignment.GetProfileIds().Cast<ObjectId>().Select(id => CivilDrawing.Open<Profile>(id)).Where(p => p.Entities.Count > 0).ToList();
 
+        // Switching to user-specified keeps the range the view shows at that moment.
         public StationRangeType StationRangeMode
         {
             get => _stationRangeMode;
-            set => this.Write()._stationRangeMode = value;
+            set
+            {
+                if (value == StationRangeType.UserSpecified && _stationRangeMode != value)
+                    (this.Write()._stationStart, _stationEnd) = (StationStart, StationEnd);
+                this.Write()._stationRangeMode = value;
+            }
         }
 
         public ElevationRangeType ElevationRangeMode
         {
             get => _elevationRangeMode;
-            set => this.Write()._elevationRangeMode = value;
+            set
+            {
+                if (value == ElevationRangeType.UserSpecified && _elevationRangeMode != value)
+                    (this.Write()._elevationMin, _elevationMax) = (ElevationMin, ElevationMax);
+                this.Write()._elevationRangeMode = value;
+            }
         }
 
         public double StationStart

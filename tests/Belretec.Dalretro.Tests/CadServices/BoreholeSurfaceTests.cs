@@ -42,9 +42,10 @@ public class BoreholeSurfaceTests : CadJob
     }
 
     [Fact]
-    public void InsertAllBoreholes_WithoutTheTemplateStyles_NamesTheMissingStyle()
+    public void Boreholes_WithoutTheTemplateStyles_AreNotPlacedNorFiltered()
     {
         Store(Site[0]);
+        Assert.Equal((0, 0), Boreholes.ApplyFilterToBoreholes(Repository.GetBoreholeLocations("P")));
         var error = Assert.Throws<Exception>(() => InsertBoreholes());
         Assert.StartsWith("The Point Label style named 'GM - Hidden' has not been copied", error.Message);
     }

@@ -8,9 +8,9 @@ using Belretec.Dalretro.Tests.Persistence;
 namespace Belretec.Dalretro.Tests.CadServices;
 
 /// <summary>
-/// A project database and a new drawing whose "GM - ..." styles, layers and text styles come from the
-/// shipped metric template (as CADController.ImportStyles brings them in), with the services built as
-/// the plug-in's container builds them.
+/// A project database and a new drawing (in a running transaction) that can take the "GM - ..." styles, layers
+/// and text styles from the shipped template drawings as CADController.ImportStyles does, with the services
+/// built as the plug-in's container builds them.
 /// </summary>
 public abstract class CadJob : TestDatabase
 {
@@ -31,7 +31,6 @@ public abstract class CadJob : TestDatabase
     protected readonly MapServices Map = new MapServices();
     protected readonly DebugLogger Logger;
     protected readonly LandServices Land;
-    protected AcadTransactionManager Transaction;
 
     protected CadJob()
     {
@@ -46,7 +45,7 @@ public abstract class CadJob : TestDatabase
         };
         Logger = new DebugLogger(AppConfig);
         Doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.Start(TextReader.Null, TextWriter.Null);
-        Transaction = DocService.StartTransaction(Doc);
+        DocService.StartTransaction(Doc);
         Land = new LandServices(DocService, Logger);
     }
 

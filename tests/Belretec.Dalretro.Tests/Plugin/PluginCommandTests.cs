@@ -1,0 +1,114 @@
+using System.Windows.Forms;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.Civil.DatabaseServices;
+using Belretec.Dalretro.AutoCADPlugin;
+using Belretec.Dalretro.AutoCADPlugin.Boreholes3D;
+using Belretec.Dalretro.AutoCADPlugin.BuildSurfaces;
+using Belretec.Dalretro.AutoCADPlugin.CommonUI;
+using Belretec.Dalretro.AutoCADPlugin.ManageData;
+using Belretec.Dalretro.AutoCADPlugin.StickLogs2D;
+using Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay;
+using Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles;
+using Belretec.Dalretro.Domain;
+using Belretec.Dalretro.Domain.AGM;
+using Xunit;
+
+namespace Belretec.Dalretro.Tests.Plugin;
+
+public class PluginCommandTests : PluginJob
+{
+    private IEnumerable<PresenterBase> GatedPresenters() => new PresenterBase[]
+    {
+        Open<IBuildSurfacesView, BuildSurfacesPresenter>().Presenter, Open<IStratumSurfaceDisplayView, StratumSurfaceDisplayPresenter>().Presenter,
+        Open<ISubsurfaceProfilesView, SubsurfaceProfilesPresenter>().Presenter, Open<IStickLogs2DView, StickLogs2DPresenter>().Presenter,
+        Open<IBoreholes3DView, Boreholes3DPresenter>().Presenter
+    };
+
+    private string FilteredBoreholes(string group = "GM - Filtered Boreholes") =>
+        string.Join(" ", Land.PointGroupManager.GetBoringIdCogoPointLookup(Land.PointGroupManager.GetPointGroup(group)).Keys.OrderBy(k => k));
+
+    // What each gated dialog command checks before it opens: the project saved in the drawing, its borehole
+    // points, surfaces and alignments.
+    [Fact]
+    public void GetProjectStatus_ReportsTheProjectAndWhatTheDrawingHolds()
+    {
+        Assert.All(GatedPresenters(), p => Assert.Equal(new ProjectStatus(), p.GetProjectStatus()));
+
+        Store(("A", 0, 0, "CL:5"), ("B", 100, 100, "CL:6"));
+        ManageData("P");
+        Assert.All(GatedPresenters(), p => Assert.Equal(new ProjectStatus { ProjectIsAssigned = true, BoreholePointsExist = true }, p.GetProjectStatus()));
+
+        TinSurface.Create(Doc.Database, "EG");
+        var pline = new Polyline();
+        pline.AddVertexAt(0, new Autodesk.AutoCAD.Geometry.Point2d(0, 0), 0, 0, 0);
+        pline.AddVertexAt(1, new Autodesk.AutoCAD.Geometry.Point2d(100, 100), 0, 0, 0);
+        DocService.AppendEntity(pline);
+        Alignment.Create(Land.CivilDoc, new PolylineOptions { PlineId = pline.ObjectId }, "AL", ObjectId.Null, ObjectId.Null, ObjectId.Null, ObjectId.Null);
+        Assert.All(GatedPresenters(), p => Assert.Equal(new ProjectStatus { ProjectIsAssigned = true, BoreholePointsExist = true, SurfacesExist = true, AlignmentsExist = true }, p.GetProjectStatus()));
+        Assert.Single(Boxes);
+    }
+
+    // A project id saved in the drawing but gone from the database stops the gated dialogs with a message,
+    // and Manage Data asks whether to go on.
+    [Fact]
+    public void ProjectMissingFromTheDatabase_StopsTheDialogs_AndManageDataAsks()
+    {
+        Store(("A", 0, 0, "CL:5"));
+        var manageData = ManageData("P").Presenter;
+        Assert.DoesNotContain(GatedPresenters(), p => p.ProjectIsMissing());
+        Assert.True(manageData.ContinueIfProjectIsMissing());
+        Assert.Single(Boxes);
+
+        Repository.DeleteProject("P");
+        Assert.All(GatedPresenters(), p => Assert.True(p.ProjectIsMissing()));
+        Answer = DialogResult.No;
+        Assert.False(manageData.ContinueIfProjectIsMissing());
+        Answer = DialogResult.Yes;
+        Assert.True(Open<IManageDataView, ManageDataPresenter>().Presenter.ContinueIfProjectIsMissing());
+        Assert.Equal(8, Boxes.Count);
+        Assert.All(Boxes.Skip(1), b => Assert.StartsWith("The project 'P' assigned to this drawing was not found in the project database.", b));
+    }
+
+    // The filter's location types, begin date and minimum depth pick the boreholes left in the filtered group;
+    // all types with no other condition clears the filter.
+    [Fact]
+    public void ApplyBoreholeFilter_ShowsOnlyTheBoreholesThatMatchTheViewsFilter()
+    {
+        Repository.InsertProject("P", "", "");
+        var data = new BoreholeProject { Project = new DbProject { ProjectId = "P" } };
+        data.Boreholes.AddRange(new[] { ("A", "BH", "2021-03-01", 4.0), ("B", "TP", "2021-03-01", 8.0), ("C", "BH", "2019-05-01", 9.0), ("D", "BH", "2022-01-01", 12.0) }
+            .Select((b, i) => new DbBorehole { ProjectId = "P", BoringId = b.Item1, LocationType = b.Item2, StartDate = DateTime.Parse(b.Item3), TotalDepth = b.Item4, XCoord = 10 * i, YCoord = 0, Elevation = 50 }));
+        Repository.InsertBoringProject(data);
+        var (view, presenter) = ManageData("P");
+
+        view.SetSelectedLocationTypes(new List<string> { "BH" });
+        (view.BeginDateChecked, view.BeginDate) = (true, new DateTime(2020, 1, 1));
+        (view.MinimumDepthChecked, view.MinimumDepth) = (true, 5);
+        presenter.ApplyBoreholeFilter(view.GetSelectedLocationTypes());
+        Assert.Equal(("D", "A B C D"), (FilteredBoreholes(), FilteredBoreholes("GM - All Boreholes")));
+        Assert.Single(Boxes);
+
+        view.SetSelectedLocationTypes(new List<string> { "BH", "TP" });
+        (view.BeginDateChecked, view.MinimumDepthChecked) = (false, false);
+        presenter.ApplyBoreholeFilter(view.GetSelectedLocationTypes());
+        Assert.Equal("A B C D", FilteredBoreholes());
+    }
+
+    // GM_DeleteProject: the names typed at the prompt are trimmed, blanks dropped, unknown ones listed apart;
+    // after the "yes" confirmation the known ones are deleted and the alert counts what went with them.
+    [Fact]
+    public void DeleteProject_DeletesTheNamedProjectsThatExist()
+    {
+        new[] { "A", "B", "C" }.ToList().ForEach(p => Repository.InsertProject(p, "", ""));
+        Repository.InsertBoringProject(new BoreholeProject { Project = new DbProject { ProjectId = "A" }, Boreholes = { new DbBorehole { ProjectId = "A", BoringId = "H1", TotalDepth = 5 } },
+            Strata = { new DbStratum { ProjectId = "A", BoringId = "H1", TopDepth = 0, BaseDepth = 5, LegendCode = "CL" } } });
+        var output = new StringWriter();
+        Autodesk.AutoCAD.ApplicationServices.Core.Application.Start(new StringReader(" A, ,B, missing \n"), output);
+
+        new CADController().GM_DeleteProject();
+
+        Assert.Equal(new[] { "C" }, Repository.GetProjects().Select(p => p.ProjectId));
+        Assert.Equal("The following projects will be deleted.\r\n\r\nA, B\r\n\r\n\r\nThe following projects do not exist.\r\n\r\nmissing\r\n\r\n\r\n\r\nEnter 'yes' to continue.", Boxes.Single());
+        Assert.EndsWith("\nThe following projects were deleted successfully.\r\n\r\n\tName:\tBoreholes\tStratums\tOrientations\r\n\tA:\t1\t1\t0\r\n\tB:\t0\t0\t0", output.ToString());
+    }
+}
