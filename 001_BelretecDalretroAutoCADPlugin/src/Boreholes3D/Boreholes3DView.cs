@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
 
@@ -13,12 +11,11 @@ namespace Belretec.Dalretro.AutoCADPlugin.Boreholes3D;
 /// 3D borehole dialog: the geology field, label height, diameter and vertical exaggeration the
 /// presenter builds the borehole solids from.
 /// </summary>
-public class Boreholes3DView : Form, IBoreholes3DView, IViewBase
+public class Boreholes3DView : DialogView, IBoreholes3DView, IViewBase
 {
     private IBoreholes3DPresenter _presenter;
     private bool _isMetric;
 
-    private IContainer components;
     private Label lblGeologyField;
     private ComboBox cbxGeologyField;
     private Label lblLabelHeight;
@@ -32,18 +29,11 @@ public class Boreholes3DView : Form, IBoreholes3DView, IViewBase
     private Button btnCreate3DBoreholes;
     private Button btnClose;
     private Button btnHelp;
-    private ErrorProvider errorProvider1;
-    private StatusStrip statusStrip1;
-    private ToolStripStatusLabel toolStripStatusLabel1;
 
     public Boreholes3DView()
     {
         InitializeComponent();
     }
-
-    public Form Form => this;
-
-    public bool IsComboboxesBeingPopulated { get; set; }
 
     public void SetPresenter(IBoreholes3DPresenter presenter)
     {
@@ -52,28 +42,7 @@ public class Boreholes3DView : Form, IBoreholes3DView, IViewBase
 
     private void Boreholes3DView_Load(object sender, EventArgs e)
     {
-        toolStripStatusLabel1.Text = "";
         _presenter.OnFormLoad();
-    }
-
-    public void DisplayProjectId(string projectId)
-    {
-        Text = Text + @" - Project: " + projectId;
-    }
-
-    public void SetStripStatusText(string text, bool clearTextAfterDelay)
-    {
-        toolStripStatusLabel1.Text = text;
-        if (clearTextAfterDelay)
-        {
-            ClearStripStatusText();
-        }
-    }
-
-    private async Task ClearStripStatusText()
-    {
-        await Task.Delay(5000);
-        toolStripStatusLabel1.Text = "";
     }
 
     public bool IsMetric
@@ -142,16 +111,6 @@ public class Boreholes3DView : Form, IBoreholes3DView, IViewBase
         EnableControls();
     }
 
-    private void NumericTextBox_Validating(object sender, CancelEventArgs e)
-    {
-        errorProvider1.SetError((Control)sender, "");
-        if (!double.TryParse(((TextBox)sender).Text, out _))
-        {
-            e.Cancel = true;
-            errorProvider1.SetError((Control)sender, "Invalid number");
-        }
-    }
-
     private void btnCreate3DBoreholes_Click(object sender, EventArgs e)
     {
         _presenter.Create3DBoreholes();
@@ -173,18 +132,8 @@ public class Boreholes3DView : Form, IBoreholes3DView, IViewBase
         HelpHelper.OpenHelpContent("IDH_BELRETEC_GM_3D_BOREHOLES", "Civil3D_GeoTech_VisualizingBoreholeandSticklogData_Generating3DBoreholes_html");
     }
 
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing && components != null)
-        {
-            components.Dispose();
-        }
-        base.Dispose(disposing);
-    }
-
     private void InitializeComponent()
     {
-        components = new Container();
         lblGeologyField = new Label { AutoSize = true, Location = new Point(12, 15), Text = "Geology Field" };
         cbxGeologyField = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true, Location = new Point(138, 12), Size = new Size(292, 21), TabIndex = 1 };
         lblLabelHeight = new Label { AutoSize = true, Location = new Point(12, 46), Text = "Label Height:" };
@@ -198,10 +147,6 @@ public class Boreholes3DView : Form, IBoreholes3DView, IViewBase
         btnCreate3DBoreholes = new Button { Enabled = false, Location = new Point(138, 135), Size = new Size(120, 23), TabIndex = 6, Text = "Create 3D Boreholes", UseVisualStyleBackColor = true };
         btnClose = new Button { Location = new Point(264, 135), Size = new Size(80, 23), TabIndex = 7, Text = "Close", UseVisualStyleBackColor = true };
         btnHelp = new Button { Location = new Point(350, 135), Size = new Size(80, 23), TabIndex = 8, Text = "Help", UseVisualStyleBackColor = true };
-        errorProvider1 = new ErrorProvider(components) { ContainerControl = this };
-        toolStripStatusLabel1 = new ToolStripStatusLabel { Text = "toolStripStatusLabel1" };
-        statusStrip1 = new StatusStrip();
-        statusStrip1.Items.Add(toolStripStatusLabel1);
 
         cbxGeologyField.SelectedIndexChanged += Input_Changed;
         foreach (var textBox in new[] { tbLabelHeight, tbDiameter, tbVerticalExaggeration })
@@ -214,20 +159,6 @@ public class Boreholes3DView : Form, IBoreholes3DView, IViewBase
         btnClose.Click += btnClose_Click;
         btnHelp.Click += btnHelp_Click;
 
-        SuspendLayout();
-        AutoScaleDimensions = new SizeF(6F, 13F);
-        AutoScaleMode = AutoScaleMode.Font;
-        ClientSize = new Size(442, 192);
-        Controls.AddRange(new Control[] { lblGeologyField, cbxGeologyField, lblLabelHeight, tbLabelHeight, lblDiameter, tbDiameter, lblVerticalExaggeration, tbVerticalExaggeration, lblDrawingMeasurement, btnErase3DBoreholes, btnCreate3DBoreholes, btnClose, btnHelp, statusStrip1 });
-        Font = new Font("Microsoft Sans Serif", 8.25F);
-        FormBorderStyle = FormBorderStyle.FixedSingle;
-        MaximizeBox = false;
-        MinimizeBox = false;
-        Name = "Boreholes3DView";
-        StartPosition = FormStartPosition.CenterScreen;
-        Text = "3D Boreholes";
-        Load += Boreholes3DView_Load;
-        ResumeLayout(false);
-        PerformLayout();
+        LayOut("Boreholes3DView", "3D Boreholes", new Size(442, 192), Boreholes3DView_Load, lblGeologyField, cbxGeologyField, lblLabelHeight, tbLabelHeight, lblDiameter, tbDiameter, lblVerticalExaggeration, tbVerticalExaggeration, lblDrawingMeasurement, btnErase3DBoreholes, btnCreate3DBoreholes, btnClose, btnHelp);
     }
 }

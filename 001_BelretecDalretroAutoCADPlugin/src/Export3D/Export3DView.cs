@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
 using Belretec.Dalretro.CADServices;
@@ -15,13 +13,12 @@ namespace Belretec.Dalretro.AutoCADPlugin.Export3D;
 /// 3D export dialog: the 3D boreholes, the surfaces to export and which surface components they
 /// carry into the new drawing.
 /// </summary>
-public class Export3DView : Form, IExport3DView, IViewBase
+public class Export3DView : DialogView, IExport3DView, IViewBase
 {
     private static readonly string[] ComponentNames = { "Points", "Triangles", "Borders", "MajorContours", "MinorContours", "UserContours", "Gridded", "Directions", "Elevations", "Slopes", "SlopeArrows", "Watersheds" };
 
     private IExport3DPresenter _presenter;
 
-    private IContainer components;
     private CheckBox cbExportBoreholes3D;
     private Label lblBoreholesVerticalExaggeration;
     private GroupBox gbSurfaces;
@@ -32,18 +29,11 @@ public class Export3DView : Form, IExport3DView, IViewBase
     private Button btnExport;
     private Button btnClose;
     private Button btnHelp;
-    private ErrorProvider errorProvider1;
-    private StatusStrip statusStrip1;
-    private ToolStripStatusLabel toolStripStatusLabel1;
 
     public Export3DView()
     {
         InitializeComponent();
     }
-
-    public Form Form => this;
-
-    public bool IsComboboxesBeingPopulated { get; set; }
 
     public void SetPresenter(IExport3DPresenter presenter)
     {
@@ -52,28 +42,7 @@ public class Export3DView : Form, IExport3DView, IViewBase
 
     private void Export3DView_Load(object sender, EventArgs e)
     {
-        toolStripStatusLabel1.Text = "";
         _presenter.OnFormLoad();
-    }
-
-    public void DisplayProjectId(string projectId)
-    {
-        Text = Text + @" - Project: " + projectId;
-    }
-
-    public void SetStripStatusText(string text, bool clearTextAfterDelay)
-    {
-        toolStripStatusLabel1.Text = text;
-        if (clearTextAfterDelay)
-        {
-            ClearStripStatusText();
-        }
-    }
-
-    private async Task ClearStripStatusText()
-    {
-        await Task.Delay(5000);
-        toolStripStatusLabel1.Text = "";
     }
 
     public void DisplaySurfaces(IEnumerable<string> surfaceNames)
@@ -116,18 +85,8 @@ public class Export3DView : Form, IExport3DView, IViewBase
         HelpHelper.OpenHelpContent("IDH_BELRETEC_GM_3D_EXPORT", "Civil3D_GeoTech_Exporting3DObjects_html");
     }
 
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing && components != null)
-        {
-            components.Dispose();
-        }
-        base.Dispose(disposing);
-    }
-
     private void InitializeComponent()
     {
-        components = new Container();
         cbExportBoreholes3D = new CheckBox { AutoSize = true, Checked = true, Location = new Point(12, 12), Text = "Export 3D boreholes", UseVisualStyleBackColor = true };
         lblBoreholesVerticalExaggeration = new Label { AutoSize = true, Location = new Point(200, 13), Text = "" };
         gbSurfaces = new GroupBox { Location = new Point(12, 40), Size = new Size(250, 280), Text = "Surfaces", TabStop = false };
@@ -153,25 +112,7 @@ public class Export3DView : Form, IExport3DView, IViewBase
         btnExport.Click += btnExport_Click;
         btnClose.Click += btnClose_Click;
         btnHelp.Click += btnHelp_Click;
-        errorProvider1 = new ErrorProvider(components) { ContainerControl = this };
-        toolStripStatusLabel1 = new ToolStripStatusLabel { Text = "toolStripStatusLabel1" };
-        statusStrip1 = new StatusStrip();
-        statusStrip1.Items.Add(toolStripStatusLabel1);
 
-        SuspendLayout();
-        AutoScaleDimensions = new SizeF(6F, 13F);
-        AutoScaleMode = AutoScaleMode.Font;
-        ClientSize = new Size(464, 387);
-        Controls.AddRange(new Control[] { cbExportBoreholes3D, lblBoreholesVerticalExaggeration, gbSurfaces, gbSurfaceComponents, btnExport, btnClose, btnHelp, statusStrip1 });
-        Font = new Font("Microsoft Sans Serif", 8.25F);
-        FormBorderStyle = FormBorderStyle.FixedSingle;
-        MaximizeBox = false;
-        MinimizeBox = false;
-        Name = "Export3DView";
-        StartPosition = FormStartPosition.CenterScreen;
-        Text = "3D Export";
-        Load += Export3DView_Load;
-        ResumeLayout(false);
-        PerformLayout();
+        LayOut("Export3DView", "3D Export", new Size(464, 387), Export3DView_Load, cbExportBoreholes3D, lblBoreholesVerticalExaggeration, gbSurfaces, gbSurfaceComponents, btnExport, btnClose, btnHelp);
     }
 }

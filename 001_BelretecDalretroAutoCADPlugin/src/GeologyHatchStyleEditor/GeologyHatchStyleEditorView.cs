@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
 using Belretec.Dalretro.CADServices;
@@ -13,11 +11,10 @@ namespace Belretec.Dalretro.AutoCADPlugin.GeologyHatchStyleEditor;
 /// One grid row per geology code: hatch pattern, scale, angle, hatch colour and background colour.
 /// Colours are an ACI index or "R,G,B"; double-clicking a colour cell opens a colour picker.
 /// </summary>
-public class GeologyHatchStyleEditorView : Form, IGeologyHatchStyleEditorView, IViewBase
+public class GeologyHatchStyleEditorView : DialogView, IGeologyHatchStyleEditorView, IViewBase
 {
     private IGeologyHatchStyleEditorPresenter _presenter;
 
-    private IContainer components;
     private DataGridView dataGridView1;
     private DataGridViewTextBoxColumn colGeologyCode;
     private DataGridViewComboBoxColumn colHatchPattern;
@@ -31,9 +28,6 @@ public class GeologyHatchStyleEditorView : Form, IGeologyHatchStyleEditorView, I
     private Button btnExport;
     private Button btnSave;
     private Button btnClose;
-    private ErrorProvider errorProvider1;
-    private StatusStrip statusStrip1;
-    private ToolStripStatusLabel toolStripStatusLabel1;
 
     public GeologyHatchStyleEditorView()
     {
@@ -44,8 +38,6 @@ public class GeologyHatchStyleEditorView : Form, IGeologyHatchStyleEditorView, I
 
     public bool StylesWereImported { get; set; }
 
-    public bool IsComboboxesBeingPopulated { get; set; }
-
     public void SetPresenter(IGeologyHatchStyleEditorPresenter presenter)
     {
         _presenter = presenter;
@@ -53,24 +45,7 @@ public class GeologyHatchStyleEditorView : Form, IGeologyHatchStyleEditorView, I
 
     private void GeologyHatchStyleEditorView_Load(object sender, EventArgs e)
     {
-        toolStripStatusLabel1.Text = "";
         _presenter.OnFormLoad();
-    }
-
-    private void SetStripStatusText(string text, bool clearTextAfterDelay)
-    {
-        toolStripStatusLabel1.Text = text;
-        if (clearTextAfterDelay)
-        {
-            ClearStripStatusText();
-        }
-    }
-
-    private async Task ClearStripStatusText()
-    {
-        await Task.Delay(5000);
-
-        toolStripStatusLabel1.Text = "";
     }
 
     public void DisplayHatchStyles(List<string> drawingHatchPatternNames, GeologyHatchStyleConfiguration hatchStyleConfig)
@@ -232,15 +207,6 @@ public class GeologyHatchStyleEditorView : Form, IGeologyHatchStyleEditorView, I
         Close();
     }
 
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing && components != null)
-        {
-            components.Dispose();
-        }
-        base.Dispose(disposing);
-    }
-
     private static Button NewButton(string text, int x, EventHandler click)
     {
         var button = new Button { Anchor = AnchorStyles.Bottom | AnchorStyles.Left, Location = new Point(x, 440), Size = new Size(90, 23), Text = text, UseVisualStyleBackColor = true };
@@ -250,11 +216,6 @@ public class GeologyHatchStyleEditorView : Form, IGeologyHatchStyleEditorView, I
 
     private void InitializeComponent()
     {
-        components = new Container();
-        errorProvider1 = new ErrorProvider(components) { ContainerControl = this };
-        toolStripStatusLabel1 = new ToolStripStatusLabel();
-        statusStrip1 = new StatusStrip();
-        statusStrip1.Items.Add(toolStripStatusLabel1);
 
         colGeologyCode = new DataGridViewTextBoxColumn { HeaderText = "Geology Code", Name = "colGeologyCode", Width = 180 };
         colHatchPattern = new DataGridViewComboBoxColumn { HeaderText = "Pattern", Name = "colHatchPattern", Width = 130 };
@@ -283,15 +244,8 @@ public class GeologyHatchStyleEditorView : Form, IGeologyHatchStyleEditorView, I
         btnClose = NewButton("Close", 638, btnClose_Click);
         btnSave.Anchor = btnClose.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 
-        AutoScaleDimensions = new SizeF(6F, 13F);
-        AutoScaleMode = AutoScaleMode.Font;
-        ClientSize = new Size(740, 497);
-        Controls.AddRange(new Control[] { dataGridView1, btnAddRow, btnDeleteRow, btnImport, btnExport, btnSave, btnClose, statusStrip1 });
-        Font = new Font("Microsoft Sans Serif", 8.25F);
-        MinimizeBox = false;
-        Name = "GeologyHatchStyleEditorView";
-        StartPosition = FormStartPosition.CenterScreen;
-        Text = "Geology Hatch Style Editor";
-        Load += GeologyHatchStyleEditorView_Load;
+        FormBorderStyle = FormBorderStyle.Sizable;
+        MaximizeBox = true;
+        LayOut("GeologyHatchStyleEditorView", "Geology Hatch Style Editor", new Size(740, 497), GeologyHatchStyleEditorView_Load, dataGridView1, btnAddRow, btnDeleteRow, btnImport, btnExport, btnSave, btnClose);
     }
 }

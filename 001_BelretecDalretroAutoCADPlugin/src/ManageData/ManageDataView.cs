@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
 using Belretec.Dalretro.Domain;
@@ -10,7 +9,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 
 namespace Belretec.Dalretro.AutoCADPlugin.ManageData;
 
-public class ManageDataView : Form, IManageDataView, IViewBase
+public class ManageDataView : DialogView, IManageDataView, IViewBase
 {
     // The presenter starts the new-project dialog when the entry with this Id is selected.
     private const int NewProjectId = -9999;
@@ -20,7 +19,6 @@ public class ManageDataView : Form, IManageDataView, IViewBase
     private string? _projectCsCode;
     private int _selectedProjectIndex = -1;
 
-    private IContainer components;
     private GroupBox groupBox1;
     private Label lblProject;
     private ComboBox cbxProject;
@@ -52,20 +50,13 @@ public class ManageDataView : Form, IManageDataView, IViewBase
     private Button btnTurnOffFilter;
     private Button btnResetFilter;
     private Button btnClose;
-    private ErrorProvider errorProvider1;
-    private StatusStrip statusStrip1;
-    private ToolStripStatusLabel toolStripStatusLabel1;
 
     public ManageDataView()
     {
         InitializeComponent();
     }
 
-    public Form Form => this;
-
     public Document ActiveDocument { get; set; }
-
-    public bool IsComboboxesBeingPopulated { get; set; }
 
     public bool IsProjectListBeingPopulated { get; set; }
 
@@ -76,29 +67,12 @@ public class ManageDataView : Form, IManageDataView, IViewBase
 
     private void ManageDataView_Load(object sender, EventArgs e)
     {
-        toolStripStatusLabel1.Text = "";
         _presenter.OnFormLoad();
     }
 
     public void SaveApplicationSettings()
     {
         _presenter.SaveApplicationSettings(ActiveDocument);
-    }
-
-    private void SetStripStatusText(string text, bool clearTextAfterDelay)
-    {
-        toolStripStatusLabel1.Text = text;
-        if (clearTextAfterDelay)
-        {
-            ClearStripStatusText();
-        }
-    }
-
-    private async Task ClearStripStatusText()
-    {
-        await Task.Delay(5000);
-
-        toolStripStatusLabel1.Text = "";
     }
 
     #region Project
@@ -365,15 +339,6 @@ public class ManageDataView : Form, IManageDataView, IViewBase
         Close();
     }
 
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing && components != null)
-        {
-            components.Dispose();
-        }
-        base.Dispose(disposing);
-    }
-
     private static Label NewLabel(string text, int x, int y) => new Label { AutoSize = true, Location = new Point(x, y), Text = text };
 
     private static Button NewButton(string text, int x, int y, int width, EventHandler click)
@@ -385,11 +350,6 @@ public class ManageDataView : Form, IManageDataView, IViewBase
 
     private void InitializeComponent()
     {
-        components = new Container();
-        errorProvider1 = new ErrorProvider(components) { ContainerControl = this };
-        toolStripStatusLabel1 = new ToolStripStatusLabel();
-        statusStrip1 = new StatusStrip();
-        statusStrip1.Items.Add(toolStripStatusLabel1);
 
         lblProject = NewLabel("Project:", 10, 25);
         cbxProject = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(160, 22), Size = new Size(326, 21) };
@@ -435,17 +395,6 @@ public class ManageDataView : Form, IManageDataView, IViewBase
 
         btnClose = NewButton("Close", 428, 468, 80, btnClose_Click);
 
-        AutoScaleDimensions = new SizeF(6F, 13F);
-        AutoScaleMode = AutoScaleMode.Font;
-        ClientSize = new Size(520, 524);
-        Controls.AddRange(new Control[] { groupBox1, btnImportBoreholes, btnAddBoreholesToDrawing, groupBox2, btnClose, statusStrip1 });
-        Font = new Font("Microsoft Sans Serif", 8.25F);
-        FormBorderStyle = FormBorderStyle.FixedSingle;
-        MaximizeBox = false;
-        MinimizeBox = false;
-        Name = "ManageDataView";
-        StartPosition = FormStartPosition.CenterScreen;
-        Text = "Manage Data";
-        Load += ManageDataView_Load;
+        LayOut("ManageDataView", "Manage Data", new Size(520, 524), ManageDataView_Load, groupBox1, btnImportBoreholes, btnAddBoreholesToDrawing, groupBox2, btnClose);
     }
 }

@@ -1,23 +1,21 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Belretec.Dalretro.AutoCADPlugin.CommonUI;
 
 namespace Belretec.Dalretro.AutoCADPlugin.ManageData;
 
 /// <summary>
 /// Asks for the id of a new project; OK is refused while the name is blank or already used.
 /// </summary>
-public class NewProjectNameDlg : Form
+public class NewProjectNameDlg : DialogView
 {
     private readonly List<string> _existingProjectIds;
 
-    private IContainer components;
     private Label lblProjectName;
     private TextBox tbProjectName;
     private Button btnOK;
     private Button btnCancel;
-    private ErrorProvider errorProvider1;
 
     public NewProjectNameDlg(List<string> existingProjectIds)
     {
@@ -44,23 +42,12 @@ public class NewProjectNameDlg : Form
         }
     }
 
-    protected override void Dispose(bool disposing)
-    {
-        if (disposing && components != null)
-        {
-            components.Dispose();
-        }
-        base.Dispose(disposing);
-    }
-
     private void InitializeComponent()
     {
-        components = new Container();
         lblProjectName = new Label { AutoSize = true, Location = new Point(12, 15), Text = "Project Name:" };
         tbProjectName = new TextBox { Location = new Point(100, 12), Size = new Size(250, 22), TabIndex = 0 };
         btnOK = new Button { Location = new Point(184, 48), Size = new Size(80, 23), TabIndex = 1, Text = "OK", UseVisualStyleBackColor = true };
         btnCancel = new Button { DialogResult = DialogResult.Cancel, Location = new Point(270, 48), Size = new Size(80, 23), TabIndex = 2, Text = "Cancel", UseVisualStyleBackColor = true };
-        errorProvider1 = new ErrorProvider(components) { ContainerControl = this };
         btnOK.Click += btnOK_Click;
 
         AcceptButton = btnOK;
@@ -69,8 +56,6 @@ public class NewProjectNameDlg : Form
         Controls.AddRange(new Control[] { lblProjectName, tbProjectName, btnOK, btnCancel });
         Font = new Font("Microsoft Sans Serif", 8.25F);
         FormBorderStyle = FormBorderStyle.FixedDialog;
-        MaximizeBox = false;
-        MinimizeBox = false;
         Name = "NewProjectNameDlg";
         StartPosition = FormStartPosition.CenterParent;
         Text = "New Project";

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
@@ -17,14 +15,13 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
     /// Stratum surface display dialog: one grid per settings list (full strata and lenses, plan
     /// and model), bound to the settings the presenter read, so ticking a cell edits them in place.
     /// </summary>
-    public class StratumSurfaceDisplayView : Form, IStratumSurfaceDisplayView, IViewBase
+    public class StratumSurfaceDisplayView : DialogView, IStratumSurfaceDisplayView, IViewBase
     {
         private static readonly string[] ComponentNames = { "Points", "Triangles", "Borders", "MajorContours", "MinorContours", "UserContours", "Gridded", "Directions", "Elevations", "Slopes", "SlopeArrows", "Watersheds" };
 
         private IStratumSurfaceDisplayPresenter _presenter;
         private IStratumVisibilitySettings _settings;
 
-        private IContainer components;
         private TabControl tabControl1;
         private DataGridView dgvFullStratumPlan;
         private DataGridView dgvFullStratumModel;
@@ -39,20 +36,13 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
         private Button btnApply;
         private Button btnClose;
         private Button btnHelp;
-        private ErrorProvider errorProvider1;
-        private StatusStrip statusStrip1;
-        private ToolStripStatusLabel toolStripStatusLabel1;
 
         public StratumSurfaceDisplayView()
         {
             InitializeComponent();
         }
 
-        public Form Form => this;
-
         public Document ActiveDocument { get; set; }
-
-        public bool IsComboboxesBeingPopulated { get; set; }
 
         public void SetPresenter(IStratumSurfaceDisplayPresenter presenter)
         {
@@ -61,30 +51,9 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
 
         private void StratumSurfaceDisplayView_Load(object sender, EventArgs e)
         {
-            toolStripStatusLabel1.Text = "";
             _presenter.PopulateView();
             _presenter.DisplayStratumVisibilitySettings();
             _presenter.RestoreApplicationSettings();
-        }
-
-        public void DisplayProjectId(string projectId)
-        {
-            Text = Text + @" - Project: " + projectId;
-        }
-
-        public void SetStripStatusText(string text, bool clearTextAfterDelay)
-        {
-            toolStripStatusLabel1.Text = text;
-            if (clearTextAfterDelay)
-            {
-                ClearStripStatusText();
-            }
-        }
-
-        private async Task ClearStripStatusText()
-        {
-            await Task.Delay(5000);
-            toolStripStatusLabel1.Text = "";
         }
 
         public void SaveApplicationSettings()
@@ -154,16 +123,6 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
             _presenter.DisplayStratumVisibilitySettings();
         }
 
-        private void NumericTextBox_Validating(object sender, CancelEventArgs e)
-        {
-            errorProvider1.Clear();
-            if (!double.TryParse(((TextBox)sender).Text, out _))
-            {
-                e.Cancel = true;
-                errorProvider1.SetError((Control)sender, "Invalid number");
-            }
-        }
-
         private void btnClose_Click(object sender, EventArgs e)
         {
             SaveApplicationSettings();
@@ -173,15 +132,6 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
         private void btnHelp_Click(object sender, EventArgs e)
         {
             HelpHelper.OpenHelpContent("IDH_BELRETEC_GM_STRATUM_SURFACE_DISPLAY", "Civil3D_GeoTech_Displaying_Stratum_Surfaces_html");
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && components != null)
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private DataGridView AddGridPage(string text)
@@ -211,7 +161,6 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
 
         private void InitializeComponent()
         {
-            components = new Container();
             tabControl1 = new TabControl { Location = new Point(12, 12), Size = new Size(876, 340) };
             dgvFullStratumPlan = AddGridPage("Full Stratum - Plan");
             dgvFullStratumModel = AddGridPage("Full Stratum - Model");
@@ -233,26 +182,8 @@ namespace Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay
             btnApply.Click += btnApply_Click;
             btnClose.Click += btnClose_Click;
             btnHelp.Click += btnHelp_Click;
-            errorProvider1 = new ErrorProvider(components) { ContainerControl = this };
-            toolStripStatusLabel1 = new ToolStripStatusLabel { Text = "toolStripStatusLabel1" };
-            statusStrip1 = new StatusStrip();
-            statusStrip1.Items.Add(toolStripStatusLabel1);
 
-            SuspendLayout();
-            AutoScaleDimensions = new SizeF(6F, 13F);
-            AutoScaleMode = AutoScaleMode.Font;
-            ClientSize = new Size(900, 455);
-            Controls.AddRange(new Control[] { tabControl1, cbUseVerticalExaggeration, lblVerticalExag, tbVerticalExag, btnAddBoundary, btnRemoveBoundary, btnRefresh, btnApply, btnClose, btnHelp, statusStrip1 });
-            Font = new Font("Microsoft Sans Serif", 8.25F);
-            FormBorderStyle = FormBorderStyle.FixedSingle;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            Name = "StratumSurfaceDisplayView";
-            StartPosition = FormStartPosition.CenterScreen;
-            Text = "Stratum Surface Display";
-            Load += StratumSurfaceDisplayView_Load;
-            ResumeLayout(false);
-            PerformLayout();
+            LayOut("StratumSurfaceDisplayView", "Stratum Surface Display", new Size(900, 455), StratumSurfaceDisplayView_Load, tabControl1, cbUseVerticalExaggeration, lblVerticalExag, tbVerticalExag, btnAddBoundary, btnRemoveBoundary, btnRefresh, btnApply, btnClose, btnHelp);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
@@ -17,7 +16,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
     /// stations are kept beside them. Combo boxes filled or selected by code are flagged through
     /// IsComboboxesBeingPopulated so the presenter ignores their change events.
     /// </summary>
-    public class SubsurfaceProfilesView : Form, ISubsurfaceProfilesView, IViewBase
+    public class SubsurfaceProfilesView : DialogView, ISubsurfaceProfilesView, IViewBase
     {
         private ISubsurfaceProfilesPresenter _presenter;
         private bool _isMetric;
@@ -25,7 +24,6 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
         private bool _profileViewNameTyped;
         private double _drawingScale;
 
-        private IContainer components;
         private GroupBox gbLocation;
         private ComboBox cbxTopSurface;
         private ComboBox cbxAlignment;
@@ -83,20 +81,13 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
         private Button btnReverseText;
         private Button btnClose;
         private Button btnHelp;
-        private ErrorProvider errorProvider1;
-        private StatusStrip statusStrip1;
-        private ToolStripStatusLabel toolStripStatusLabel1;
 
         public SubsurfaceProfilesView()
         {
             InitializeComponent();
         }
 
-        public Form Form => this;
-
         public Document ActiveDocument { get; set; }
-
-        public bool IsComboboxesBeingPopulated { get; set; }
 
         public void SetPresenter(ISubsurfaceProfilesPresenter presenter)
         {
@@ -105,28 +96,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
 
         private void SubsurfaceProfilesView_Load(object sender, EventArgs e)
         {
-            toolStripStatusLabel1.Text = "";
             _presenter.OnFormLoad();
-        }
-
-        public void DisplayProjectId(string projectId)
-        {
-            Text = Text + @" - Project: " + projectId;
-        }
-
-        public void SetStripStatusText(string text, bool clearTextAfterDelay)
-        {
-            toolStripStatusLabel1.Text = text;
-            if (clearTextAfterDelay)
-            {
-                ClearStripStatusText();
-            }
-        }
-
-        private async Task ClearStripStatusText()
-        {
-            await Task.Delay(5000);
-            toolStripStatusLabel1.Text = "";
         }
 
         public void SaveApplicationSettings()
@@ -550,16 +520,6 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
             errorProvider1.SetError(tbLocationLineColor, isValid ? "" : "Color " + error);
         }
 
-        private void NumericTextBox_Validating(object sender, CancelEventArgs e)
-        {
-            errorProvider1.SetError((Control)sender, "");
-            if (!double.TryParse(((TextBox)sender).Text, out _))
-            {
-                e.Cancel = true;
-                errorProvider1.SetError((Control)sender, "Invalid number");
-            }
-        }
-
         private void btnClose_Click(object sender, EventArgs e)
         {
             SaveApplicationSettings();
@@ -571,22 +531,8 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
             HelpHelper.OpenHelpContent("IDH_BELRETEC_GM_SUBSURFACE_PROFILES", "Civil3D_GeoTech_VisualizingBoreholeandSticklogData_GeneratingSubsurfaceProfiles_html");
         }
 
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && components != null)
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
         private void InitializeComponent()
         {
-            components = new Container();
-            errorProvider1 = new ErrorProvider(components) { ContainerControl = this };
-            toolStripStatusLabel1 = new ToolStripStatusLabel { Text = "toolStripStatusLabel1" };
-            statusStrip1 = new StatusStrip();
-            statusStrip1.Items.Add(toolStripStatusLabel1);
             SuspendLayout();
 
             gbLocation = AddGroupBox(this, "Profile Location", 12, 12, 390, 226);
@@ -679,21 +625,9 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
             btnReverseText = AddButton(this, "Reverse 3D Text", 340, 478, 110, btnReverseText_Click);
             btnClose = AddButton(this, "Close", 642, 478, 80, btnClose_Click);
             btnHelp = AddButton(this, "Help", 728, 478, 80, btnHelp_Click);
-            Controls.Add(statusStrip1);
 
-            AutoScaleDimensions = new SizeF(6F, 13F);
-            AutoScaleMode = AutoScaleMode.Font;
-            ClientSize = new Size(820, 535);
-            Font = new Font("Microsoft Sans Serif", 8.25F);
-            FormBorderStyle = FormBorderStyle.FixedSingle;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            Name = "SubsurfaceProfilesView";
-            StartPosition = FormStartPosition.CenterScreen;
-            Text = "Subsurface Profiles";
-            Load += SubsurfaceProfilesView_Load;
-            ResumeLayout(false);
-            PerformLayout();
+            LayOut("SubsurfaceProfilesView", "Subsurface Profiles", new Size(820, 535), SubsurfaceProfilesView_Load);
+            ResumeLayout();
         }
 
         private static GroupBox AddGroupBox(Control parent, string text, int x, int y, int width, int height)

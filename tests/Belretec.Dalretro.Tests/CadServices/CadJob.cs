@@ -14,16 +14,6 @@ namespace Belretec.Dalretro.Tests.CadServices;
 /// </summary>
 public abstract class CadJob : TestDatabase
 {
-    private sealed class Config : IApplicationConfig
-    {
-        public string StyleTemplateDrawingPathImperial { get; set; }
-        public string StyleTemplateDrawingPathMetric { get; set; }
-        public string GeologyHatchStyleConfigurationPath { get; set; }
-        public string LithologicPatternFilesPath { get; set; }
-        public string AGMConnectionString { get; set; }
-        public string DebugLogFilePath { get; set; }
-    }
-
     protected static readonly string ProgramData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramData");
     protected readonly IApplicationConfig AppConfig;
     protected readonly Document Doc;

@@ -11,7 +11,7 @@ namespace Belretec.Dalretro.Tests.Persistence;
 /// </summary>
 public abstract class TestDatabase : IDisposable
 {
-    private sealed class Config : IApplicationConfig
+    protected sealed class Config : IApplicationConfig
     {
         public string StyleTemplateDrawingPathImperial { get; set; }
         public string StyleTemplateDrawingPathMetric { get; set; }

@@ -19,6 +19,7 @@ public abstract class PluginJob : CadJob, IDisposable
     private readonly string _programData = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
     private readonly List<IDisposable> _scopes = new List<IDisposable>();
     private volatile bool _done;
+    private readonly Thread _watcher;
     protected readonly List<string> Boxes = new List<string>();
     protected DialogResult Answer = DialogResult.Yes;
 
@@ -30,7 +31,8 @@ public abstract class PluginJob : CadJob, IDisposable
             .Replace($@"Data Source={shipped}\Database\GeotechnicalModeler.db;Version=3;", ConnectionString).Replace(shipped, ProgramData));
         Environment.SetEnvironmentVariable("PROGRAMDATA", _programData);
         IoCMappings.Init();
-        new Thread(Watch) { IsBackground = true }.Start();
+        _watcher = new Thread(Watch) { IsBackground = true };
+        _watcher.Start();
     }
 
     private void Watch()
@@ -86,6 +88,7 @@ public abstract class PluginJob : CadJob, IDisposable
     public new void Dispose()
     {
         _done = true;
+        _watcher.Join();
         _scopes.ForEach(s => s.Dispose());
         IoC.Container.Dispose();
         Directory.Delete(_programData, true);
