@@ -179,7 +179,7 @@ namespace Belretec.Dalretro.CADServices
             _configuration = config;
 
             // Needs a borehole, so it throws when the object came from the existing-log
-            // constructor. Depths are kept in borehole units (convertToMetric: false) and are only
+            // constructor. Depths are kept in borehole units and are only
             // multiplied by the vertical scale factor when drawn.
             _stratumData = _borehole.GetStrataByFieldName(_configuration.ProfileGeologyField, isDynamicDifferential:false).ToList();
         }

@@ -209,19 +209,15 @@ namespace Autodesk.Civil.DatabaseServices
             for (int i = 1; i < v.Count; i++)
             {
                 Point2d a = v[i - 1], b = v[i];
-                double s0 = stations.Last(), length = a.GetDistanceTo(b);
+                double s0 = stations.Last();
+                var piece = new LineSegment2d(a, b);
                 foreach (var edge in mesh.EdgeSegments())
                 {
-                    var c = new Point2d(edge[0].X, edge[0].Y);
-                    Vector2d d = a.GetVectorTo(b), e = c.GetVectorTo(new Point2d(edge[1].X, edge[1].Y)), f = a.GetVectorTo(c);
-                    double den = d.X * e.Y - d.Y * e.X;
-                    if (Math.Abs(den) < 1e-12)
-                        continue;
-                    double t = (f.X * e.Y - f.Y * e.X) / den, w = (f.X * d.Y - f.Y * d.X) / den;
-                    if (t > 0 && t < 1 && w >= -1e-9 && w <= 1 + 1e-9)
-                        stations.Add(s0 + t * length);
+                    var hit = piece.IntersectWith(new LineSegment2d(new Point2d(edge[0].X, edge[0].Y), new Point2d(edge[1].X, edge[1].Y)));
+                    if (hit != null)
+                        stations.Add(s0 + a.GetDistanceTo(hit[0]));
                 }
-                stations.Add(s0 + length);
+                stations.Add(s0 + a.GetDistanceTo(b));
             }
             double? Elevation(double station, double toward)
             {

@@ -87,9 +87,6 @@ namespace Autodesk.Civil.DatabaseServices
             return CivilDrawing.AddEntity(_database, new CogoPoint { _number = number, _location = location, _rawDescription = rawDescription ?? "" });
         }
 
-        public ObjectId GetPointByPointNumber(uint pointNumber) =>
-            Points.FirstOrDefault(p => p._number == pointNumber)?.ObjectId ?? throw new ArgumentException($"No point numbered {pointNumber}.");
-
         public IEnumerator<ObjectId> GetEnumerator() => Points.Select(p => p.ObjectId).GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -215,15 +212,13 @@ namespace Autodesk.Civil.DatabaseServices
             }
         }
 
-        public bool Contains(string name) => Find(name) != null;
-
         public ObjectId this[string name] => Find(name)?.ObjectId ?? throw new ArgumentException($"No point group named '{name}'.");
 
         private PointGroup Find(string name) => Order.Select(id => CivilDrawing.Open<PointGroup>(id)).FirstOrDefault(g => string.Equals(g._name, name, StringComparison.OrdinalIgnoreCase));
 
         public ObjectId Add(string name)
         {
-            if (Contains(name))
+            if (Find(name) != null)
                 throw new ArgumentException($"A point group named '{name}' exists already.");
             var id = CivilDrawing.Add(_database, new PointGroup { _name = name });
             CivilDrawing.State(_database).Write()._pointGroupOrder.Add(id);
@@ -278,19 +273,16 @@ namespace Autodesk.Civil.DatabaseServices
     public class UDP
     {
         internal string _name = "";
-        internal bool _useDefaultValue;
 
         public string Name => _name;
     }
 
     public sealed class UDPDouble : UDP
     {
-        internal double _defaultValue;
     }
 
     public sealed class UDPString : UDP
     {
-        internal string _defaultValue = "";
     }
 
     public sealed class UDPClassification : DBObject
@@ -303,10 +295,10 @@ namespace Autodesk.Civil.DatabaseServices
         public UDPCollection UDPs => new UDPCollection(_udps);
 
         public UDPDouble CreateUDP(AttributeTypeInfoDouble attributeTypeInfo) =>
-            Created(new UDPDouble { _name = attributeTypeInfo.Name, _useDefaultValue = attributeTypeInfo.UseDefaultValue, _defaultValue = attributeTypeInfo.DefaultValue });
+            Created(new UDPDouble { _name = attributeTypeInfo.Name });
 
         public UDPString CreateUDP(AttributeTypeInfoString attributeTypeInfo) =>
-            Created(new UDPString { _name = attributeTypeInfo.Name, _useDefaultValue = attributeTypeInfo.UseDefaultValue, _defaultValue = attributeTypeInfo.DefaultValue ?? "" });
+            Created(new UDPString { _name = attributeTypeInfo.Name });
 
         private T Created<T>(T udp) where T : UDP
         {

@@ -299,11 +299,9 @@ namespace Autodesk.Civil.DatabaseServices.Styles
 
         public ObjectId this[string name] => Find(name)?.ObjectId ?? throw new ArgumentException($"No style named '{name}'.");
 
-        public bool Contains(string name) => Find(name) != null;
-
         public ObjectId Add(string name)
         {
-            if (Contains(name))
+            if (Find(name) != null)
                 throw new ArgumentException($"A style named '{name}' exists already.");
             var style = New();
             style._name = name;

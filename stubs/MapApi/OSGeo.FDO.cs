@@ -83,7 +83,7 @@ namespace OSGeo.FDO.Providers.Rdbms.Override.ODBC { internal static class Namesp
 
 namespace OSGeo.FDO.Commands.SpatialContext
 {
-    public enum SpatialContextExtentType { SpatialContextExtentType_Static, SpatialContextExtentType_Dynamic }
+    public enum SpatialContextExtentType { }
 
     public interface ISpatialContextReader
     {

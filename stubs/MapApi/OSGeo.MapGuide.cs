@@ -151,12 +151,7 @@ namespace OSGeo.MapGuide
 
     public class MgEnvelope : MgDisposable
     {
-        public MgEnvelope(double minX, double minY, double maxX, double maxY) => (MinX, MinY, MaxX, MaxY) = (minX, minY, maxX, maxY);
-
-        public double MinX { get; }
-        public double MinY { get; }
-        public double MaxX { get; }
-        public double MaxY { get; }
+        public MgEnvelope(double minX, double minY, double maxX, double maxY) { }
     }
 
     public class MgGeometricEntity : MgDisposable
@@ -220,9 +215,7 @@ namespace OSGeo.MapGuide
 
     public class MgFeatureQueryOptions : MgDisposable
     {
-        private string _filter;
-
-        public void SetFilter(string filter) => _filter = filter;
+        public void SetFilter(string filter) { }
     }
 
     public class MgLayerBase : MgDisposable

@@ -41,7 +41,7 @@ public class DialogView : Form
         _statusLabel.Text = text;
         if (clearTextAfterDelay)
         {
-            ClearStripStatusText();
+            _ = ClearStripStatusText();
         }
     }
 

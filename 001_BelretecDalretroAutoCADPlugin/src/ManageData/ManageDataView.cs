@@ -352,13 +352,13 @@ public class ManageDataView : DialogView, IManageDataView, IViewBase
     {
 
         lblProject = NewLabel("Project:", 10, 25);
-        cbxProject = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(160, 22), Size = new Size(326, 21) };
+        cbxProject = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(185, 22), Size = new Size(301, 21) };
         cbxProject.SelectedIndexChanged += cbxProject_SelectedIndexChanged;
         lblProjectCoordinateSystem = NewLabel("Project Coordinate System:", 10, 55);
-        tbProjectCoordinateSystem = new TextBox { Location = new Point(160, 52), ReadOnly = true, Size = new Size(250, 22) };
+        tbProjectCoordinateSystem = new TextBox { Location = new Point(185, 52), ReadOnly = true, Size = new Size(225, 22) };
         btnSetProjectCoordinateSystem = NewButton("Set...", 416, 51, 70, btnSetProjectCoordinateSystem_Click);
         lblDrawingCoordinateSystem = NewLabel("Drawing Coordinate System:", 10, 85);
-        tbDrawingCoordinateSystem = new TextBox { Location = new Point(160, 82), ReadOnly = true, Size = new Size(250, 22) };
+        tbDrawingCoordinateSystem = new TextBox { Location = new Point(185, 82), ReadOnly = true, Size = new Size(225, 22) };
         btnSetDrawingCoordinateSystem = NewButton("Set...", 416, 81, 70, btnSetDrawingCoordinateSystem_Click);
         lblBoreholeCount = NewLabel("", 10, 115);
         groupBox1 = new GroupBox { Location = new Point(12, 12), Size = new Size(496, 142), TabStop = false, Text = "Project" };

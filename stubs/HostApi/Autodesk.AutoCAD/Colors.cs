@@ -7,8 +7,7 @@ namespace Autodesk.AutoCAD.Colors
         ByLayer = 0xC0,
         ByBlock = 0xC1,
         ByColor = 0xC2,
-        ByAci = 0xC3,
-        None = 0xC8
+        ByAci = 0xC3
     }
 
     public sealed class Color
@@ -35,10 +34,6 @@ namespace Autodesk.AutoCAD.Colors
         public bool IsByAci => ColorMethod == ColorMethod.ByAci;
 
         public bool IsByColor => ColorMethod == ColorMethod.ByColor;
-
-        public bool IsByLayer => ColorMethod == ColorMethod.ByLayer;
-
-        public bool IsByBlock => ColorMethod == ColorMethod.ByBlock;
 
         public System.Drawing.Color ColorValue => System.Drawing.Color.FromArgb(Red, Green, Blue);
 

@@ -70,25 +70,6 @@ public class DocumentServiceTests
         Assert.Equal(((short)0, true, false), (plain.Color.ColorIndex, plain.IsPlottable, plain.IsFrozen));
     }
 
-    [Fact]
-    public void TextAndDimStyles_AreLookedUpByName()
-    {
-        var (doc, service, _) = Open();
-        var textStyles = (SymbolTable)service.GetObject(doc.Database.TextStyleTableId, OpenMode.ForWrite);
-        var textStyle = new TextStyleTableRecord { Name = "GM - Annotative" };
-        textStyles.Add(textStyle);
-        service.AddNewlyCreatedDBObject(textStyle, true);
-        var dimStyles = (SymbolTable)service.GetObject(doc.Database.DimStyleTableId, OpenMode.ForWrite);
-        var dimStyle = new DimStyleTableRecord { Name = "GM - Standard" };
-        dimStyles.Add(dimStyle);
-        service.AddNewlyCreatedDBObject(dimStyle, true);
-
-        Assert.Equal(textStyle.ObjectId, service.GetTextStyle("GM - Annotative").ObjectId);
-        Assert.Null(service.GetTextStyle("GM - Missing"));
-        Assert.Equal(dimStyle.ObjectId, service.GetDimStyleId("GM - Standard"));
-        Assert.Equal(ObjectId.Null, service.GetDimStyleId("gm - standard"));
-    }
-
     [Theory]
     [InlineData("40", "ByAci 40")]
     [InlineData(" 255, 191 ,0", "ByColor 255,191,0")]

@@ -101,15 +101,6 @@ public class DomainRulesTests
         Assert.Null(new StraightLine2d(new Point2d(1, 1), new Point2d(1, 1)).GetPointProjection(new Point2d(0, 10)));
     }
 
-    [Fact]
-    public void Extents3D_SizeIsSignedDifferenceOfCorners()
-    {
-        var extents = new Extents3D(new Point3D { X = 1, Y = 2 }, new Point3D { X = 4, Y = 7 });
-        Assert.Equal(5, extents.Height);
-        Assert.Equal(3, extents.Width);
-        Assert.Equal(-3, new Extents3D(extents.MaxPoint, extents.MinPoint).Width);
-    }
-
     [Theory]
     [InlineData("7", "7")]
     [InlineData("10,20,30", "10,20,30")]

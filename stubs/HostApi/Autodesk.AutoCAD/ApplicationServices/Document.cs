@@ -1,6 +1,5 @@
 // Stand-in for the CAD host's documents (Autodesk.AutoCAD.ApplicationServices; the host cannot run here):
 // the open drawing with its editor, transaction manager and lock, and the document manager's events.
-using System.Collections;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
@@ -95,7 +94,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         }
     }
 
-    public class DocumentCollection : IEnumerable
+    public class DocumentCollection
     {
         public Document MdiActiveDocument { get; internal set; }
 
@@ -105,28 +104,17 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         internal void OnLockModeChanged(Document document)
         {
-            DocumentLockModeChanged?.Invoke(this, new DocumentLockModeChangedEventArgs(document, document.CommandInProgress));
+            DocumentLockModeChanged?.Invoke(this, new DocumentLockModeChangedEventArgs(document.CommandInProgress));
         }
 
         public Task ExecuteInCommandContextAsync(Func<object, Task> callback, object data)
         {
             return callback(data);
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return (MdiActiveDocument == null ? new Document[0] : new[] { MdiActiveDocument }).GetEnumerator();
-        }
     }
 
     public class DocumentCollectionEventArgs : EventArgs
     {
-        public DocumentCollectionEventArgs(Document document)
-        {
-            Document = document;
-        }
-
-        public Document Document { get; }
     }
 
     public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
@@ -137,13 +125,10 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public class DocumentLockModeChangedEventArgs : EventArgs
     {
-        public DocumentLockModeChangedEventArgs(Document document, string globalCommandName)
+        public DocumentLockModeChangedEventArgs(string globalCommandName)
         {
-            Document = document;
             GlobalCommandName = globalCommandName;
         }
-
-        public Document Document { get; }
 
         public string GlobalCommandName { get; }
     }

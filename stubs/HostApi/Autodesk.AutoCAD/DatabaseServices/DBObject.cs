@@ -8,14 +8,7 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public class Drawable : RXObject
-    {
-        public virtual ObjectId Id => ObjectId.Null;
-
-        public virtual Extents3d? Bounds => null;
-    }
-
-    public abstract class DBObject : Drawable
+    public abstract class DBObject : RXObject
     {
         [NonSerialized] internal Database _db;
         [NonSerialized] internal long _handle;
@@ -29,7 +22,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId ObjectId => new ObjectId(_db, _handle);
 
-        public override ObjectId Id => ObjectId;
+        public ObjectId Id => ObjectId;
 
         public Handle Handle => new Handle(_handle);
 
@@ -66,8 +59,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Touch();
             _write = true;
         }
-
-        public void DowngradeOpen() => _write = false;
 
         public virtual void SetDatabaseDefaults()
         {
@@ -152,10 +143,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _items.Add(value);
             return _items.Count - 1;
         }
-
-        public void Remove(DBObject value) => _items.Remove(value);
-
-        public bool Contains(DBObject value) => _items.Contains(value);
 
         public void Clear() => _items.Clear();
 

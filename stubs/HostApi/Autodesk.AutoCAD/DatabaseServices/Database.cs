@@ -40,8 +40,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var linetypes = (SymbolTable)LinetypeTableId.Find();
             foreach (var name in new[] { "ByBlock", "ByLayer", "Continuous" })
                 linetypes.Add(new LinetypeTableRecord { Name = name });
-            Clayer = ((SymbolTable)LayerTableId.Find()).Add(new LayerTableRecord { Name = "0", LinetypeObjectId = linetypes["Continuous"] });
-            Textstyle = ((SymbolTable)TextStyleTableId.Find()).Add(new TextStyleTableRecord { Name = "Standard", FileName = "txt" });
+            Clayer = ((SymbolTable)LayerTableId.Find()).Add(new LayerTableRecord { Name = "0" });
+            ((SymbolTable)TextStyleTableId.Find()).Add(new TextStyleTableRecord { Name = "Standard" });
             ((SymbolTable)DimStyleTableId.Find()).Add(new DimStyleTableRecord { Name = "Standard" });
             ((SymbolTable)RegAppTableId.Find()).Add(new RegAppTableRecord { Name = "ACAD" });
             CurrentViewportTableRecordId = ((SymbolTable)ViewportTableId.Find()).Add(new ViewportTableRecord { Name = "*Active" });
@@ -53,25 +53,24 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId TextStyleTableId { get; private set; }
 
-        public ObjectId LinetypeTableId { get; private set; }
-
         public ObjectId DimStyleTableId { get; private set; }
 
         public ObjectId RegAppTableId { get; private set; }
 
-        public ObjectId ViewportTableId { get; private set; }
-
-        public ObjectId ViewTableId { get; private set; }
-
         public ObjectId NamedObjectsDictionaryId { get; private set; }
+
+        // Tables the project does not read, kept so that the installed template drawings load and clone as before.
+        internal ObjectId LinetypeTableId { get; private set; }
+
+        internal ObjectId ViewportTableId { get; private set; }
+
+        internal ObjectId ViewTableId { get; private set; }
 
         public ObjectId GroupDictionaryId { get; private set; }
 
         public ObjectId CurrentViewportTableRecordId { get; private set; }
 
-        public ObjectId Clayer { get; set; }
-
-        public ObjectId Textstyle { get; set; }
+        internal ObjectId Clayer { get; private set; }
 
         public MeasurementValue Measurement { get; set; }
 
@@ -82,9 +81,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d Pextmin { get; private set; } = new Point3d(1e20, 1e20, 1e20);
 
         public Point3d Pextmax { get; private set; } = new Point3d(-1e20, -1e20, -1e20);
-
-        [field: NonSerialized]
-        public string Filename { get; private set; } = "";
 
         public TransactionManager TransactionManager => _transactionManager ?? (_transactionManager = new TransactionManager(this));
 
@@ -145,15 +141,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var ext = new Extents3d();
             bool any = false;
             foreach (var id in (BlockTableRecord)((SymbolTable)BlockTableId.Find())[space].Find())
-                if (id.Find() is Entity e)
-                    try
-                    {
-                        ext.AddExtents(e.GeometricExtents);
-                        any = true;
-                    }
-                    catch (Runtime.Exception)
-                    {
-                    }
+                if ((id.Find() as Entity)?.Bounds is Extents3d e)
+                {
+                    ext.AddExtents(e);
+                    any = true;
+                }
             return any ? (ext.MinPoint, ext.MaxPoint) : (new Point3d(1e20, 1e20, 1e20), new Point3d(-1e20, -1e20, -1e20));
         }
 
@@ -164,8 +156,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return;
             var cloner = new Cloner(identifiers[0].Database, this, mapping, cloning);
             foreach (var source in identifiers)
-                if (!mapping.TryGetValue(source, out _))
-                    cloner.Clone(source.Find(), id, true);
+                if (!mapping._pairs.ContainsKey(source))
+                    cloner.Clone(source.Find(), id);
         }
 
         public void Wblock(Database outputDatabase, ObjectIdCollection outObjIds, Point3d basePoint, DuplicateRecordCloning cloning) =>
@@ -177,7 +169,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var block = ((SymbolTable)BlockTableId.Find()).Add(new BlockTableRecord { Name = blockName });
             var cloner = new Cloner(dataBase, this, new IdMapping(), DuplicateRecordCloning.Ignore);
             foreach (var id in (BlockTableRecord)((SymbolTable)dataBase.BlockTableId.Find())[BlockTableRecord.ModelSpace].Find())
-                cloner.Clone(id.Find(), block, true);
+                cloner.Clone(id.Find(), block);
             return block;
         }
 
@@ -196,7 +188,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 }))
             };
             File.WriteAllText(fileName, file.ToString(Formatting.Indented));
-            Filename = fileName;
         }
 
         public void ReadDwgFile(string fileName, FileShare fileSharing, bool allowCPConversion, string password) =>
@@ -224,7 +215,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             foreach (var (o, state) in states)
                 ObjectState.ReadFields(o, state, this);
-            Filename = fileName;
         }
 
         private sealed class Cloner
@@ -253,13 +243,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 if (id.IsNull || id.Database != _source)
                     return id;
-                if (_roots.TryGetValue(id, out var root) || _mapping.TryGetValue(id, out root))
+                if (_roots.TryGetValue(id, out var root) || _mapping._pairs.TryGetValue(id, out root))
                     return root;
                 var o = id.Find();
-                return o == null || o.IsErased ? ObjectId.Null : Clone(o, Map(o.OwnerId), false);
+                return o == null || o.IsErased ? ObjectId.Null : Clone(o, Map(o.OwnerId));
             }
 
-            internal ObjectId Clone(DBObject o, ObjectId owner, bool primary)
+            internal ObjectId Clone(DBObject o, ObjectId owner)
             {
                 if (o is SymbolTableRecord)
                     owner = Map(o.OwnerId);
@@ -269,7 +259,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     : key != null && ownerObject is DBDictionary d ? d.Find(key).Find() : null;
                 if (existing != null)
                 {
-                    _mapping.Add(new IdPair(o.ObjectId, existing.ObjectId, false, primary));
+                    _mapping._pairs[o.ObjectId] = existing.ObjectId;
                     if (_cloning == DuplicateRecordCloning.Replace && !(existing is BlockTableRecord || existing is DBDictionary))
                     {
                         existing.Touch();
@@ -282,7 +272,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 var copy = (DBObject)ObjectState.New(o.GetType());
                 var id = _target.AddObject(copy, owner);
                 _created.Add(id);
-                _mapping.Add(new IdPair(o.ObjectId, id, true, primary));
+                _mapping._pairs[o.ObjectId] = id;
                 ObjectState.CopyState(o, copy, Map);
                 copy._ownerId = owner;
                 if (!_created.Contains(owner))

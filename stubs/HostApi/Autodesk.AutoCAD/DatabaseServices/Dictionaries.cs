@@ -59,8 +59,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         private IEnumerable<DBDictionaryEntry> Live => _entries.Where(e => !e.Value.IsErased);
 
-        public int Count => Live.Count();
-
         public ObjectId this[string key] => GetAt(key);
 
         public bool Contains(string key) => !Find(key).IsNull;

@@ -46,13 +46,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum AttachmentPoint
     {
         TopLeft = 1,
-        TopCenter = 2,
         TopRight = 3,
         MiddleLeft = 4,
         MiddleCenter = 5,
         MiddleRight = 6,
         BottomLeft = 7,
-        BottomCenter = 8,
         BottomRight = 9,
         BaseLeft = 10,
         BaseCenter = 11,
@@ -92,8 +90,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static ObjectId Null => default;
 
         public bool IsNull => _db == null;
-
-        public bool IsValid => Find() != null;
 
         public bool IsErased => !IsNull && (Find()?.IsErased ?? true);
 
@@ -162,55 +158,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Remove(ObjectId id) => _ids.Remove(id);
 
-        public void RemoveAt(int index) => _ids.RemoveAt(index);
-
-        public bool Contains(ObjectId id) => _ids.Contains(id);
-
-        public int IndexOf(ObjectId id) => _ids.IndexOf(id);
-
-        public void Clear() => _ids.Clear();
-
         public IEnumerator<ObjectId> GetEnumerator() => _ids.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public sealed class IdPair
-    {
-        internal IdPair(ObjectId key, ObjectId value, bool isCloned, bool isPrimary)
-        {
-            Key = key;
-            Value = value;
-            IsCloned = isCloned;
-            IsPrimary = isPrimary;
-        }
-
-        public ObjectId Key { get; }
-
-        public ObjectId Value { get; }
-
-        public bool IsCloned { get; }
-
-        public bool IsPrimary { get; }
-    }
-
     // Source id -> destination id of a clone between drawings.
-    public class IdMapping : DisposableWrapper, IEnumerable<IdPair>
+    public class IdMapping : DisposableWrapper
     {
-        private readonly Dictionary<ObjectId, IdPair> _pairs = new Dictionary<ObjectId, IdPair>();
-
-        public IdPair this[ObjectId key] => _pairs.TryGetValue(key, out var p) ? p : throw new Runtime.Exception(ErrorStatus.KeyNotFound);
-
-        internal void Add(IdPair pair) => _pairs[pair.Key] = pair;
-
-        internal bool TryGetValue(ObjectId key, out ObjectId value)
-        {
-            value = _pairs.TryGetValue(key, out var p) ? p.Value : ObjectId.Null;
-            return p != null;
-        }
-
-        public IEnumerator<IdPair> GetEnumerator() => _pairs.Values.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        internal readonly Dictionary<ObjectId, ObjectId> _pairs = new Dictionary<ObjectId, ObjectId>();
     }
 }

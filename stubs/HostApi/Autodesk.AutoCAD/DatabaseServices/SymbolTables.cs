@@ -99,11 +99,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsFrozen { get; set; }
 
-        public bool IsLocked { get; set; }
-
         public bool IsPlottable { get; set; } = true;
-
-        public ObjectId LinetypeObjectId { get; set; }
     }
 
     public class TextStyleTable : SymbolTable
@@ -112,11 +108,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class TextStyleTableRecord : SymbolTableRecord
     {
-        public string FileName { get; set; } = "";
-
-        public double TextSize { get; set; }
-
-        public double XScale { get; set; } = 1;
     }
 
     public class DimStyleTable : SymbolTable
@@ -152,8 +143,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Width { get; set; } = 1;
 
         public Vector3d ViewDirection { get; set; } = new Vector3d(0, 0, 1);
-
-        public Point3d Target { get; set; }
     }
 
     public class ViewportTable : SymbolTable

@@ -117,7 +117,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _db._transactions.Add(tr);
             return tr;
         }
-
-        public Transaction StartOpenCloseTransaction() => StartTransaction();
     }
 }

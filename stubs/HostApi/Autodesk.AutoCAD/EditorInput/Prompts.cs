@@ -1,5 +1,4 @@
 // Stand-in for the CAD host's prompt options and results (Autodesk.AutoCAD.EditorInput; the host cannot run here).
-using System.Collections;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 
@@ -13,7 +12,7 @@ namespace Autodesk.AutoCAD.EditorInput
         Error
     }
 
-    public class KeywordCollection : IEnumerable<string>
+    public class KeywordCollection
     {
         private readonly List<string> _keywords = new List<string>();
 
@@ -29,10 +28,6 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             return _keywords.FirstOrDefault(k => string.Equals(k, input, StringComparison.OrdinalIgnoreCase));
         }
-
-        public IEnumerator<string> GetEnumerator() => _keywords.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract class PromptOptions

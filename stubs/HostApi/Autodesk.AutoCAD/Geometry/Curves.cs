@@ -1,25 +1,12 @@
 // Stand-in for the CAD host's geometry entities (plane, lines, line segments): real math.
 using System;
+using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Autodesk.AutoCAD.Geometry
 {
-    public abstract class Entity2d : IDisposable
+    public class LineSegment2d
     {
-        public void Dispose()
-        {
-        }
-    }
-
-    public abstract class Entity3d : IDisposable
-    {
-        public void Dispose()
-        {
-        }
-    }
-
-    public abstract class Curve2d : Entity2d
-    {
-        protected Curve2d(Point2d start, Point2d end)
+        public LineSegment2d(Point2d start, Point2d end)
         {
             StartPoint = start;
             EndPoint = end;
@@ -28,51 +15,23 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d StartPoint { get; }
 
         public Point2d EndPoint { get; }
-    }
 
-    public abstract class Curve3d : Entity3d
-    {
-        protected Curve3d(Point3d start, Point3d end)
-        {
-            StartPoint = start;
-            EndPoint = end;
-        }
+        private Vector2d Direction => StartPoint.GetVectorTo(EndPoint);
 
-        public Point3d StartPoint { get; }
-
-        public Point3d EndPoint { get; }
-    }
-
-    public abstract class LinearEntity2d : Curve2d
-    {
-        protected LinearEntity2d(Point2d start, Point2d end) : base(start, end)
-        {
-        }
-
-        public Vector2d Direction => StartPoint.GetVectorTo(EndPoint);
-
-        public double Length => Direction.Length;
-
-        public Point2d MidPoint => StartPoint + Direction / 2;
+        private Piece Piece => new Piece(new Point3d(StartPoint.X, StartPoint.Y, 0), new Point3d(EndPoint.X, EndPoint.Y, 0));
 
         // The crossing point of the two segments (ends included), or null when they do not cross or are parallel.
-        public Point2d[] IntersectWith(LinearEntity2d other)
+        public Point2d[] IntersectWith(LineSegment2d other)
         {
-            Vector2d d1 = Direction, d2 = other.Direction, w = StartPoint.GetVectorTo(other.StartPoint);
-            double den = d1.X * d2.Y - d1.Y * d2.X;
-            if (Math.Abs(den) <= 1e-12 * d1.Length * d2.Length)
-                return null;
-            double t = (w.X * d2.Y - w.Y * d2.X) / den, u = (w.X * d1.Y - w.Y * d1.X) / den;
-            const double eps = 1e-10;
-            if (t < -eps || t > 1 + eps || u < -eps || u > 1 + eps)
-                return null;
-            return new[] { StartPoint + d1 * t };
+            foreach (var (t, _) in CurveMath.Cross(Piece, other.Piece))
+                return new[] { StartPoint + Direction * t };
+            return null;
         }
 
         // Both lie on one line: the ends of the shorter lie within tol.EqualPoint of the longer one's line.
-        public bool IsColinearTo(LinearEntity2d other, Tolerance tol)
+        public bool IsColinearTo(LineSegment2d other, Tolerance tol)
         {
-            LinearEntity2d a = Length >= other.Length ? this : other, b = a == this ? other : this;
+            LineSegment2d a = Direction.Length >= other.Direction.Length ? this : other, b = a == this ? other : this;
             return a.DistanceToLine(b.StartPoint) <= tol.EqualPoint && a.DistanceToLine(b.EndPoint) <= tol.EqualPoint;
         }
 
@@ -83,22 +42,21 @@ namespace Autodesk.AutoCAD.Geometry
         }
     }
 
-    public abstract class LinearEntity3d : Curve3d
+    public abstract class LinearEntity3d : IDisposable
     {
-        protected LinearEntity3d(Point3d start, Point3d end) : base(start, end)
+        protected LinearEntity3d(Point3d start, Point3d end)
         {
+            StartPoint = start;
+            EndPoint = end;
         }
 
-        public Vector3d Direction => StartPoint.GetVectorTo(EndPoint);
+        public Point3d StartPoint { get; }
 
-        public double Length => Direction.Length;
+        public Point3d EndPoint { get; }
 
-        public Point3d MidPoint => StartPoint + Direction / 2;
-    }
+        public Point3d MidPoint => StartPoint + StartPoint.GetVectorTo(EndPoint) / 2;
 
-    public class LineSegment2d : LinearEntity2d
-    {
-        public LineSegment2d(Point2d start, Point2d end) : base(start, end)
+        public void Dispose()
         {
         }
     }
@@ -118,7 +76,7 @@ namespace Autodesk.AutoCAD.Geometry
         }
     }
 
-    public class Plane : Entity3d
+    public class Plane
     {
         public Plane() : this(Point3d.Origin, Vector3d.ZAxis)
         {

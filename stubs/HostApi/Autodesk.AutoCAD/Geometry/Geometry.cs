@@ -8,11 +8,8 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public Tolerance(double equalVector, double equalPoint)
         {
-            EqualVector = equalVector;
             EqualPoint = equalPoint;
         }
-
-        public double EqualVector { get; }
 
         public double EqualPoint { get; }
 
@@ -35,8 +32,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Point2d Add(Vector2d v) => new Point2d(X + v.X, Y + v.Y);
 
-        public Point2d Subtract(Vector2d v) => new Point2d(X - v.X, Y - v.Y);
-
         public Point2d MultiplyBy(double f) => new Point2d(X * f, Y * f);
 
         public Point2d DivideBy(double f) => new Point2d(X / f, Y / f);
@@ -53,17 +48,9 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Point2d operator +(Point2d p, Vector2d v) => p.Add(v);
 
-        public static Point2d operator -(Point2d p, Vector2d v) => p.Subtract(v);
-
-        public static Vector2d operator -(Point2d a, Point2d b) => b.GetVectorTo(a);
-
-        public static Point2d operator *(Point2d p, double f) => p.MultiplyBy(f);
+        public static Point2d operator -(Point2d p, Vector2d v) => new Point2d(p.X - v.X, p.Y - v.Y);
 
         public static Point2d operator /(Point2d p, double f) => p.DivideBy(f);
-
-        public static bool operator ==(Point2d a, Point2d b) => a.IsEqualTo(b);
-
-        public static bool operator !=(Point2d a, Point2d b) => !a.IsEqualTo(b);
 
         public bool Equals(Point2d p) => X.Equals(p.X) && Y.Equals(p.Y);
 
@@ -95,10 +82,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Point3d Subtract(Vector3d v) => new Point3d(X - v.X, Y - v.Y, Z - v.Z);
 
-        public Point3d MultiplyBy(double f) => new Point3d(X * f, Y * f, Z * f);
-
-        public Point3d DivideBy(double f) => new Point3d(X / f, Y / f, Z / f);
-
         public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
 
         public Vector3d GetVectorTo(Point3d p) => new Vector3d(p.X - X, p.Y - Y, p.Z - Z);
@@ -123,9 +106,7 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Vector3d operator -(Point3d a, Point3d b) => b.GetVectorTo(a);
 
-        public static Point3d operator *(Point3d p, double f) => p.MultiplyBy(f);
-
-        public static Point3d operator /(Point3d p, double f) => p.DivideBy(f);
+        public static Point3d operator /(Point3d p, double f) => new Point3d(p.X / f, p.Y / f, p.Z / f);
 
         public static bool operator ==(Point3d a, Point3d b) => a.IsEqualTo(b);
 
@@ -170,8 +151,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Vector2d GetNormal() => Length == 0 ? this : this / Length;
 
-        public Vector2d Negate() => new Vector2d(-X, -Y);
-
         public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
 
         public Vector2d RotateBy(double angle) => new Vector2d(X * Math.Cos(angle) - Y * Math.Sin(angle), X * Math.Sin(angle) + Y * Math.Cos(angle));
@@ -181,15 +160,7 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Vector2d TransformBy(Matrix2d m) => new Vector2d(m.Apply(0, X, Y, 0), m.Apply(1, X, Y, 0));
 
-        public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
-
-        public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-
-        public static Vector2d operator -(Vector2d v) => v.Negate();
-
         public static Vector2d operator *(Vector2d v, double f) => new Vector2d(v.X * f, v.Y * f);
-
-        public static Vector2d operator *(double f, Vector2d v) => v * f;
 
         public static Vector2d operator /(Vector2d v, double f) => new Vector2d(v.X / f, v.Y / f);
 
@@ -245,11 +216,7 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
-        public static Vector3d operator -(Vector3d v) => v.Negate();
-
         public static Vector3d operator *(Vector3d v, double f) => new Vector3d(v.X * f, v.Y * f, v.Z * f);
-
-        public static Vector3d operator *(double f, Vector3d v) => v * f;
 
         public static Vector3d operator /(Vector3d v, double f) => new Vector3d(v.X / f, v.Y / f, v.Z / f);
 
@@ -283,7 +250,7 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Matrix3d Identity => new Matrix3d(null);
 
-        public double this[int row, int column] => _m == null ? (row == column ? 1 : 0) : _m[row * 4 + column];
+        internal double this[int row, int column] => _m == null ? (row == column ? 1 : 0) : _m[row * 4 + column];
 
         internal double Apply(int row, double x, double y, double z, double w) =>
             this[row, 0] * x + this[row, 1] * y + this[row, 2] * z + this[row, 3] * w;
@@ -343,10 +310,6 @@ namespace Autodesk.AutoCAD.Geometry
 
     public class Point2dCollection : List<Point2d>
     {
-        public Point2dCollection()
-        {
-        }
-
         public Point2dCollection(Point2d[] points) : base(points)
         {
         }

@@ -3,7 +3,6 @@ namespace Autodesk.AutoCAD.Runtime
 {
     public enum ErrorStatus
     {
-        OK = 0,
         KeyNotFound,
         DuplicateRecordName,
         NullObjectId,
@@ -22,9 +21,6 @@ namespace Autodesk.AutoCAD.Runtime
     {
         public Exception(ErrorStatus errorStatus) : base("e" + errorStatus)
         {
-            ErrorStatus = errorStatus;
         }
-
-        public ErrorStatus ErrorStatus { get; }
     }
 }

@@ -94,8 +94,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     ext.AddPoint(At(u));
             }
         }
-
-        public Piece Transformed(Matrix3d m, bool flip) => new Piece(A.TransformBy(m), B.TransformBy(m), flip ? -Bulge : Bulge, T0, T1);
     }
 
     internal static class CurveMath

@@ -10,9 +10,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum Poly3dType
     {
-        SimplePoly,
-        QuadSplinePoly,
-        CubicSplinePoly
+        SimplePoly
     }
 
     public abstract class Curve : Entity
@@ -301,12 +299,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         // Where the lines through a1-b1 and a2-b2 meet; a2 when they run parallel.
         private static Point2d Meet(Point2d a1, Point2d b1, Point2d a2, Point2d b2)
         {
-            Vector2d d1 = a1.GetVectorTo(b1), d2 = a2.GetVectorTo(b2);
-            double den = d1.X * d2.Y - d1.Y * d2.X;
-            if (Math.Abs(den) < 1e-12 * d1.Length * d2.Length)
-                return a2;
-            Vector2d e = a1.GetVectorTo(a2);
-            return a1 + d1 * ((e.X * d2.Y - e.Y * d2.X) / den);
+            Piece Unbounded(Point2d a, Point2d b) => new Piece(new Point3d(a.X, a.Y, 0), new Point3d(b.X, b.Y, 0), 0, double.NegativeInfinity, double.PositiveInfinity);
+            foreach (var (t, _) in CurveMath.Cross(Unbounded(a1, b1), Unbounded(a2, b2)))
+                return a1 + a1.GetVectorTo(b1) * t;
+            return a2;
         }
 
         // A polyline like this one (plane, layer, colour) through other vertices.
@@ -323,13 +319,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Polyline3d : Curve, IEnumerable
     {
-        private Poly3dType _polyType;
         private List<Point3d> _points = new List<Point3d>();
         private bool _closed;
 
         public Polyline3d(Poly3dType type, Point3dCollection vertices, bool closed)
         {
-            _polyType = type;
             _points = vertices.Cast<Point3d>().ToList();
             _closed = closed;
         }
@@ -362,23 +356,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public IEnumerator GetEnumerator() => _points.Select(p => new PolylineVertex3d(p)).GetEnumerator();
     }
 
-    public abstract class Vertex3d : Entity
+    public class PolylineVertex3d : Entity
     {
-        private Point3d _position;
-
-        protected Vertex3d(Point3d position)
+        internal PolylineVertex3d(Point3d position)
         {
-            _position = position;
+            Position = position;
         }
 
-        public Point3d Position => _position;
-    }
-
-    public class PolylineVertex3d : Vertex3d
-    {
-        public PolylineVertex3d(Point3d position) : base(position)
-        {
-        }
+        public Point3d Position { get; }
     }
 
     public class Leader : Curve

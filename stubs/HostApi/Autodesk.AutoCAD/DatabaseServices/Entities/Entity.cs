@@ -11,8 +11,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum Intersect
     {
         OnBothOperands,
-        ExtendThis,
-        ExtendArgument,
         ExtendBoth
     }
 
@@ -118,7 +116,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public virtual Extents3d? Bounds
+        public Extents3d? Bounds
         {
             get
             {
@@ -138,8 +136,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         // The points where the two entities cross in plan, ordered along this entity; heights are this entity's.
         public void IntersectWith(Entity entityPointer, Intersect intersectType, Point3dCollection points)
         {
-            var mine = Pieces(intersectType == Intersect.ExtendThis || intersectType == Intersect.ExtendBoth);
-            var theirs = entityPointer.Pieces(intersectType == Intersect.ExtendArgument || intersectType == Intersect.ExtendBoth);
+            var mine = Pieces(intersectType == Intersect.ExtendBoth);
+            var theirs = entityPointer.Pieces(intersectType == Intersect.ExtendBoth);
             var hits = new List<(int, double, Point3d)>();
             for (int i = 0; i < mine.Count; i++)
                 foreach (var other in theirs)
@@ -152,10 +150,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void IntersectWith(Entity entityPointer, Intersect intersectType, Point3dCollection points, IntPtr thisGraphicSystemMarker, IntPtr otherGraphicSystemMarker) =>
             IntersectWith(entityPointer, intersectType, points);
 
-        // Gives a derived entity (a piece of an exploded one) this entity's layer, colour and linetype.
         // Entities that do not break into simpler ones here say so.
         public virtual void Explode(DBObjectCollection entitySet) => throw new Runtime.Exception(ErrorStatus.NotApplicable);
 
+        // Gives a derived entity (a piece of an exploded one) this entity's layer, colour and linetype.
         internal T WithPropertiesOf<T>(T target) where T : Entity
         {
             target._layer = _layer;

@@ -10,19 +10,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum HatchPatternType
     {
-        UserDefined,
-        PreDefined,
-        CustomDefined
+        PreDefined = 1
     }
 
     [Flags]
     public enum HatchLoopTypes
     {
         Default = 0,
-        External = 1,
-        Polyline = 2,
-        Derived = 4,
-        Textbox = 8,
         Outermost = 16
     }
 
@@ -34,8 +28,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum GradientPatternType
     {
-        PreDefinedGradient,
-        UserDefinedGradient
+        PreDefinedGradient
     }
 
     public struct GradientColor
@@ -50,8 +43,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public Color Color => _color;
-
-        public float Value => _value;
     }
 
     // One boundary loop in the hatch's plane: its vertices with the bulges of the segments starting there.
@@ -65,12 +56,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Hatch : Entity
     {
         private HatchObjectType _hatchObjectType = HatchObjectType.HatchObject;
-        private HatchPatternType _patternType = HatchPatternType.PreDefined;
         private string _patternName = "";
         private double _patternScale = 1;
         private double _patternAngle;
         private string _gradientName = "";
-        private GradientPatternType _gradientType;
         private GradientColor[] _gradientColors = new GradientColor[0];
         private Color _backgroundColor;
         private bool _associative;
@@ -134,7 +123,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             Touch();
             _hatchObjectType = HatchObjectType.HatchObject;
-            _patternType = patType;
             _patternName = patName ?? throw new ArgumentNullException(nameof(patName));
         }
 
@@ -142,7 +130,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             Touch();
             _hatchObjectType = HatchObjectType.GradientObject;
-            _gradientType = gradType;
             _gradientName = gradName;
         }
 

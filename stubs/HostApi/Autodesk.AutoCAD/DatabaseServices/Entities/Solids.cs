@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's solid, region and block reference entities. Regions are polygons with holes, their
-// booleans done by the Clipper2 polygon clipping package.
+// intersection done by the Clipper2 polygon clipping package.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,9 +11,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum BooleanOperationType
     {
-        BoolUnite,
-        BoolIntersect,
-        BoolSubtract
+        BoolIntersect
     }
 
     // A solid kept as its defining shape (a frustum along Z centred on the origin) and the transform that placed it.
@@ -96,13 +94,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         private PathsD Paths() => new PathsD(_loops.Select(l => new PathD(l.Select(p => new PointD(p.X, p.Y)))));
 
-        // This region becomes the result; the other one is used up.
+        // This region becomes the intersection of both; the other one is used up.
         public void BooleanOperation(BooleanOperationType operation, Region otherRegion)
         {
             Touch();
             otherRegion.Touch();
-            var type = operation == BooleanOperationType.BoolIntersect ? ClipType.Intersection : operation == BooleanOperationType.BoolUnite ? ClipType.Union : ClipType.Difference;
-            var result = Clipper.BooleanOp(type, Paths(), otherRegion.Paths(), FillRule.NonZero, 6);
+            var result = Clipper.BooleanOp(ClipType.Intersection, Paths(), otherRegion.Paths(), FillRule.NonZero, 6);
             _loops = result.Select(p => p.Select(q => new Point2d(q.x, q.y)).ToList()).ToList();
             otherRegion._loops.Clear();
         }
