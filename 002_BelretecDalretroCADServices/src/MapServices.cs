@@ -1,6 +1,8 @@
 using Autodesk.Gis.Map;
 using Autodesk.Gis.Map.Platform;
 using Autodesk.GisPlatformSamples.Common;
+using Autodesk.GisPlatformSamples.Common.Extensions;
+using Autodesk.GisPlatformSamples.Common.Helpers;
 using OSGeo.FDO.Commands.Feature;
 using OSGeo.FDO.Connections;
 using OSGeo.FDO.Expression;
