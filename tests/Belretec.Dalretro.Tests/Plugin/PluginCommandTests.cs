@@ -111,4 +111,17 @@ public class PluginCommandTests : PluginJob
         Assert.Equal("The following projects will be deleted.\r\n\r\nA, B\r\n\r\n\r\nThe following projects do not exist.\r\n\r\nmissing\r\n\r\n\r\n\r\nEnter 'yes' to continue.", Boxes.Single());
         Assert.EndsWith("\nThe following projects were deleted successfully.\r\n\r\n\tName:\tBoreholes\tStratums\tOrientations\r\n\tA:\t1\t1\t0\r\n\tB:\t0\t0\t0", output.ToString());
     }
+
+    // Turning the view out of plan shows the GM 3D layers and hides the GM 2D ones; back in plan it is the reverse.
+    [Fact]
+    public void ViewDirectionChange_SwitchesThe2dAnd3dLayers()
+    {
+        var layers = new[] { "GM-STICKLOG-2D", "GM-STICKLOG-3D", "Other" }.Select(n => (LayerTableRecord)DocService.GetLayerId(n, true).GetObject(OpenMode.ForRead)).ToList();
+        new CADController().Initialize();
+
+        Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("VIEWDIR", new Autodesk.AutoCAD.Geometry.Vector3d(1, -1, 1));
+        Assert.Equal(new[] { true, false, false }, layers.Select(l => l.IsOff));
+        Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("VIEWDIR", new Autodesk.AutoCAD.Geometry.Vector3d(0, 0, 1));
+        Assert.Equal(new[] { false, true, false }, layers.Select(l => l.IsOff));
+    }
 }
