@@ -12,7 +12,8 @@ build() {
 case "${1:-test}" in
   test)
     build
-    runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+    packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+    runner=$(ls "$packages"xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
     log=$(mktemp)
     status=0
     mono "$runner" tests/Belretec.Dalretro.Tests/bin/Release/net48/Belretec.Dalretro.Tests.dll -parallel none 2>&1 | tee "$log" || status=$?
