@@ -29,7 +29,7 @@ namespace Belretec.Dalretro.AutoCADPlugin
                     if (is2d || is3d)
                     {
                         layer.UpgradeOpen();
-                        layer.IsOff = is2d != isPlan;
+                        layer.IsFrozen = is2d != isPlan;
                     }
                 }
                 tr.Commit();

@@ -18,7 +18,9 @@ public static class MessageHelper
 
     public static void ShowException(IViewBase? view, Exception ex)
     {
-        MessageBox.Show(view as IWin32Window, ex.Message + "\r\n\r\n" + ex.StackTrace, Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        // A wrapping exception may carry no message of its own; the inner one tells what went wrong.
+        var message = ex.InnerException == null ? ex.Message : (ex.Message + "\r\n" + ex.InnerException.Message).Trim();
+        MessageBox.Show(view as IWin32Window, message + "\r\n\r\n" + ex.StackTrace, Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
     }
 
     public static DialogResult ShowMessageBox(IViewBase? view, string message, string caption = "", MessageBoxButtons buttons = MessageBoxButtons.OK)

@@ -83,6 +83,10 @@ public class Export3DPresenter : PresenterBase, IExport3DPresenter
             {
                 MessageHelper.ShowMessageBox(_view, "A selected surface is out of date. Rebuild it and export again.");
             }
+            else if (result.ObjectCount == 0)
+            {
+                _view.SetStripStatusText("No 3D boreholes or surfaces were found to export; no drawing was written.", true);
+            }
             else
             {
                 _view.SetStripStatusText($"{result.ObjectCount} objects exported to {dlg.FileName}", false);

@@ -51,6 +51,12 @@ public class GeologyHatchStyleEditorView : DialogView, IGeologyHatchStyleEditorV
     public void DisplayHatchStyles(List<string> drawingHatchPatternNames, GeologyHatchStyleConfiguration hatchStyleConfig)
     {
         var styles = hatchStyleConfig.HatchStyleLookup.Values.OrderBy(o => o.GeologyCode).ToList();
+        // The Default entry, which the lookup keeps apart, heads the list so that it is saved again and can be edited.
+        if (hatchStyleConfig.DefaultHatchStyle != null)
+        {
+            hatchStyleConfig.DefaultHatchStyle.GeologyCode = "Default";
+            styles.Insert(0, hatchStyleConfig.DefaultHatchStyle);
+        }
 
         // The pattern cells only accept listed names, so the styles' own patterns and the default
         // of a new row are listed too.

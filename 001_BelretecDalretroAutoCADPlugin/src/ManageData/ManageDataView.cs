@@ -219,9 +219,11 @@ public class ManageDataView : DialogView, IManageDataView, IViewBase
         get => cbBeginDate.Checked ? dtpBeginDate.Value.Date : null;
         set
         {
+            // A project with dates enables the date filter that a project without them disabled.
             if (value.HasValue)
             {
                 dtpBeginDate.Value = value.Value;
+                EnableBeginDate(true);
             }
         }
     }
@@ -237,9 +239,11 @@ public class ManageDataView : DialogView, IManageDataView, IViewBase
         get => cbEndDate.Checked ? dtpEndDate.Value.Date : null;
         set
         {
+            // A project with dates enables the date filter that a project without them disabled.
             if (value.HasValue)
             {
                 dtpEndDate.Value = value.Value;
+                EnableEndDate(true);
             }
         }
     }
@@ -336,6 +340,7 @@ public class ManageDataView : DialogView, IManageDataView, IViewBase
 
     private void btnClose_Click(object sender, EventArgs e)
     {
+        SaveApplicationSettings();
         Close();
     }
 

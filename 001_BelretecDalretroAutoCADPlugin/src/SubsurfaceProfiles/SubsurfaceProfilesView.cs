@@ -467,11 +467,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
 
         private void btnSelectBoreholes_Click(object sender, EventArgs e)
         {
-            var alignmentName = GetSelectedAlignmentName();
-            if (_presenter.ValidateAlignmentName(alignmentName))
-            {
-                DisplayBoreholesSelected(_presenter.SelectStickLogBoreholes(alignmentName));
-            }
+            DisplayBoreholesSelected(_presenter.SelectStickLogBoreholes(GetSelectedAlignmentName()));
         }
 
         private void btnClearBoreholeSelection_Click(object sender, EventArgs e)

@@ -21,6 +21,7 @@ public abstract class CadJob : TestDatabase
     protected readonly MapServices Map = new MapServices();
     protected readonly DebugLogger Logger;
     protected readonly LandServices Land;
+    protected readonly AcadTransactionManager DrawingTransaction;
 
     protected CadJob()
     {
@@ -35,7 +36,7 @@ public abstract class CadJob : TestDatabase
         };
         Logger = new DebugLogger(AppConfig);
         Doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.Start(TextReader.Null, TextWriter.Null);
-        DocService.StartTransaction(Doc);
+        DrawingTransaction = DocService.StartTransaction(Doc);
         Land = new LandServices(DocService, Logger);
     }
 

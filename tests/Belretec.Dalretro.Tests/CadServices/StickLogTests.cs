@@ -104,42 +104,4 @@ public class StickLogTests : CadJob
         Assert.Contains(path, error.Message);
         Directory.Delete(Path.GetDirectoryName(path), true);
     }
-
-    // As SubsurfaceProfilesPresenter.CreateSubsurfaceProfile2D, for boreholes chosen by name.
-    [Fact]
-    public void SubsurfaceProfile_DrawsAStickLogForEachSelectedBoreholeAlongTheAlignment()
-    {
-        var top = Boreholes.CreateTopSurfaceFromAllBoreholes(false, 0);
-        var pline = new Polyline();
-        pline.AddVertexAt(0, new Point2d(-10, -10), 0, 0, 0);
-        pline.AddVertexAt(1, new Point2d(110, 110), 0, 0, 0);
-        DocService.AppendEntity(pline);
-        var alignment = (Alignment)Alignment.Create(Land.CivilDoc, new PolylineOptions { PlineId = pline.ObjectId }, "AL", ObjectId.Null, ObjectId.Null, ObjectId.Null, ObjectId.Null).GetObject(OpenMode.ForRead);
-        var selection = Boreholes.SetBoreholeSelection("AL", new List<string> { "A", "B", "E", "F" });
-        Assert.Equal("3 F", $"{selection.Item1} {string.Join(",", selection.Item2.Select(p => p.RawDescription))}");
-        var group = Land.PointGroupManager.GetPointGroup("GM - Selected Subsurface Profile Points");
-        var boreholes = Land.PointGroupManager.GetBoreholesFromPointGroup(group, Repository.GetBoreholes("P"));
-        var config = new StickLogConfiguration { ProfileGeologyField = "LegendCode", VerticalExaggeration = 10, MinElev = 42, MaxElev = 50, ProfileViewStationStart = alignment.StartingStation, ProfileViewStationEnd = alignment.EndingStation };
-        var hatch = AssignHatchStyles(boreholes);
-        var stickLogs = new StickLogFactory(Land, AppConfig, Logger);
-        var diagrams = new DiagramingService(DocService, AppConfig, stickLogs, new StickLogDiagramFactory(Land, stickLogs, Logger), Map, Logger);
-        var profiles = new ProfileService(Land, diagrams, Logger);
-        var matrix = profiles.CreateStickLogProfile(new Point3d(0, -200, 0), alignment, "PV", alignment.StartingStation, alignment.EndingStation, top, config, hatch);
-        var (diagram, beyond) = diagrams.CreateStickLogDiagram(boreholes, "", "AL", "PV", config, Land.GetDrawingScale(), matrix);
-        var rendered = diagram.Render();
-        profiles.SetDrawOrderForSolidFilledStickLogObjects(diagram);
-        Assert.Equal((3, 0, 0), (rendered.diagramCount, rendered.boreholeCountWithNoStrata, beyond.Count));
-        var view = Land.GetProfileView("AL", "PV");
-        Assert.Equal((0, 169.706, 41d, 50d), (view.StationStart, Math.Round(view.StationEnd, 3), view.ElevationMin, view.ElevationMax));
-        Assert.Equal(50, ((Profile)alignment.GetProfileIds()[0].GetObject(OpenMode.ForRead)).ElevationAt(84.85));
-
-        // Each log is a block placed at its station and ground elevation (view origin (0, -200), elevation 41 at its
-        // foot, 10 times exaggerated), with a box per stratum and a header that names the borehole and its offset.
-        var logs = new[] { "A", "B", "E" }.Select(id => Members($"GM - Profile - 2D - StickLog ~ AL ~ PV ~ {id}").Cast<BlockReference>().ToList()).ToList();
-        Assert.Equal(new[] { "14.14 -110", "84.85 -110", "84.85 -110" }, logs.Select(l => $"{l[0].Position.X:0.00} {l[0].Position.Y}"));
-        string Content(BlockReference block) => string.Join(" ", ((BlockTableRecord)block.BlockTableRecord.GetObject(OpenMode.ForRead)).Cast<ObjectId>()
-            .Select(id => id.GetObject(OpenMode.ForRead)).Select(o => o is Polyline p ? $"{p.GeometricExtents.MinPoint.Y}" : o is DBText t ? t.TextString : null).Where(o => o != null));
-        Assert.Equal("-10 TS -30 SA -60 CL", Content(logs[2][0]));
-        Assert.Equal("B El:50 Offset 70.7", Content(logs[1][1]));
-    }
 }

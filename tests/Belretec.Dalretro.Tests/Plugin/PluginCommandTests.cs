@@ -5,6 +5,7 @@ using Belretec.Dalretro.AutoCADPlugin;
 using Belretec.Dalretro.AutoCADPlugin.Boreholes3D;
 using Belretec.Dalretro.AutoCADPlugin.BuildSurfaces;
 using Belretec.Dalretro.AutoCADPlugin.CommonUI;
+using Belretec.Dalretro.AutoCADPlugin.GeologyHatchStyleEditor;
 using Belretec.Dalretro.AutoCADPlugin.ManageData;
 using Belretec.Dalretro.AutoCADPlugin.StickLogs2D;
 using Belretec.Dalretro.AutoCADPlugin.StratumSurfaceDisplay;
@@ -70,16 +71,23 @@ public class PluginCommandTests : PluginJob
     }
 
     // The filter's location types, begin date and minimum depth pick the boreholes left in the filtered group;
-    // all types with no other condition clears the filter.
+    // all types with no other condition clears the filter. The date filter, off for a project without dates,
+    // comes back for one with them.
     [Fact]
     public void ApplyBoreholeFilter_ShowsOnlyTheBoreholesThatMatchTheViewsFilter()
     {
+        Repository.InsertProject("N", "", "");
         Repository.InsertProject("P", "", "");
         var data = new BoreholeProject { Project = new DbProject { ProjectId = "P" } };
         data.Boreholes.AddRange(new[] { ("A", "BH", "2021-03-01", 4.0), ("B", "TP", "2021-03-01", 8.0), ("C", "BH", "2019-05-01", 9.0), ("D", "BH", "2022-01-01", 12.0) }
             .Select((b, i) => new DbBorehole { ProjectId = "P", BoringId = b.Item1, LocationType = b.Item2, StartDate = DateTime.Parse(b.Item3), TotalDepth = b.Item4, XCoord = 10 * i, YCoord = 0, Elevation = 50 }));
         Repository.InsertBoringProject(data);
-        var (view, presenter) = ManageData("P");
+        var (view, presenter) = ManageData("P", keepOpen: true);
+        var dates = view.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<Control>()).Where(c => c is DateTimePicker || c.Text.EndsWith("date:")).ToList();
+        presenter.OnFormLoad("N");
+        Assert.Equal(4, dates.Count(c => !c.Enabled));
+        presenter.OnFormLoad("P");
+        Assert.All(dates, c => Assert.True(c.Enabled));
 
         view.SetSelectedLocationTypes(new List<string> { "BH" });
         (view.BeginDateChecked, view.BeginDate) = (true, new DateTime(2020, 1, 1));
@@ -120,8 +128,64 @@ public class PluginCommandTests : PluginJob
         new CADController().Initialize();
 
         Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("VIEWDIR", new Autodesk.AutoCAD.Geometry.Vector3d(1, -1, 1));
-        Assert.Equal(new[] { true, false, false }, layers.Select(l => l.IsOff));
+        Assert.Equal(new[] { true, false, false }, layers.Select(l => l.IsFrozen));
         Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("VIEWDIR", new Autodesk.AutoCAD.Geometry.Vector3d(0, 0, 1));
-        Assert.Equal(new[] { false, true, false }, layers.Select(l => l.IsOff));
+        Assert.Equal(new[] { false, true, false }, layers.Select(l => l.IsFrozen));
+    }
+
+    // GM_SubsurfaceProfiles as a click comes, with no transaction running: Select Boreholes takes the typed
+    // boreholes along the dialog's alignment, leaving out one past its end; Create Profile draws the profile
+    // view at the typed point (its foot at elevation 41, 5 times exaggerated by default) with a stick log at each
+    // one's station and ground elevation: a box per stratum and a header that names the borehole and its offset.
+    [Fact]
+    public void SubsurfaceProfiles_SelectBoreholesThenCreateProfile_DrawsAStickLogForEachSelectedBorehole()
+    {
+        Store(Belretec.Dalretro.Tests.CadServices.BoreholeSurfaceTests.Site);
+        Store(("F", 200, 200, "XX:0"));
+        ManageData("P");
+        Boreholes.CreateTopSurfaceFromAllBoreholes(false, 0);
+        var pline = new Polyline();
+        pline.AddVertexAt(0, new Autodesk.AutoCAD.Geometry.Point2d(-10, -10), 0, 0, 0);
+        pline.AddVertexAt(1, new Autodesk.AutoCAD.Geometry.Point2d(110, 110), 0, 0, 0);
+        DocService.AppendEntity(pline);
+        Alignment.Create(Land.CivilDoc, new PolylineOptions { PlineId = pline.ObjectId }, "AL", ObjectId.Null, ObjectId.Null, ObjectId.Null, ObjectId.Null);
+        var points = Land.PointGroupManager.GetBoringIdCogoPointLookup(Land.PointGroupManager.GetPointGroup("GM - All Boreholes"));
+        var typed = string.Join(",", new[] { "A", "B", "E", "F" }.Select(id => points[id].Handle.ToString()));
+        DrawingTransaction.CommitTransaction();
+        var view = (Form)Open<ISubsurfaceProfilesView, SubsurfaceProfilesPresenter>().View;
+        view.Show();
+
+        Doc.SendStringToExecute(typed + "\n0,-200\n", true, false, false);
+        Click(view, "Select Boreholes");
+        Assert.Contains(view.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<Label>()), l => l.Text == "3 boreholes selected");
+        Assert.Contains("F", Boxes.Last());
+        Click(view, "Create Profile");
+
+        DocService.StartTransaction(Doc);
+        var logs = DocService.GetGroupLookup().Where(g => g.Key.StartsWith("GM - Profile - 2D - StickLog ~ AL ~ ")).OrderBy(g => g.Key).ToList();
+        Assert.Equal(new[] { "A", "B", "E" }, logs.Select(g => g.Key.Split('~').Last().Trim()));
+        var blocks = logs.Select(g => g.Value.GetAllEntityIds().Select(id => (BlockReference)id.GetObject(OpenMode.ForRead)).ToList()).ToList();
+        Assert.Equal(new[] { "14.14 -155", "84.85 -155", "84.85 -155" }, blocks.Select(l => $"{l[0].Position.X:0.00} {l[0].Position.Y}"));
+        string Content(BlockReference block) => string.Join(" ", ((BlockTableRecord)block.BlockTableRecord.GetObject(OpenMode.ForRead)).Cast<ObjectId>()
+            .Select(id => id.GetObject(OpenMode.ForRead)).Select(o => o is Polyline p ? $"{p.GeometricExtents.MinPoint.Y}" : o is DBText t ? t.TextString : null).Where(o => o != null));
+        Assert.Equal("-5 TS -15 SA -30 CL", Content(blocks[2][0]));
+        Assert.Equal("B El:50 Offset 70.7", Content(blocks[1][1]));
+    }
+
+    // GM_HatchStyleEditor: Save writes the grid back to the style file, its Default entry with the others.
+    [Fact]
+    public void HatchStyleEditor_Save_WritesBackEveryEntry_DefaultIncluded()
+    {
+        var path = Path.Combine(Environment.GetEnvironmentVariable("PROGRAMDATA"), "Autodesk", "C3D-GeoTechModeler-2026", "GeologyHatchStyle.config");
+        string Entries() => string.Join(" ", File.ReadAllLines(path).Where(l => !l.StartsWith("#") && l.Contains(" = [")).Select(l => l.Split(' ')[0]).OrderBy(c => c));
+        var before = Entries();
+        var view = (Form)Open<IGeologyHatchStyleEditorView, GeologyHatchStyleEditorPresenter>().View;
+        view.Show();
+        Click(view, "Save");
+
+        Assert.Contains("Default", before);
+        Assert.Equal(before, Entries());
+        Assert.Contains("Default = [\"SOLID\", \"\", \"1.0000\", \"0.0000\", \"8\", \"\"]", File.ReadAllText(path));
+        Assert.Empty(Boxes);
     }
 }

@@ -11,7 +11,8 @@ using Castle.Windsor;
 namespace Belretec.Dalretro.Tests.Plugin;
 
 /// <summary>
-/// The plug-in's container over a test database (an Application.config under a temporary PROGRAMDATA), and
+/// The plug-in's container over a test database and a copy of the hatch style file (an Application.config under a
+/// temporary PROGRAMDATA), and
 /// a watcher that answers the modal boxes the code shows: message boxes with Answer, InputStringDlg with "yes".
 /// </summary>
 public abstract class PluginJob : CadJob, IDisposable
@@ -27,7 +28,9 @@ public abstract class PluginJob : CadJob, IDisposable
     {
         var data = Directory.CreateDirectory(Path.Combine(_programData, "Autodesk", "C3D-GeoTechModeler-2026")).FullName;
         const string shipped = @"%PROGRAMDATA%\Autodesk\C3D-GeoTechModeler-2026";
+        File.Copy(Path.Combine(ProgramData, "GeologyHatchStyle.config"), Path.Combine(data, "GeologyHatchStyle.config"));
         File.WriteAllText(Path.Combine(data, "Application.config"), File.ReadAllText(Path.Combine(ProgramData, "Application.config"))
+            .Replace($@"{shipped}\GeologyHatchStyle.config", Path.Combine(data, "GeologyHatchStyle.config"))
             .Replace($@"Data Source={shipped}\Database\GeotechnicalModeler.db;Version=3;", ConnectionString).Replace(shipped, ProgramData));
         Environment.SetEnvironmentVariable("PROGRAMDATA", _programData);
         IoCMappings.Init();
@@ -72,18 +75,23 @@ public abstract class PluginJob : CadJob, IDisposable
     }
 
     /// <summary>
-    /// Manage Data on the project: its boreholes added to the drawing and the project saved as the drawing's.
+    /// Manage Data shown on the project and its boreholes added to the drawing; then, unless it is kept open, the
+    /// dialog's Close button, which saves the project as the drawing's.
     /// </summary>
-    protected (ManageDataView View, ManageDataPresenter Presenter) ManageData(string projectId)
+    protected (ManageDataView View, ManageDataPresenter Presenter) ManageData(string projectId, bool keepOpen = false)
     {
         ImportStyles();
         var (view, presenter) = Open<IManageDataView, ManageDataPresenter>();
+        ((Form)view).Show();
         presenter.OnFormLoad(projectId);
         presenter.AddBoreholesToDrawing();
         ((ManageDataView)view).ActiveDocument = Doc;
-        view.SaveApplicationSettings();
+        if (!keepOpen) Click((Form)view, "Close");
         return ((ManageDataView)view, presenter);
     }
+
+    protected static void Click(Control form, string text) =>
+        form.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Prepend(c)).OfType<Button>().Single(b => b.Text == text).PerformClick();
 
     public new void Dispose()
     {
