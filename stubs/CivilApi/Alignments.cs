@@ -262,6 +262,32 @@ namespace Autodesk.Civil.DatabaseServices
 
         public double Length => _starts.Count == 0 ? 0 : _ends.Last().X - _starts[0].X;
 
+        // The lines it draws in each profile view of its alignment.
+        public override void Explode(DBObjectCollection entitySet)
+        {
+            foreach (ObjectId viewId in CivilDrawing.Open<Alignment>(_alignmentId).GetProfileViewIds())
+                CivilDrawing.Open<ProfileView>(viewId).AddLines(this, entitySet);
+        }
+
+        // Where it is drawn: the extents of those lines.
+        public override Extents3d GeometricExtents
+        {
+            get
+            {
+                var lines = new DBObjectCollection();
+                Explode(lines);
+                if (lines.Count == 0)
+                    throw new AutoCAD.Runtime.Exception(AutoCAD.Runtime.ErrorStatus.InvalidExtents);
+                var extents = new Extents3d();
+                foreach (Line line in lines)
+                {
+                    extents.AddPoint(line.StartPoint);
+                    extents.AddPoint(line.EndPoint);
+                }
+                return extents;
+            }
+        }
+
         public double ElevationAt(double station)
         {
             for (int i = 0; i < _starts.Count; i++)
@@ -359,20 +385,24 @@ namespace Autodesk.Civil.DatabaseServices
         public override Extents3d GeometricExtents =>
             new Extents3d(_location, _location + new Vector3d(StationEnd - StationStart, (ElevationMax - ElevationMin) * VerticalExaggeration, 0));
 
-        // The graph's outline, and the pieces of the alignment's profiles that lie in it.
+        // The graph's outline; the profiles drawn in it are entities of their own (see Profile.Explode).
         public override void Explode(DBObjectCollection entitySet)
         {
             var e = GeometricExtents;
             Point3d a = e.MinPoint, c = e.MaxPoint, b = new Point3d(c.X, a.Y, a.Z), d = new Point3d(a.X, c.Y, a.Z);
             foreach (var (p, q) in new[] { (a, b), (b, c), (c, d), (d, a) })
                 entitySet.Add(new Line(p, q));
-            foreach (var profile in Profiles)
-                for (int i = 0; i < profile._starts.Count; i++)
-                {
-                    double x0 = 0, y0 = 0, x1 = 0, y1 = 0;
-                    if (FindXYAtStationAndElevation(profile._starts[i].X, profile._starts[i].Y, ref x0, ref y0) & FindXYAtStationAndElevation(profile._ends[i].X, profile._ends[i].Y, ref x1, ref y1))
-                        entitySet.Add(new Line(new Point3d(x0, y0, a.Z), new Point3d(x1, y1, a.Z)));
-                }
+        }
+
+        // The pieces of the profile that lie in the view, as the lines it draws there.
+        internal void AddLines(Profile profile, DBObjectCollection entitySet)
+        {
+            for (int i = 0; i < profile._starts.Count; i++)
+            {
+                double x0 = 0, y0 = 0, x1 = 0, y1 = 0;
+                if (FindXYAtStationAndElevation(profile._starts[i].X, profile._starts[i].Y, ref x0, ref y0) & FindXYAtStationAndElevation(profile._ends[i].X, profile._ends[i].Y, ref x1, ref y1))
+                    entitySet.Add(new Line(new Point3d(x0, y0, _location.Z), new Point3d(x1, y1, _location.Z)));
+            }
         }
 
         public override void TransformBy(Matrix3d transform) => this.Write()._location = _location.TransformBy(transform);

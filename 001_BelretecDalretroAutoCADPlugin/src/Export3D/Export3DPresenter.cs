@@ -85,7 +85,7 @@ public class Export3DPresenter : PresenterBase, IExport3DPresenter
             }
             else if (result.ObjectCount == 0)
             {
-                _view.SetStripStatusText("No 3D boreholes or surfaces were found to export; no drawing was written.", true);
+                _view.SetStripStatusText("Nothing was found to export; no drawing was written.", true);
             }
             else
             {

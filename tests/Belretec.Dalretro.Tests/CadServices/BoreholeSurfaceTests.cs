@@ -98,6 +98,11 @@ public class BoreholeSurfaceTests : CadJob
         Assert.Equal(settings.FullStratumPlan.Select(o => (o.SurfaceName, o.Triangles)), after.FullStratumPlan.Select(o => (o.SurfaceName, o.Triangles)));
         var style = (Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle)Land.GetSurface("GM - Stratum - CL.1").StyleId.GetObject(Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
         Assert.Equal((5d, Autodesk.Civil.DatabaseServices.Styles.SurfaceDisplay3dType.ExaggerateElevation), (style.TriangleStyle.ExaggerateElevationBy, style.TriangleStyle.DisplayMode));
+
+        // GM_3DExport of a stratum surface, though the drawing still names the erased temporary point group.
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dwg");
+        Assert.Equal((1, false), new Export3DService(Land).ExportObjectsToNewDrawing(path, "", false, new List<string> { "GM - Stratum - CL.1" }, new StratumVisibilityDisplaySettings { Triangles = true }));
+        File.Delete(path);
     }
 
     // As BuildSurfacesPresenter.BuildLensSurfaces, twice (the second run replaces the first run's surfaces).

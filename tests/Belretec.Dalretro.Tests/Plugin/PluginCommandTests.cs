@@ -137,6 +137,7 @@ public class PluginCommandTests : PluginJob
     // boreholes along the dialog's alignment, leaving out one past its end; Create Profile draws the profile
     // view at the typed point (its foot at elevation 41, 5 times exaggerated by default) with a stick log at each
     // one's station and ground elevation: a box per stratum and a header that names the borehole and its offset.
+    // Copy to 3D, selecting automatically, stands the view, its ground profile and the logs up along the alignment.
     [Fact]
     public void SubsurfaceProfiles_SelectBoreholesThenCreateProfile_DrawsAStickLogForEachSelectedBorehole()
     {
@@ -160,8 +161,15 @@ public class PluginCommandTests : PluginJob
         Assert.Contains(view.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<Label>()), l => l.Text == "3 boreholes selected");
         Assert.Contains("F", Boxes.Last());
         Click(view, "Create Profile");
+        Doc.SendStringToExecute("S\n", true, false, false);
+        Click(view, "Copy to 3D");
 
         DocService.StartTransaction(Doc);
+        var copy = DocService.GetGroupLookup().Single(g => g.Key.StartsWith("GM - Profile - 3D - AL - ")).Value.GetAllEntityIds().Select(id => (Autodesk.AutoCAD.DatabaseServices.Entity)id.GetObject(OpenMode.ForRead)).ToList();
+        Assert.Equal("TS CL A El:50 Offset 0.0 TS CL B El:50 Offset 70.7 TS SA CL E El:50 Offset 0.0", string.Join(" ", copy.OfType<DBText>().Select(t => t.TextString)));
+        var lines = copy.OfType<Line>().ToList();
+        Assert.All(lines.SelectMany(l => new[] { l.StartPoint, l.EndPoint }), p => Assert.Equal(p.X, p.Y, 6));
+        Assert.Contains("(0,0,250) (50,50,250)", lines.Select(l => $"{l.StartPoint} {l.EndPoint}"));
         var logs = DocService.GetGroupLookup().Where(g => g.Key.StartsWith("GM - Profile - 2D - StickLog ~ AL ~ ")).OrderBy(g => g.Key).ToList();
         Assert.Equal(new[] { "A", "B", "E" }, logs.Select(g => g.Key.Split('~').Last().Trim()));
         var blocks = logs.Select(g => g.Value.GetAllEntityIds().Select(id => (BlockReference)id.GetObject(OpenMode.ForRead)).ToList()).ToList();

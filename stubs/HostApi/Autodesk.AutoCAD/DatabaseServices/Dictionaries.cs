@@ -52,12 +52,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Value { get; }
     }
 
-    // Keys are matched without regard to case; entries whose object is erased are not seen.
+    // Keys are matched without regard to case; entries whose object is erased are not seen, nor are those of an
+    // object that was erased before the dictionary was copied (their id in the copy is null).
     public class DBDictionary : DBObject, IEnumerable<DBDictionaryEntry>
     {
         private List<DBDictionaryEntry> _entries = new List<DBDictionaryEntry>();
 
-        private IEnumerable<DBDictionaryEntry> Live => _entries.Where(e => !e.Value.IsErased);
+        private IEnumerable<DBDictionaryEntry> Live => _entries.Where(e => !e.Value.IsNull && !e.Value.IsErased);
 
         public ObjectId this[string key] => GetAt(key);
 

@@ -1,8 +1,8 @@
 // Stand-in for the CAD host's Editor (Autodesk.AutoCAD.EditorInput; the host cannot run here): the command line.
 // Prompts write their message to the host's output and take the next input line as the answer: a point as "x,y[,z]",
 // an entity as its handle in hex, a selection as handles separated by spaces (or ALL, or P for the previous selection),
-// a keyword or string as the line. End of input answers Cancel; an empty line answers None (a string prompt takes it
-// as an empty string or its default, a keyword prompt as its default keyword).
+// a keyword or string as the line. ESC (the Esc key) and the end of input answer Cancel; an empty line answers None (a
+// string prompt takes it as an empty string or its default, a keyword prompt as its default keyword).
 using System.Globalization;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -229,10 +229,17 @@ namespace Autodesk.AutoCAD.EditorInput
             return filter.Values.Where(v => v.TypeCode == (short)DxfCode.Start).All(v => string.Equals(v.Value?.ToString().Replace("_", ""), name, StringComparison.OrdinalIgnoreCase));
         }
 
+        // A line ESC stands for the Esc key: the prompt answers Cancel.
         private string Ask(string message)
         {
             WriteMessage(message ?? "");
-            return ReadLine();
+            var line = ReadLine();
+            if (line?.Trim().Equals("ESC", StringComparison.OrdinalIgnoreCase) != true)
+            {
+                return line;
+            }
+            WriteMessage("*Cancel*");
+            return null;
         }
 
         // Asks until a line is accepted: accept returns null, or the message that rejects the line.

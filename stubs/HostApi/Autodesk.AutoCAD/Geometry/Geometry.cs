@@ -282,6 +282,10 @@ namespace Autodesk.AutoCAD.Geometry
             });
         }
 
+        // The affine map that sends the origin to o and the unit axes to x, y and z.
+        internal static Matrix3d Affine(Point3d o, Vector3d x, Vector3d y, Vector3d z) =>
+            new Matrix3d(new[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1.0 });
+
         // The 3x3 linear part l (row-major) with the translation that keeps p in place.
         private static Matrix3d Fixing(Point3d p, double[] l)
         {

@@ -246,6 +246,22 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
+        // Copies of the block definition's entities, placed as the reference shows them.
+        public override void Explode(DBObjectCollection entitySet)
+        {
+            var block = (BlockTableRecord)_blockTableRecord.Find();
+            Point3d o = Place(block.Origin, block.Origin);
+            Vector3d Axis(Vector3d axis) => o.GetVectorTo(Place(block.Origin + axis, block.Origin));
+            var placement = Matrix3d.Affine(o, Axis(Vector3d.XAxis), Axis(Vector3d.YAxis), Axis(Vector3d.ZAxis)) * Matrix3d.Displacement(block.Origin.GetVectorTo(Point3d.Origin));
+            foreach (ObjectId id in block)
+                if (id.Find() is Entity entity && !entity.IsErased)
+                {
+                    var copy = (Entity)entity.Clone();
+                    copy.TransformBy(placement);
+                    entitySet.Add(copy);
+                }
+        }
+
         public override void TransformBy(Matrix3d transform)
         {
             Touch();
