@@ -276,15 +276,7 @@ namespace Autodesk.Civil.DatabaseServices
             {
                 var lines = new DBObjectCollection();
                 Explode(lines);
-                if (lines.Count == 0)
-                    throw new AutoCAD.Runtime.Exception(AutoCAD.Runtime.ErrorStatus.InvalidExtents);
-                var extents = new Extents3d();
-                foreach (Line line in lines)
-                {
-                    extents.AddPoint(line.StartPoint);
-                    extents.AddPoint(line.EndPoint);
-                }
-                return extents;
+                return CivilDrawing.Extents(lines.Cast<Line>().SelectMany(l => new[] { l.StartPoint, l.EndPoint }));
             }
         }
 

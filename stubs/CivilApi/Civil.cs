@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices.Styles;
 
 namespace Autodesk.Civil
@@ -94,6 +95,19 @@ namespace Autodesk.Civil
             var id = ModelSpace(db, true).AppendEntity(e);
             e.SetDatabaseDefaults();
             return id;
+        }
+
+        // The extents of an entity's points; an entity with none has no extents.
+        internal static Extents3d Extents(IEnumerable<Point3d> points)
+        {
+            var extents = new Extents3d();
+            bool any = false;
+            foreach (var p in points)
+            {
+                extents.AddPoint(p);
+                any = true;
+            }
+            return any ? extents : throw new AutoCAD.Runtime.Exception(AutoCAD.Runtime.ErrorStatus.InvalidExtents);
         }
 
         internal static ObjectIdCollection Ids(IEnumerable<DBObject> objects) => new ObjectIdCollection(objects.Select(o => o.ObjectId).ToArray());

@@ -83,19 +83,7 @@ namespace Autodesk.Civil.DatabaseServices
                 Rebuild();
         }
 
-        public override Extents3d GeometricExtents
-        {
-            get
-            {
-                var points = Mesh.T.SelectMany(t => t).Select(i => Mesh.P[i]).ToList();
-                if (points.Count == 0)
-                    throw new AutoCAD.Runtime.Exception(AutoCAD.Runtime.ErrorStatus.InvalidExtents);
-                var extents = new Extents3d();
-                foreach (var p in points)
-                    extents.AddPoint(p);
-                return extents;
-            }
-        }
+        public override Extents3d GeometricExtents => CivilDrawing.Extents(Mesh.T.SelectMany(t => t).Select(i => Mesh.P[i]));
 
         public double FindElevationAtXY(double x, double y) => Mesh.ElevationAt(x, y) ?? throw new PointNotOnEntityException();
 
