@@ -341,6 +341,7 @@ namespace Belretec.Dalretro.AutoCADPlugin
                 using (var tm = docService.StartTransaction(Application.DocumentManager.MdiActiveDocument))
                 {
                     var importer = IoC.Resolve<StyleImporter>();
+                    templatePath = importer.StyleTemplatePath;
                     importer.ImportStylesFromTemplate(StyleImporter.StyleType.All, false);
                     tm.CommitTransaction();
                     _styleCheckPerformed = true;
@@ -351,8 +352,6 @@ namespace Belretec.Dalretro.AutoCADPlugin
             }
             catch (Exception ex)
             {
-                // The path in this message is always null here, because nothing assigns it before
-                // the message is built.
                 string err = "An error occurred while loading the styles required by the Geotechnical Modeler.\r\nThis error will not affect the performance of the application if the 'GM' styles already exist in the active drawing.\r\n\r\nPlease ensure that the style template drawing exists at the following location\r\n\r\n" + templatePath + "\r\n\r\nFor more details see the full error message below...\r\n\r\n" + ex.ToString() + "\r\n\r\n**** ERROR OCCURRED LOADING STYLES FROM TEMPLATES, SEE TEXT WINDOW FOR DETAILS. ****";
 
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage(err);

@@ -25,6 +25,9 @@ namespace Belretec.Dalretro.CADServices
         {
             var settings = new StratumVisibilitySettings();
             SubsurfaceCollection subsurface = _landServices.GetStratumAndLensSurfaces();
+            var vertExagList = new List<double>();
+            int vertExagCtr = 0;
+            int styleCount = 0;
 
             // Add the graph surface first
             if(subsurface.SubsurfaceTrianglesGraph != null)
@@ -43,6 +46,8 @@ namespace Belretec.Dalretro.CADServices
                     fullGraphSurfaceName, graphSurfaceStyle));
                 settings.LensModel.Add(GetDisplaySettingsModel(fullGraphSurfaceName,
                     fullGraphSurfaceName, graphSurfaceStyle));
+                GetVerticalExaggerationSettings(graphSurfaceStyle, ref vertExagList, ref vertExagCtr);
+                ++styleCount;
             }
 
             // Setup for the rest of the surfaces
@@ -57,6 +62,8 @@ namespace Belretec.Dalretro.CADServices
                     surface.Name, surfaceStyle));
                 settings.FullStratumModel.Add(GetDisplaySettingsModel(surface.Name,
                     surface.Name, surfaceStyle));
+                GetVerticalExaggerationSettings(surfaceStyle, ref vertExagList, ref vertExagCtr);
+                ++styleCount;
             }
 
             foreach (var surface in subsurface.LensSurfaces)
@@ -77,7 +84,16 @@ namespace Belretec.Dalretro.CADServices
                         surface.Name, surfaceStyle));
                     settings.LensModel.Add(GetDisplaySettingsModel(stratumName,
                         surface.Name, surfaceStyle));
+                    GetVerticalExaggerationSettings(surfaceStyle, ref vertExagList, ref vertExagCtr);
+                    ++styleCount;
                 }
+            }
+
+            // Each style has ten components, all given the same factor by an Apply.
+            settings.UseVerticalExaggeration = GetVerticalExaggerationSetting(vertExagCtr, styleCount * 10);
+            if (vertExagList.Count > 0)
+            {
+                settings.VerticalExag = vertExagList[0];
             }
 
             return settings;

@@ -386,13 +386,18 @@ namespace Autodesk.Civil.DatabaseServices
                 entitySet.Add(new Line(p, q));
         }
 
-        // The pieces of the profile that lie in the view, as the lines it draws there.
+        // The parts of the profile's pieces (each rising in station) that lie in the view's station range, as the lines it draws there.
         internal void AddLines(Profile profile, DBObjectCollection entitySet)
         {
+            double start = StationStart, end = StationEnd;
             for (int i = 0; i < profile._starts.Count; i++)
             {
+                Point2d p = profile._starts[i], q = profile._ends[i];
+                double a = Math.Max(p.X, start), b = Math.Min(q.X, end);
+                if (a >= b)
+                    continue;
                 double x0 = 0, y0 = 0, x1 = 0, y1 = 0;
-                if (FindXYAtStationAndElevation(profile._starts[i].X, profile._starts[i].Y, ref x0, ref y0) & FindXYAtStationAndElevation(profile._ends[i].X, profile._ends[i].Y, ref x1, ref y1))
+                if (FindXYAtStationAndElevation(a, p.Y + (q.Y - p.Y) * (a - p.X) / (q.X - p.X), ref x0, ref y0) & FindXYAtStationAndElevation(b, p.Y + (q.Y - p.Y) * (b - p.X) / (q.X - p.X), ref x1, ref y1))
                     entitySet.Add(new Line(new Point3d(x0, y0, _location.Z), new Point3d(x1, y1, _location.Z)));
             }
         }

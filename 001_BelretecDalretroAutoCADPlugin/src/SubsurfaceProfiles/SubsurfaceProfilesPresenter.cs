@@ -75,7 +75,11 @@ namespace Belretec.Dalretro.AutoCADPlugin.SubsurfaceProfiles
             get { return _applicationSettings.ProjectId; }
         }
 
-        public bool LoggingEnabled { get; set; }
+        public bool LoggingEnabled
+        {
+            get { return _logger.IsEnabled; }
+            set { _logger.IsEnabled = value; }
+        }
 
         public void OnFormLoad()
         {

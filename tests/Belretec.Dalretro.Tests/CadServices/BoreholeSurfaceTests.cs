@@ -92,12 +92,13 @@ public class BoreholeSurfaceTests : CadJob
         var settings = visibility.GetStratumVisibilitySettings();
         settings.FullStratumPlan[0].Triangles = !settings.FullStratumPlan[0].Triangles;
         settings.UseVerticalExaggeration = true;
-        settings.VerticalExag = 5;
+        settings.VerticalExag = 3;
         visibility.ApplyStratumVisibilitySettings(settings, GmSurfaceType.FullStratum);
         var after = visibility.GetStratumVisibilitySettings();
         Assert.Equal(settings.FullStratumPlan.Select(o => (o.SurfaceName, o.Triangles)), after.FullStratumPlan.Select(o => (o.SurfaceName, o.Triangles)));
         var style = (Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle)Land.GetSurface("GM - Stratum - CL.1").StyleId.GetObject(Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
-        Assert.Equal((5d, Autodesk.Civil.DatabaseServices.Styles.SurfaceDisplay3dType.ExaggerateElevation), (style.TriangleStyle.ExaggerateElevationBy, style.TriangleStyle.DisplayMode));
+        Assert.Equal((3d, Autodesk.Civil.DatabaseServices.Styles.SurfaceDisplay3dType.ExaggerateElevation), (style.TriangleStyle.ExaggerateElevationBy, style.TriangleStyle.DisplayMode));
+        Assert.Equal((true, 3d), (after.UseVerticalExaggeration, after.VerticalExag));
 
         // GM_3DExport of a stratum surface, though the drawing still names the erased temporary point group.
         var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dwg");

@@ -133,8 +133,9 @@ public class PluginCommandTests : PluginJob
         Assert.Equal(new[] { false, true, false }, layers.Select(l => l.IsFrozen));
     }
 
-    // GM_SubsurfaceProfiles as a click comes, with no transaction running: Select Boreholes takes the typed
-    // boreholes along the dialog's alignment, leaving out one past its end; Create Profile draws the profile
+    // GM_SubsurfaceProfiles with debug logging on, as a click comes, with no transaction running: Pick Start begins
+    // the view at a typed point; Select Boreholes takes the typed boreholes along the dialog's alignment, leaving
+    // out one past its end; Create Profile logs its steps and draws the profile
     // view at the typed point (its foot at elevation 41, 5 times exaggerated by default) with a stick log at each
     // one's station and ground elevation: a box per stratum and a header that names the borehole and its offset.
     // Copy to 3D, selecting automatically, stands the view, its ground profile and the logs up along the alignment.
@@ -142,7 +143,7 @@ public class PluginCommandTests : PluginJob
     public void SubsurfaceProfiles_SelectBoreholesThenCreateProfile_DrawsAStickLogForEachSelectedBorehole()
     {
         Store(Belretec.Dalretro.Tests.CadServices.BoreholeSurfaceTests.Site);
-        Store(("F", 200, 200, "XX:0"));
+        Store(("F", 200, 200, "XX:0"), ("G", -20, -20, "XX:0"));
         ManageData("P");
         Boreholes.CreateTopSurfaceFromAllBoreholes(false, 0);
         var pline = new Polyline();
@@ -153,14 +154,18 @@ public class PluginCommandTests : PluginJob
         var points = Land.PointGroupManager.GetBoringIdCogoPointLookup(Land.PointGroupManager.GetPointGroup("GM - All Boreholes"));
         var typed = string.Join(",", new[] { "A", "B", "E", "F" }.Select(id => points[id].Handle.ToString()));
         DrawingTransaction.CommitTransaction();
-        var view = (Form)Open<ISubsurfaceProfilesView, SubsurfaceProfilesPresenter>().View;
+        var (profilesView, presenter) = Open<ISubsurfaceProfilesView, SubsurfaceProfilesPresenter>();
+        presenter.LoggingEnabled = true;
+        var view = (Form)profilesView;
         view.Show();
 
-        Doc.SendStringToExecute(typed + "\n0,-200\n", true, false, false);
+        Doc.SendStringToExecute("-5,-5\n" + typed + "\n0,-200\n", true, false, false);
+        Click(view, "Pick Start");
         Click(view, "Select Boreholes");
         Assert.Contains(view.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<Label>()), l => l.Text == "3 boreholes selected");
         Assert.Contains("F", Boxes.Last());
         Click(view, "Create Profile");
+        Assert.Contains("Start: SubsurfaceProfilesPresenter.CreateSubsurfaceProfile2D", File.ReadAllText(IoC.Resolve<DebugLogger>().LogFilePathName));
         Doc.SendStringToExecute("S\n", true, false, false);
         Click(view, "Copy to 3D");
 
@@ -169,11 +174,12 @@ public class PluginCommandTests : PluginJob
         Assert.Equal("TS CL A El:50 Offset 0.0 TS CL B El:50 Offset 70.7 TS SA CL E El:50 Offset 0.0", string.Join(" ", copy.OfType<DBText>().Select(t => t.TextString)));
         var lines = copy.OfType<Line>().ToList();
         Assert.All(lines.SelectMany(l => new[] { l.StartPoint, l.EndPoint }), p => Assert.Equal(p.X, p.Y, 6));
-        Assert.Contains("(0,0,250) (50,50,250)", lines.Select(l => $"{l.StartPoint} {l.EndPoint}"));
+        // The ground profile's first piece, cut at the view's picked start station.
+        Assert.Contains(lines, l => l.StartPoint.IsEqualTo(new Autodesk.AutoCAD.Geometry.Point3d(-5, -5, 250)) && l.EndPoint.IsEqualTo(new Autodesk.AutoCAD.Geometry.Point3d(0, 0, 250)));
         var logs = DocService.GetGroupLookup().Where(g => g.Key.StartsWith("GM - Profile - 2D - StickLog ~ AL ~ ")).OrderBy(g => g.Key).ToList();
         Assert.Equal(new[] { "A", "B", "E" }, logs.Select(g => g.Key.Split('~').Last().Trim()));
         var blocks = logs.Select(g => g.Value.GetAllEntityIds().Select(id => (BlockReference)id.GetObject(OpenMode.ForRead)).ToList()).ToList();
-        Assert.Equal(new[] { "14.14 -155", "84.85 -155", "84.85 -155" }, blocks.Select(l => $"{l[0].Position.X:0.00} {l[0].Position.Y}"));
+        Assert.Equal(new[] { "7.07 -155", "77.78 -155", "77.78 -155" }, blocks.Select(l => $"{l[0].Position.X:0.00} {l[0].Position.Y}"));
         string Content(BlockReference block) => string.Join(" ", ((BlockTableRecord)block.BlockTableRecord.GetObject(OpenMode.ForRead)).Cast<ObjectId>()
             .Select(id => id.GetObject(OpenMode.ForRead)).Select(o => o is Polyline p ? $"{p.GeometricExtents.MinPoint.Y}" : o is DBText t ? t.TextString : null).Where(o => o != null));
         Assert.Equal("-5 TS -15 SA -30 CL", Content(blocks[2][0]));

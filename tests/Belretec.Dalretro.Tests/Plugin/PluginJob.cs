@@ -31,7 +31,7 @@ public abstract class PluginJob : CadJob, IDisposable
         File.Copy(Path.Combine(ProgramData, "GeologyHatchStyle.config"), Path.Combine(data, "GeologyHatchStyle.config"));
         File.WriteAllText(Path.Combine(data, "Application.config"), File.ReadAllText(Path.Combine(ProgramData, "Application.config"))
             .Replace($@"{shipped}\GeologyHatchStyle.config", Path.Combine(data, "GeologyHatchStyle.config"))
-            .Replace($@"Data Source={shipped}\Database\GeotechnicalModeler.db;Version=3;", ConnectionString).Replace(shipped, ProgramData));
+            .Replace($@"Data Source={shipped}\Database\GeotechnicalModeler.db;Version=3;", ConnectionString).Replace($"\"{shipped}\"", $"\"{data}\"").Replace(shipped, ProgramData));
         Environment.SetEnvironmentVariable("PROGRAMDATA", _programData);
         IoCMappings.Init();
         _watcher = new Thread(Watch) { IsBackground = true };
