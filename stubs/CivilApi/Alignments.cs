@@ -396,8 +396,9 @@ namespace Autodesk.Civil.DatabaseServices
                 double a = Math.Max(p.X, start), b = Math.Min(q.X, end);
                 if (a >= b)
                     continue;
+                double ElevationAt(double station) => p.Y + (q.Y - p.Y) * (station - p.X) / (q.X - p.X);
                 double x0 = 0, y0 = 0, x1 = 0, y1 = 0;
-                if (FindXYAtStationAndElevation(a, p.Y + (q.Y - p.Y) * (a - p.X) / (q.X - p.X), ref x0, ref y0) & FindXYAtStationAndElevation(b, p.Y + (q.Y - p.Y) * (b - p.X) / (q.X - p.X), ref x1, ref y1))
+                if (FindXYAtStationAndElevation(a, ElevationAt(a), ref x0, ref y0) & FindXYAtStationAndElevation(b, ElevationAt(b), ref x1, ref y1))
                     entitySet.Add(new Line(new Point3d(x0, y0, _location.Z), new Point3d(x1, y1, _location.Z)));
             }
         }
