@@ -553,11 +553,14 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
         
         Extents3d GetBoreholeExtents()
         {
-            // A default Extents3d is widened by each AddPoint. With no borehole locations nothing
-            // is added, and the caller then derives its length from whatever the unset extents
-            // hold.
+            // The extents start at the first borehole location and are widened by each AddPoint.
+            // With no borehole locations nothing is added, and the caller then derives its length
+            // from whatever the unset extents hold.
             Extents3d extents = new Extents3d();
             List<BoreholeLocation> boreholeLocations = this._boreholeRepository.GetBoreholeLocations(this._applicationSettings.ProjectId);
+            if (boreholeLocations.Count > 0)
+                extents = new Extents3d(new Point3d(boreholeLocations[0].XCoord, boreholeLocations[0].YCoord, 0),
+                    new Point3d(boreholeLocations[0].XCoord, boreholeLocations[0].YCoord, 0));
             foreach (BoreholeLocation boreholeLocation in boreholeLocations)
                 extents.AddPoint(new Point3d(boreholeLocation.XCoord, boreholeLocation.YCoord, 0));
             return extents;
