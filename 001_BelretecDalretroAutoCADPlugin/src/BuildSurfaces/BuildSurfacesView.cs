@@ -714,7 +714,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
         {
             errorProvider1.Clear();
 
-            if (e.KeyCode != Keys.Space || dataGridView1.CurrentCell.ColumnIndex == 0)
+            if (e.KeyCode != Keys.Space || dataGridView1.CurrentCell == null || dataGridView1.CurrentCell.ColumnIndex == 0)
                 return;
 
             int currentRow = dataGridView1.CurrentRow.Index;
@@ -866,7 +866,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.BuildSurfaces
             var cell = dataGridView1.CurrentCell;
 
             //don't setting the cell value if it is the header or column 1
-            if (cell.RowIndex < 0 || cell.ColumnIndex == 1)
+            if (e.RowIndex < 0 || e.ColumnIndex == 1)
             {
                 return;
             }
