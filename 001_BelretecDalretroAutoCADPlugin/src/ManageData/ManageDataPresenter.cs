@@ -705,7 +705,7 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
             var csCode = string.Empty;
             Project project = new Project(projectId, "", "", csCode);
 
-            (bool failed, string? errorDetails, InsertBoreholeProjectResult? importResult) results = importer.ImportBoreholesFromGintData(project, filePath, initialFieldMap);
+            (bool failed, string? errorDetails, InsertBoreholeProjectResult? importResult) results = importer.ImportBoreholesFromGintData(project, filePath, dlg.GetFieldMapConfiguration());
 
             if (results.failed)
             {
