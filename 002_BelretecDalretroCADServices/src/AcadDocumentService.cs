@@ -586,7 +586,7 @@ namespace Belretec.Dalretro.CADServices
                 if (System.IO.File.Exists(blockPathandName))
                 {
                     // open up drawing containing block
-                    var blockDwg = new Autodesk.AutoCAD.DatabaseServices.Database(false, true);
+                    using var blockDwg = new Autodesk.AutoCAD.DatabaseServices.Database(false, true);
                     blockDwg.ReadDwgFile(blockPathandName, System.IO.FileShare.Read, true, "");
 
                     // insert it into our dwg
@@ -846,7 +846,7 @@ namespace Belretec.Dalretro.CADServices
                             else if (pline.StartPoint.DistanceTo(pline.EndPoint) < 0.01)
                             {
                                 loop = true;
-                                pline.UpgradeOpen();
+                                if (!pline.IsWriteEnabled) pline.UpgradeOpen();
                                 pline.Closed = true;
                             }
                             else
