@@ -121,7 +121,7 @@ namespace Belretec.Dalretro.CADServices
                     // StratumSurfacesTopSurfaceName, so this key is read first even though the
                     // property name differs.
                     outObj = GetString(geotechSettingsDict, "StratumSurfacesTopSurfaceName");
-                    if (outObj != null) applicationSettings.StratumSurfacesExistingGroundSurfaceName = (string)outObj;
+                    if (!string.IsNullOrEmpty((string)outObj)) applicationSettings.StratumSurfacesExistingGroundSurfaceName = (string)outObj;
                     else
                     {
                         outObj = GetString(geotechSettingsDict, "StratumSurfacesExistingGroundSurfaceName");
@@ -372,7 +372,7 @@ namespace Belretec.Dalretro.CADServices
             // A missing document or database is ignored silently, with no error.
             if (documentToSaveTo == null || documentToSaveTo.Database == null) { return; }
 
-            if (documentToSaveTo.LockMode() == Autodesk.AutoCAD.ApplicationServices.DocumentLockMode.NotLocked) { documentToSaveTo.LockDocument(); }
+            using var saveLock = documentToSaveTo.LockMode() == Autodesk.AutoCAD.ApplicationServices.DocumentLockMode.NotLocked ? documentToSaveTo.LockDocument() : null;
 
             ObjectId nameObjDictId = documentToSaveTo.Database.NamedObjectsDictionaryId;
             _docService.GetObject(nameObjDictId, OpenMode.ForRead, false); //this is needed to get around the AutoCAD static lifetime flaw
@@ -633,13 +633,13 @@ namespace Belretec.Dalretro.CADServices
         }
 
         /// <summary>
-        /// An empty or missing value, or the text "MaterialType", gives StratumType.Stratum. Any
-        /// other text gives Geosample.
+        /// An empty or missing value, the text "MaterialType", or the Stratum member name gives
+        /// StratumType.Stratum. Any other text gives Geosample.
         /// </summary>
         private StratumType GetStratumType(DBDictionary bhvDict, string key)
         {
             string outStr = GetString(bhvDict, key);
-            if (outStr == "" || outStr == "MaterialType") return StratumType.Stratum;
+            if (outStr == "" || outStr == "MaterialType" || outStr == StratumType.Stratum.ToString()) return StratumType.Stratum;
             else return StratumType.Geosample;
         }
 
