@@ -257,7 +257,7 @@ public class BoreholeManager
 
                 Point3d pointLocation = coordinateTransformer.TransformToPoint3d(pt.XCoord, pt.YCoord, pt.SurfElev);
                 ObjectId pointId = cogoPoints.Add(pointLocation, pt.BoringId, false);
-                cogoPoint = (CogoPoint)pointId.GetObject(OpenMode.ForRead, false);
+                cogoPoint = (CogoPoint)pointId.GetObject(OpenMode.ForWrite, false);
 
                 if (layerId != null)
                     cogoPoint.LayerId = (ObjectId)layerId;
@@ -361,15 +361,15 @@ public class BoreholeManager
         {
             Line line = new Line(triangle.CentroidPoint, triangle.Point1.Point);
             line.Layer = "GM - Subsurface Triangle Breaklines";
-            objectIds.Add(line.ObjectId);
+            objectIds.Add(_docService.AppendEntity(line));
 
             line = new Line(triangle.CentroidPoint, triangle.Point2.Point);
             line.Layer = "GM - Subsurface Triangle Breaklines";
-            objectIds.Add(line.ObjectId);
+            objectIds.Add(_docService.AppendEntity(line));
 
             line = new Line(triangle.CentroidPoint, triangle.Point3.Point);
             line.Layer = "GM - Subsurface Triangle Breaklines";
-            objectIds.Add(line.ObjectId);
+            objectIds.Add(_docService.AppendEntity(line));
         }
 
         surface.BreaklinesDefinition.AddNonDestructiveBreaklines(new ObjectIdCollection(objectIds.ToArray()), 1.0);
