@@ -161,8 +161,8 @@ namespace Belretec.Dalretro.CADServices
                     var firstStickLog = orderedSticklogs.First().Item2;
                     var alignmentDistance = Math.Abs(firstStickLog.XCoord - startX);
                     // The first stick's left width is its right width, capped by the distance to
-                    // the view start. With a single stick, rightWidth is still unset when read.
-                    firstStickLog.leftWidth = (firstStickLog.rightWidth < alignmentDistance) ? firstStickLog.rightWidth : alignmentDistance;
+                    // the view start. With a single stick, only the distance to the view start applies.
+                    firstStickLog.leftWidth = (orderedStickLogs.Count > 1 && firstStickLog.rightWidth < alignmentDistance) ? firstStickLog.rightWidth : alignmentDistance;
                
                     //set the right width of the last stickLog.
                     _logger.LogInfo(" set the right width of the last sticklog");
