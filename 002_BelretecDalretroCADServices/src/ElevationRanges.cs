@@ -36,9 +36,9 @@ namespace Belretec.Dalretro.CADServices
             // The colour step divides by rangeCount - 1, not rangeCount, so the first band gets
             // startColor and the last band gets endColor exactly. For example, R from 0 to 255
             // over 4 bands steps by 85 to give 0, 85, 170, 255.
-            double incR = (endColor.R - startR) / (rangeCount - 1d);
-            double incG = (endColor.G - startG) / (rangeCount - 1d);
-            double incB = (endColor.B - startB) / (rangeCount - 1d);
+            double incR = (endColor.R - startR) / Math.Max(rangeCount - 1d, 1d);
+            double incG = (endColor.G - startG) / Math.Max(rangeCount - 1d, 1d);
+            double incB = (endColor.B - startB) / Math.Max(rangeCount - 1d, 1d);
 
             double elev;
             int r;
@@ -84,7 +84,7 @@ namespace Belretec.Dalretro.CADServices
             System.Drawing.Color blue = System.Drawing.Color.FromArgb(0, 0, 255);
             // n runs from 0 for the first band to 1 for the last. With 5 bands it takes 0, 0.25,
             // 0.5, 0.75 and 1, which give red, yellow, green, cyan and blue.
-            double incI = (double)1 / (rangeCount - 1);
+            double incI = (double)1 / Math.Max(rangeCount - 1, 1);
             double incE = (endElevation - startElevation) / rangeCount;
 
             System.Drawing.Color c1, c2;
