@@ -157,6 +157,7 @@ namespace Belretec.Dalretro.CADServices
                     // the changes above are reflected
                     // in the drawing
                     db.SaveAs(drawingFilePath, DwgVersion.Current);
+                    db.Dispose();
                 }
 
             }
