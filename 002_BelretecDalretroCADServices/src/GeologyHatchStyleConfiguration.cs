@@ -109,9 +109,9 @@ public class GeologyHatchStyleConfiguration
 
         var model = Toml.ToModel(_document);
 
-        // The cast throws if the value is not stored as a string, for example a TOML boolean
-        // literal.
-        if (model.ContainsKey("MatchGeologyInDescendingOrderAsShownBelow") && bool.TryParse((string)model["MatchGeologyInDescendingOrderAsShownBelow"], out bool configValue))
+        // The value is converted to text first, so both a string and a TOML boolean literal are
+        // accepted.
+        if (model.ContainsKey("MatchGeologyInDescendingOrderAsShownBelow") && bool.TryParse(Convert.ToString(model["MatchGeologyInDescendingOrderAsShownBelow"]), out bool configValue))
         {
             MatchGeologyInDescendingOrderAsShownTomlFile = configValue;
         }
@@ -334,6 +334,8 @@ public class GeologyHatchStyleConfiguration
                     File.Copy(backupFilePath, saveFilePath);
             }
             catch { }
+
+            throw;
         }
     }
 
@@ -417,7 +419,7 @@ public class GeologyHatchStyleConfiguration
         // Iterate over the geology linework.
         foreach (var geologyName in geologyNames)
         {
-            if (hatchStylesToCreate.ContainsKey(geologyName))
+            if (hatchStylesToCreate.ContainsKey(geologyName) || hatchStyleLookup.ContainsKey(geologyName))
             {
                 // Hatch style already exists for this geology name.
                 continue;
@@ -469,8 +471,7 @@ public class GeologyHatchStyleConfiguration
                 }
             }
 
-            // The lookup is shared, so a name already in it that was not in this batch would make
-            // Add throw.
+            // The lookup is shared; names already in it are skipped above.
             if (hatchStyle != null)
                 hatchStyleLookup.Add(hatchStyle.GeologyCode, hatchStyle);
         }
