@@ -80,8 +80,8 @@ public static class GeologyHatchingService
                 switch (hatchStyle.HatchPattern)
                 {
                     case "GR_LINEAR":
-                        // The predefined gradient name is the enum name in upper case, for example
-                        // "GRADLINEAR".
+                        // The predefined gradient name is the enum name in upper case without its
+                        // "GRAD" prefix, for example "LINEAR".
                         gradType = GradientType.GradLinear.ToString().ToUpper();
                         break;
                     case "GR_CYLIN":
@@ -113,7 +113,7 @@ public static class GeologyHatchingService
                 }
 
                 if (gradType != null)
-                    newHatch.SetGradient(GradientPatternType.PreDefinedGradient, gradType);
+                    newHatch.SetGradient(GradientPatternType.PreDefinedGradient, gradType.Substring("GRAD".Length));
 
                 // The hatch colour is at 0.0 and the background at 1.0. Without a background
                 // colour the gradient keeps the colours from the database defaults.
