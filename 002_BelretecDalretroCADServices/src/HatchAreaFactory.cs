@@ -64,7 +64,7 @@ public class HatchAreaFactory
         ProfileView profileView = _landServices.GetProfileView(alignmentToHatch, profileViewName);
 
         // Opened for write before any drawing work on the view.
-        if (!profileView.IsWriteEnabled)
+        if (profileView != null && !profileView.IsWriteEnabled)
         {
             profileView.UpgradeOpen();
         }
@@ -114,6 +114,7 @@ public class HatchAreaFactory
         }
 
         // Fill in profile values for each station
+        if (minStation.HasValue && maxStation.HasValue)
         for (int i = (int)Math.Ceiling(minStation.Value); i <= (int)Math.Floor(maxStation.Value); i++)
         {
             if (!surfaceElevations.ContainsKey(i))
