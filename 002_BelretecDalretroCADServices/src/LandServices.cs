@@ -103,8 +103,12 @@ namespace Belretec.Dalretro.CADServices
                 // take the same name.
                 if (deleteExisting == true)
                 {
-                    // This Erase runs on an object opened for read by GetAlignment without an
-                    // upgrade, unlike EraseAlignment.
+                    // The alignment from GetAlignment is opened for read, so it is upgraded
+                    // before the Erase, as in EraseAlignment.
+                    if (existingAlignment.IsWriteEnabled == false)
+                    {
+                        existingAlignment.UpgradeOpen();
+                    }
                     existingAlignment.Erase();
                 }
                 else
@@ -125,10 +129,9 @@ namespace Belretec.Dalretro.CADServices
             ObjectId alignmentId = Alignment.Create(CivilDoc, plineOptions,
                 alignmentName,"", "0","Proposed", "All Labels");
 
-            Alignment alignment = (Alignment)alignmentId.GetObject(OpenMode.ForRead);
+            Alignment alignment = (Alignment)alignmentId.GetObject(OpenMode.ForWrite);
             
-            // Setting the description on an object opened for read relies on the surrounding
-            // transaction allowing it.
+            // The alignment is opened for write so that its description can be set.
             alignment.Description = alignmentDesc;
 
             return alignment;
@@ -1278,10 +1281,21 @@ namespace Belretec.Dalretro.CADServices
             
             PolylineSegmentCollection segmentCollection = new PolylineSegmentCollection();
 
-            // Every exploded piece is assumed to be a Line. An arc or other curve throws an
-            // invalid cast here, and bulges from arcs are never carried over.
-            foreach (Line line in solids)
+            // Every exploded piece is assumed to be a Line or an Arc; arcs carry their bulge
+            // over. Any other curve throws an invalid cast here.
+            foreach (Curve curve in solids)
             {
+                if (curve is Arc arc)
+                {
+                    double bulge = Math.Tan(arc.TotalAngle / 4.0);
+                    if (arc.Normal.Z < 0)
+                    {
+                        bulge = -bulge;
+                    }
+                    segmentCollection.Add(new PolylineSegment(arc.StartPoint.Convert2d(), arc.EndPoint.Convert2d(), bulge));
+                    continue;
+                }
+                Line line = (Line)curve;
                 segmentCollection.Add(new PolylineSegment(new Autodesk.AutoCAD.Geometry.LineSegment2d
                     (line.StartPoint.Convert2d(), line.EndPoint.Convert2d())));
             }
@@ -1435,6 +1449,10 @@ namespace Belretec.Dalretro.CADServices
                 return null;
             }
             
+            if (parentFolder.IsWriteEnabled == false)
+            {
+                parentFolder.UpgradeOpen();
+            }
             var folderId = parentFolder.CreateFolder(name);
             return (Folder) this._docService.GetObject(folderId, OpenMode.ForRead);
         }

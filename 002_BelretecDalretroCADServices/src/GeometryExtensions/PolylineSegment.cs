@@ -3,7 +3,8 @@ using Autodesk.AutoCAD.Geometry;
 namespace GeometryExtensions
 {
 	/// <summary>
-	/// A straight polyline segment (made from a LineSegment2d, so its bulge is 0).
+	/// A polyline segment: straight (made from a LineSegment2d, so its bulge is 0) or an arc with
+	/// the bulge of a polyline vertex.
 	/// </summary>
 	public class PolylineSegment
 	{
@@ -11,7 +12,7 @@ namespace GeometryExtensions
 
 		public Point2d EndPoint { get; private set; }
 
-		public double Bulge => 0.0;
+		public double Bulge { get; private set; }
 
 		public PolylineSegment(LineSegment2d line)
 		{
@@ -19,6 +20,13 @@ namespace GeometryExtensions
 			EndPoint = line.EndPoint;
 		}
 
-		public void Reverse() => (StartPoint, EndPoint) = (EndPoint, StartPoint);
+		public PolylineSegment(Point2d startPoint, Point2d endPoint, double bulge)
+		{
+			StartPoint = startPoint;
+			EndPoint = endPoint;
+			Bulge = bulge;
+		}
+
+		public void Reverse() => (StartPoint, EndPoint, Bulge) = (EndPoint, StartPoint, -Bulge);
 	}
 }

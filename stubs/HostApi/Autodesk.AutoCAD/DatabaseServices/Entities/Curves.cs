@@ -55,6 +55,32 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
+    // An arc in plan, counter-clockwise from the start angle to the end angle. Regions here explode
+    // into lines only, so nothing in the stand-in makes arcs.
+    public class Arc : Curve
+    {
+        private readonly Point3d _center;
+        private readonly double _radius, _startAngle;
+
+        public Arc(Point3d center, double radius, double startAngle, double endAngle)
+        {
+            _center = center;
+            _radius = radius;
+            _startAngle = startAngle;
+            TotalAngle = endAngle - startAngle - 2 * Math.PI * Math.Floor((endAngle - startAngle) / (2 * Math.PI));
+        }
+
+        public double TotalAngle { get; }
+
+        public Vector3d Normal => Vector3d.ZAxis;
+
+        internal override List<Piece> Pieces(bool extend) => new List<Piece>
+        {
+            new Piece(_center + CurveMath.DirectionAt(_startAngle, Normal) * _radius,
+                _center + CurveMath.DirectionAt(_startAngle + TotalAngle, Normal) * _radius, Math.Tan(TotalAngle / 4))
+        };
+    }
+
     public class Ray : Curve
     {
         private Point3d _basePoint;
