@@ -88,6 +88,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 				Node linkedNode = node.LinkedNodes[linkIndex];
 				IEnumerable<StratumDefinition> linkedStratumDefinitions = linkedNode.Strata.Where(o => o.Name == stratumName);
 				List<StratumDefinition> linkedStratumDefinitionsList = linkedStratumDefinitions.ToList();
+				List<int> countsBeforeLink = lensDefinitions.Select(o => o.BoundingStratumNodes.Count).ToList();
 				// When both boreholes hold the same number of occurrences of the stratum, they are
 				// paired by index, in the order Strata lists them.
 				if (lensDefinitions.Count == linkedStratumDefinitionsList.Count)
@@ -126,12 +127,12 @@ namespace Belretec.Dalretro.CADServices.Lensing
 				//Add a node copy to each lens (if not already existing)
 				foreach (Lens lensDefinition in lensDefinitions)
 				{
-					// Each pass of the link loop must leave every lens with exactly linkIndex + 1
-					// bounding nodes, so BoundingStratumNodes[i] lines up with LinkedNodes[i]. A
+					// Each pass of the link loop must give every lens at least one bounding node
+					// from this neighbour, so the bounding nodes follow LinkedNodes order. A
 					// lens that got no matching stratum from this neighbour gets a plain copy
 					// whose StratumDefinitionForLensing is left unset, which later sends it to
 					// CalculateInsertNode instead of CalculateMiddleNode.
-					if (lensDefinition.BoundingStratumNodes.Count != linkIndex + 1)
+					if (lensDefinition.BoundingStratumNodes.Count == countsBeforeLink[lensDefinitions.IndexOf(lensDefinition)])
 					{
 						lensDefinition.BoundingStratumNodes.Add(linkedNode.GetCopy(true));
 					}
