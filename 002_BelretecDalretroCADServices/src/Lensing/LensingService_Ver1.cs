@@ -565,6 +565,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
                             }
 
                             prevMidPoint = currentMidPoint;
+                            prevDepth = currentDepth;
                         }
                         prevAdjacentNode = adjacentNode;
                     }
@@ -859,7 +860,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
                             node.LensBoundaryEdges.Add(borderEdge);
                             // The radial line runs from the node to the ring vertex just reached,
                             // and it gives the surface a spoke to triangulate along.
-                            radialLines.Add(new LineSegment3d(node.TopLocation.Convert3d(), currentMidPoint.Convert3d()));
+                            radialLines.Add(new LineSegment3d(new Point3d(node.TopLocation.X, node.TopLocation.Y, node.TopDepth), new Point3d(currentMidPoint.X, currentMidPoint.Y, currentDepth)));
                             prevMidPoint = currentMidPoint;
                             prevDepth = currentDepth;
 
@@ -914,7 +915,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 
                             lensEdgeSegments.Add(borderEdge);
                             node.LensBoundaryEdges.Add(borderEdge);
-                            radialLines.Add(new LineSegment3d(node.TopLocation.Convert3d(), intersectionPoint.Convert3d()));
+                            radialLines.Add(new LineSegment3d(new Point3d(node.TopLocation.X, node.TopLocation.Y, node.TopDepth), new Point3d(intersectionPoint.X, intersectionPoint.Y, midPointDepth)));
                             if (midPointNodes.TryGetValue(borderEdge.MidPoint, out var nodes))
                             {
                                 if (!nodes.Contains(node)) { nodes.Add(node); }
@@ -939,7 +940,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
 
                             lensEdgeSegments.Add(borderEdge);
                             node.LensBoundaryEdges.Add(borderEdge);
-                            radialLines.Add(new LineSegment3d(node.TopLocation.Convert3d(), currentMidPoint.Convert3d()));
+                            radialLines.Add(new LineSegment3d(new Point3d(node.TopLocation.X, node.TopLocation.Y, node.TopDepth), new Point3d(currentMidPoint.X, currentMidPoint.Y, currentDepth)));
                             if (midPointNodes.TryGetValue(borderEdge.MidPoint, out nodes))
                             {
                                 if (!nodes.Contains(node)) { nodes.Add(node); }
@@ -959,6 +960,7 @@ namespace Belretec.Dalretro.CADServices.Lensing
                             }
 
                             prevMidPoint = currentMidPoint;
+                            prevDepth = currentDepth;
                         }
                         prevAdjacentNode = adjacentNode;
                     }
@@ -1071,8 +1073,8 @@ namespace Belretec.Dalretro.CADServices.Lensing
             foreach (var kvp in radialLineLookup)
             {
                 var radialLine = kvp.Value;
-                // Radial line Z is zero, because Convert3d on a 2d point gives elevation 0 at both
-                // the node and the ring vertex.
+                // Radial line Z is the depth at the node and at the ring vertex, matching the lens
+                // edge depths.
                 surface.AddVertex(radialLine.StartPoint);
                 surface.AddVertex(radialLine.EndPoint);
             }
