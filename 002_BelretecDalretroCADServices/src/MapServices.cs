@@ -129,7 +129,7 @@ namespace Belretec.Dalretro.CADServices
 
             XmlDocument doc = new XmlDocument();
             doc.PreserveWhitespace = true;
-            // PreserveWhitespace keeps the definition text as stored, so the InnerXml read from it
+            // PreserveWhitespace keeps the definition text as stored, so the filter text read from it
             // later is not reformatted.
             doc.LoadXml(byteReader.ToString());
 
@@ -151,7 +151,7 @@ namespace Belretec.Dalretro.CADServices
 
             if (filterNode != null)
             {
-                var filterExp = filterNode.InnerXml;
+                var filterExp = filterNode.InnerText;
 
                 // An empty Filter element is skipped so that the options stay unfiltered instead
                 // of carrying an empty expression.
