@@ -181,11 +181,15 @@ namespace Belretec.Dalretro.CADServices
 
         public Profile GetSurfaceProfileForAlignment(Alignment alignment, string profileName)
         {
-            // The profile name is not compared: the first profile of the alignment is returned, or
-            // null when it has none.
+            // Names are matched case-insensitively: the first profile of the alignment with that
+            // name is returned, or null when none matches.
             foreach (ObjectId profileId in alignment.GetProfileIds())
             {
-                return (Profile)profileId.GetObject(OpenMode.ForRead);
+                var profile = (Profile)profileId.GetObject(OpenMode.ForRead);
+                if (profile.Name.ToLower() == profileName?.ToLower())
+                {
+                    return profile;
+                }
             }
 
             return null;
@@ -282,6 +286,7 @@ namespace Belretec.Dalretro.CADServices
                     string surfaceName = Path.GetFileNameWithoutExtension(fltDlg.FileName);
 
                     surface = CreateSurface(surfaceName);
+                    surface.UpgradeOpen();
 
                     //-----create the breakline-------
                     surface.BreaklinesDefinition.ImportBreaklinesFromFile(fltDlg.FileName);
