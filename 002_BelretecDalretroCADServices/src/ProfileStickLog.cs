@@ -386,6 +386,7 @@ namespace Belretec.Dalretro.CADServices
                 return;
 
             double offsetX = 0;
+            double rightOffsetX = 0;
 
             foreach (StickLogAxis axis in _axes.Values)
             {
@@ -405,7 +406,7 @@ namespace Belretec.Dalretro.CADServices
                     // The first axis sits half the body width plus one spacing from the centre, in
                     // model units. Example: width 2, spacing 0.5, scale 20, right side gives X +
                     // (1 + 0.5) * 20 = X + 30.
-                    axis.X = this.X + offsetX + ((orientationMultiplier * (this._configuration.StickLogWidth / 2.0 + _configuration.AxisSpacing)) * DrawingScale);
+                    axis.X = this.X + (axis.Side == AxisSide.Right ? rightOffsetX : offsetX) + ((orientationMultiplier * (this._configuration.StickLogWidth / 2.0 + _configuration.AxisSpacing)) * DrawingScale);
                     axis.Y = this.Y;
                     axis.TickLabelHeight = this._configuration.AxisTickLabelHeight;
                     axis.TickLength = this._configuration.AxisTickLength;
@@ -422,10 +423,12 @@ namespace Belretec.Dalretro.CADServices
 
                     double spacing = this.DrawingScale * _configuration.AxisSpacing;
 
-                    // offsetX is shared by both sides, so a right-side axis that follows a
-                    // left-side axis starts from the left-side running offset. Axes therefore only
-                    // stack cleanly when all of them are on one side.
-                    offsetX = offsetX + (orientationMultiplier * (axisWidth + spacing));
+                    // Each side keeps its own running offset, so axes on one side stack
+                    // independently of axes on the other side.
+                    if (axis.Side == AxisSide.Right)
+                        rightOffsetX = rightOffsetX + (orientationMultiplier * (axisWidth + spacing));
+                    else
+                        offsetX = offsetX + (orientationMultiplier * (axisWidth + spacing));
 
                     TagObject(axisBlockRef);
 
