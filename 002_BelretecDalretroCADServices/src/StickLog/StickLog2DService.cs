@@ -59,8 +59,8 @@ public class StickLog2DService
         ObjectId layer2DId = _docService.GetLayerId("GM-STICKLOG-2D", true);
         LayerTableRecord layer2DRecord = (LayerTableRecord)_docService.GetObject(layer2DId, OpenMode.ForWrite, false);
         var inView = _docService.GetIs3DView();
-        // The 2D layer is frozen unless the current view is 3D.
-        layer2DRecord.IsFrozen = inView ? false : true;
+        // The 2D layer is frozen when the current view is 3D.
+        layer2DRecord.IsFrozen = inView ? true : false;
 
         int rendered = 0;
         foreach (var borehole in boreholes)
