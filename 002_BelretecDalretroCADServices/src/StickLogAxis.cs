@@ -168,10 +168,10 @@ namespace Belretec.Dalretro.CADServices
                     if (GridLinesVisible)
                     {
                         // Draw Single Depth
-                        DrawTick(x, y - (val.TopDepth * VerticalScaleFactor), TickLength, val.Label, block);
-                        // The label starts just past the tick end, pulled back 0.025 drawing units
-                        // scaled by the drawing scale.
-                        labelX = x + (_tickLength) - (0.025 * _drawingScale);
+                        DrawTick(x, y - (val.TopDepth * VerticalScaleFactor), virtualTickLength, val.Label, block);
+                        // The label starts past the tick end, offset by the scaled spacing on the
+                        // axis side, as for interval values.
+                        labelX = x + virtualTickLength + virtualSpacing;
                     }
                     else
                     {
