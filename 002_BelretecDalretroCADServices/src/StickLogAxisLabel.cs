@@ -72,6 +72,8 @@ namespace Belretec.Dalretro.CADServices
                 };
 
                 var textPosition = new Point3d(X, Y, 0);
+                // Left baseline justification places the text by Position.
+                dbText.Position = textPosition;
                 // With a non-default justification the alignment point, not Position, fixes where
                 // the text sits.
                 dbText.AlignmentPoint = textPosition;
