@@ -401,7 +401,7 @@ namespace Belretec.Dalretro.CADServices
         }
 
         /// <summary>
-        /// Returns null when no configuration dictionary exists.
+        /// Returns null when no configuration dictionary or no id record exists.
         /// </summary>
         public string ReadId()
         {
@@ -413,6 +413,11 @@ namespace Belretec.Dalretro.CADServices
             else
             {
                 Xrecord xRecord = XDataRepository.GetXRecord(_docService, dic, "GM - StickLogDiagramId");
+                if (xRecord == null)
+                {
+                    return null;
+                }
+
                 // Returns the first value of the id record, which StoreId writes as a single
                 // string.
                 string id = (string)xRecord.FirstOrDefault().Value;
