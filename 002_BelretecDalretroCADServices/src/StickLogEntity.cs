@@ -36,7 +36,7 @@ namespace Belretec.Dalretro.CADServices
 
         public void SetColor(Entity entity, int colorIndex)
         {
-            Autodesk.AutoCAD.Colors.Color.FromColorIndex(ColorMethod.ByAci, 7);
+            entity.Color = Autodesk.AutoCAD.Colors.Color.FromColorIndex(ColorMethod.ByAci, (short)colorIndex);
         }
     }
 }
