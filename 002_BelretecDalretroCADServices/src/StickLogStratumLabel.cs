@@ -63,10 +63,10 @@ namespace Belretec.Dalretro.CADServices
 
                 block.AppendEntity(dbText);
                 _docService.AddNewlyCreatedDBObject(dbText, true);
+                return dbText;
             }
 
-            // Returns null even after adding text, so the coloured overload below never applies
-            // its color.
+            // Returns null when no text is drawn.
             return null;
         }
 
