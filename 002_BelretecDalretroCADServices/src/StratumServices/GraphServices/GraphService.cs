@@ -256,7 +256,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices.GraphServices
                     // Z = the source point number. For example, point 1042 at (500.0, 300.0) is
                     // copied to (500.0, 300.0, 1042).
                     var newCogoPointId = cogoPoints.Add(new Point3d(cogoPoint.Easting, cogoPoint.Northing, cogoPoint.PointNumber), false);
-                    CogoPoint newCogoCopy = (CogoPoint)newCogoPointId.GetObject(global::Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead, false);
+                    CogoPoint newCogoCopy = (CogoPoint)newCogoPointId.GetObject(global::Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite, false);
                     // Null style ids make the copies fall back to the group's hidden point and
                     // label styles.
                     newCogoCopy.StyleId = global::Autodesk.AutoCAD.DatabaseServices.ObjectId.Null;
