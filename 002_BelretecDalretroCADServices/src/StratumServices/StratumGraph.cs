@@ -359,7 +359,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices
             foreach (KeyValuePair<long, StratumNode> usedPointNumber in usedPointNumbers)
             {
                 StratumNode node = usedPointNumber.Value;
-                xmlBuilder.AppendLine(string.Format(
+                xmlBuilder.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "<P id=\"{0}\">{1} {2} {3}</P>",
                     node.Civil3DPointNumber, node.YCoord, node.XCoord, node.TopElevation) + "");
             }
