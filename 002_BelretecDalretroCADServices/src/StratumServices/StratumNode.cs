@@ -37,7 +37,10 @@ namespace Belretec.Dalretro.CADServices.StratumServices
         /// <returns></returns>
         public StratumNode GetCopy()
         {
-            return new StratumNode(XCoord, YCoord, Civil3DPointNumber, BoringId, StratumDefinition);
+            var copy = new StratumNode(XCoord, YCoord, Civil3DPointNumber, BoringId, StratumDefinition);
+            copy.TopElevation = TopElevation;
+            copy.BottomElevation = BottomElevation;
+            return copy;
         }
 
         /// <summary>
