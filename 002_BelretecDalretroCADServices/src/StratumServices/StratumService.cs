@@ -436,7 +436,7 @@ namespace Belretec.Dalretro.CADServices.StratumServices
                 var volSurfaceId = TinVolumeSurface.Create(layerDepthSurface.Name.Replace(
                     "GM - Stratum - ", 
                     "GM - CalcedVolume - "), layerDepthSurface.ObjectId, topSurface.ObjectId);
-                var volSurface = (TinVolumeSurface)volSurfaceId.GetObject(OpenMode.ForRead);
+                var volSurface = (TinVolumeSurface)volSurfaceId.GetObject(OpenMode.ForWrite);
                 volSurface.StyleId = differentialStyle.ObjectId;
 
                 var editableSurfaceId = TinSurface.Create("DeleteMe", volSurface.StyleId);
@@ -459,12 +459,18 @@ namespace Belretec.Dalretro.CADServices.StratumServices
                 // then.
                 IEnumerable<TinSurfaceEdge> distinctPoints = triangleEdges.Distinct();
 
-                volSurface.UpgradeOpen();
+                if (!volSurface.IsWriteEnabled)
+                {
+                    volSurface.UpgradeOpen();
+                }
                 volSurface.Erase();
                 layerDepthSurface.UpgradeOpen();
                 layerDepthSurface.Erase();
 
-                editableSurface.UpgradeOpen();
+                if (!editableSurface.IsWriteEnabled)
+                {
+                    editableSurface.UpgradeOpen();
+                }
                 editableSurface.Erase();
 
                 // The name is read after Erase; the new surface takes over the erased one's name.
