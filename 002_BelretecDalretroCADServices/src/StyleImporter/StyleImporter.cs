@@ -154,6 +154,7 @@ namespace Belretec.Dalretro.CADServices.StyleImporter
                     // Always releases the template file's input handle, including after an
                     // exception.
                     externalDb.CloseInput(true);
+                    externalDb.Dispose();
                 }
             }
         }
