@@ -312,9 +312,14 @@ namespace Belretec.Dalretro.CADServices
             {
                 if (resBuf != null)
                 {
-                    // Reads by prefix, matching the key at index 1 as well as any value that
-                    // starts with it.
-                    result = (from t in resBuf.Cast<TypedValue>() where t.TypeCode == 1000 && (t.Value as string).StartsWith(key) select (t.Value as string).Remove(0, key.Length)).FirstOrDefault();
+                    // Returns the entry after an exact key match; otherwise reads by prefix,
+                    // matching any value that starts with the key.
+                    TypedValue[] values = resBuf.AsArray();
+                    int keyIndex = Array.FindIndex(values, t => t.TypeCode == 1000 && (t.Value as string) == key);
+                    if (keyIndex >= 0 && keyIndex + 1 < values.Length && values[keyIndex + 1].TypeCode == 1000)
+                        result = values[keyIndex + 1].Value as string;
+                    else
+                        result = (from t in resBuf.Cast<TypedValue>() where t.TypeCode == 1000 && (t.Value as string).StartsWith(key) select (t.Value as string).Remove(0, key.Length)).FirstOrDefault();
                 }
             }
 
