@@ -53,9 +53,9 @@ namespace Belretec.Dalretro.Domain.AGM
             YCoord = loca.LOCA_NATN;
             Elevation = loca.LOCA_GL;
             TotalDepth = loca.LOCA_FDEP;
-            // The water depth starts at 0 rather than null, so a hole with no water strike is
-            // stored as 0.
-            DepthToWater = default(double);
+            // The water depth starts at null, so a hole with no water strike is
+            // stored as null.
+            DepthToWater = null;
             StartDate = loca.LOCA_STAR;
             EndDate = loca.LOCA_ENDD;
             LocationType = loca.LOCA_TYPE;
@@ -75,7 +75,7 @@ namespace Belretec.Dalretro.Domain.AGM
             //waterstrike start
             if (waterStrikeDict.TryGetValue(BoringId, out var vWs))
             {
-                // A null water strike depth leaves the 0 default in place.
+                // A null water strike depth leaves the null default in place.
                 if (vWs.HasValue)
                     DepthToWater = vWs;
             }
