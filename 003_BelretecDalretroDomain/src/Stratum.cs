@@ -55,9 +55,8 @@ public class Stratum
 
     public override int GetHashCode()
     {
-        // Adds the default per-instance hash, so equal strata usually hash differently and hashed
-        // collections treat them as distinct.
-        return base.GetHashCode() + this.BoringId.GetHashCode() + this.TopDepth.GetHashCode();
+        // Combines the boring id and top depth hashes, so equal strata hash alike.
+        return this.BoringId.GetHashCode() + this.TopDepth.GetHashCode();
     }
 
     public Stratum() { }
