@@ -38,7 +38,7 @@ namespace Belretec.Dalretro.DomainPersistence
             }
             try
             {
-                return new SQLiteConnection(_agmConnectionString);
+                return new SQLiteConnection(Environment.ExpandEnvironmentVariables(_agmConnectionString));
             }
             catch (Exception exc)
             {
