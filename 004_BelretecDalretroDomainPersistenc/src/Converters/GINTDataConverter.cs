@@ -34,11 +34,12 @@ public class GINTDataConverter
     // update the boreholes azimuth and inclination details from the orientation table details
     if (holeOrientationResults.holeOrientations.Count > 0)
     {
-      // ToDictionary throws ArgumentException if two orientation rows share a boring id. Rows with
+      // When several orientation rows share a boring id, the first of them is used. Rows with
       // a blank id are dropped first so they can never collide.
       var dictOrientation = holeOrientationResults.holeOrientations
         .Where(o => !string.IsNullOrWhiteSpace(o.BoringId))
-        .ToDictionary(o => o.BoringId!);
+        .GroupBy(o => o.BoringId!)
+        .ToDictionary(g => g.Key, g => g.First());
 
       foreach (var bh in boreholeResults.boreholes)
       {
@@ -144,9 +145,12 @@ public class GINTDataConverter
       return (data, errors);
     }
 
-    // A name is configured but no table matches it, so the loop below throws rather than skipping
-    // the table.
+    // A name is configured but no table matches it, so the table is skipped.
     var orientationTable = _gintData.Tables.Where(o => o.Name == _fieldMapConfig.OrientationTableName).FirstOrDefault();
+    if (orientationTable == null)
+    {
+      return (data, errors);
+    }
     var orientationFieldMaps = _fieldMapConfig.OrientationFields;
 
     foreach (var r in orientationTable!.Records)
