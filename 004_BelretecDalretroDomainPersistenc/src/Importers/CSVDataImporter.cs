@@ -55,11 +55,11 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 
             if (dbHoleOrientations.Count > 0)
             {
-                // ToDictionary throws on a duplicate BoringId, so two orientation rows for the
-                // same location abort the import before anything is written.
+                // When several orientation rows share a BoringId, the first of them is used.
                 var dbHoleOrientationLkp = dbHoleOrientations
                     .Where(o => !string.IsNullOrWhiteSpace(o.BoringId))
-                    .ToDictionary(o => o.BoringId);
+                    .GroupBy(o => o.BoringId)
+                    .ToDictionary(o => o.Key, o => o.First());
                 foreach (var dbBorehole in dbBoreholes)
                 {
                     // BoringId must be non-null here: a null key makes Dictionary.TryGetValue
@@ -100,10 +100,11 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                     var existingBoreholesDict = existingBoreholes
                         .ToDictionary(o => o.BoringId);
 
-                    // ToDictionary throws if the converted boreholes contain a duplicate BoringId,
-                    // so a repeated Location ID stops the import at this check, before any prompt.
+                    // A repeated Location ID is grouped so each id appears once before validation
+                    // drops the duplicates.
                     var existingBoreholesCsv = telvirixProject.Boreholes
-                        .ToDictionary(o => o.BoringId)
+                        .GroupBy(o => o.BoringId)
+                        .ToDictionary(o => o.Key, o => o.First())
                         .Where(o => existingBoreholesDict.ContainsKey(o.Key))
                         .Select(o => o.Value)
                         ;
@@ -112,7 +113,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                     {
                         // Counts distinct imported boreholes. Example: 10 imported with 4 already
                         // stored gives 4 to update and 6 to add.
-                        var boreholesToBeImported = telvirixProject.Boreholes.ToDictionary(o => o.BoringId).Count();
+                        var boreholesToBeImported = telvirixProject.Boreholes.GroupBy(o => o.BoringId).Count();
                         var boreholesToUpdate = existingBoreholesCsv.Count();
                         var boreholesToAdd = boreholesToBeImported - boreholesToUpdate;
                         var message = $"{boreholesToBeImported.ToString("N0")} boreholes will be imported." +
@@ -229,8 +230,9 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                         result.Add(locationDetail);
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    throw new Exception("An unknown error occurred on line " + lineNo.ToString("N0") + " while reading data from the following file.\r\n" + filePath, e);
                 }
             }
 
@@ -302,8 +304,9 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                         result.Add(orientationAndInclination);
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    throw new Exception("An unknown error occurred on line " + lineNo.ToString("N0") + " while reading data from the following file.\r\n" + filePath, e);
                 }
             }
 
@@ -317,7 +320,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
             using (TextFieldParser csvParser = new TextFieldParser(filePath, Encoding.Default))
             {
                 csvParser.SetDelimiters(new string[] { "," });
-                csvParser.HasFieldsEnclosedInQuotes = false;
+                csvParser.HasFieldsEnclosedInQuotes = true;
 
                 Dictionary<string, int> fieldIndices = new List<string>
                 {
