@@ -54,7 +54,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 			//Validate boring
 			foreach (var boring in _projData.Boreholes)
 			{
-				string id = boring.BoringId;
+				string id = boring.BoringId ?? String.Empty;
 				bool keep = true;
 
 				//Add boring id to errors and warnings
