@@ -49,7 +49,8 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                     Dictionary<string, DbHoleOrientation> orientationLookup =
                         conversionResult3.Item1
                         .Where(o => { return !String.IsNullOrWhiteSpace(o.BoringId); })
-                        .ToDictionary(o => { return o.BoringId; });
+                        .GroupBy(o => { return o.BoringId; })
+                        .ToDictionary(o => { return o.Key; }, o => { return o.First(); });
                     foreach (var borehole in conversionResult.Item1)
                     {
                         DbHoleOrientation orientation;
@@ -82,10 +83,9 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                 {
                     var existingBhIds = existingBoreholeLocations.GroupBy(o => { return o.BoringId; }).Select(o => { return o.Key; }).ToList();
                     var existingBoreholesDict = existingBoreholeLocations.ToDictionary(o => { return o.BoringId; });
-                    // ToDictionary throws if two imported boreholes share a BoringId, and the same
-                    // holds for the stored locations on the line above, so duplicate ids in either
-                    // set stop the import here.
-                    var importingBoreholesDict = inputProject.Boreholes.ToDictionary(o => { return o.BoringId; });
+                    // Repeated BoringIds among the imported boreholes are grouped so each id appears
+                    // once before validation drops the duplicates.
+                    var importingBoreholesDict = inputProject.Boreholes.GroupBy(o => { return o.BoringId; }).ToDictionary(o => { return o.Key; }, o => { return o.First(); });
 
                     IEnumerable<DbBorehole> matchingBoreholesInDataToImport = importingBoreholesDict
                         .Where(o => existingBoreholesDict.ContainsKey(o.Key)).Select(o => o.Value);
