@@ -45,10 +45,10 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                 {
                     // This list is never used later in the method.
                     var existingBoringIds = existingBoreholes.GroupBy(o => o.BoringId).Select(o => o.Key).ToList();
-                    // ToDictionary throws if the same BoringId appears twice, both for stored
+                    // Repeated BoringIds are grouped so each id appears once, both for stored
                     // locations and for new boreholes before validation.
-                    var existingBoreholesDict = existingBoreholes.ToDictionary(o => o.BoringId);
-                    var newBoreholesDict = agmProjectData.Boreholes.ToDictionary(o => o.BoringId);
+                    var existingBoreholesDict = existingBoreholes.GroupBy(o => o.BoringId).ToDictionary(g => g.Key, g => g.First());
+                    var newBoreholesDict = agmProjectData.Boreholes.GroupBy(o => o.BoringId).ToDictionary(g => g.Key, g => g.First());
                     // The query is deferred and is re-evaluated by each Count call.
                     var boringsToBeUpdated = newBoreholesDict.Where(o => existingBoreholesDict.ContainsKey(o.Key)).Select(o => o.Value);
 
