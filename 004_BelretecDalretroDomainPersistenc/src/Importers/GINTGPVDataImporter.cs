@@ -61,9 +61,9 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
             using (var connection = GetOdbcConnection(gintProjectExportFilePath))
             {
                 connection.Open();
-                // This uses the same type restriction as the Jet path, so both routes list the
-                // same kind of tables.
-                var tt = connection.GetSchema("Tables", new string[] { null, null, null, "Table" });
+                // The ODBC Tables collection takes only catalog, schema and table name
+                // restrictions, so no type restriction is passed here.
+                var tt = connection.GetSchema("Tables", new string[] { null, null, null });
             }
             return new Domain.CustomCSV.ProjectData();
         }
