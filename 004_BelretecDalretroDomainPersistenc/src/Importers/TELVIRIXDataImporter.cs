@@ -6,6 +6,7 @@ using Belretec.Dalretro.Domain.CustomCSV;
 using Belretec.Dalretro.DomainPersistence.Converters;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -90,7 +91,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 
                     //Get the boreholes from the TELVIRIX file that already exist.
                     //Create a dictionary using borehole id.
-                    var boreholesToAddDict = agmBoringsData.Boreholes.ToDictionary(o => o.BoringId);
+                    var boreholesToAddDict = agmBoringsData.Boreholes.GroupBy(o => o.BoringId).ToDictionary(g => g.Key, g => g.First());
                     // The query is deferred, so each Count() below runs the lookup again against
                     // the two dictionaries.
                     var boreholesFound = boreholesToAddDict.Where(o => existingBoreholesDict.ContainsKey(o.Key)).Select(o => o.Value);
@@ -417,22 +418,22 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
         }
 
         /// <summary>
-        /// Converts one text field into the property's type. Numbers and dates are parsed with the
-        /// current culture. An empty or unparseable value leaves the property at its default, e.g.
+        /// Converts one text field into the property's type. Numbers are parsed with the invariant
+        /// culture and dates with the current culture. An empty or unparseable value leaves the property at its default, e.g.
         /// null for double? and 0 for double. Every other property type receives the raw string.
         /// </summary>
         private void SetPropertyFromStringValue(object propParent, PropertyInfo prop, string val)
         {
             if (prop.PropertyType == typeof(double))
             {
-                if (double.TryParse(val, out double d))
+                if (double.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double d))
                 {
                     prop.SetValue(propParent, d);
                 }
             }
             else if (prop.PropertyType == typeof(double?))
             {
-                if (double.TryParse(val, out double dn))
+                if (double.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double dn))
                 {
                     prop.SetValue(propParent, dn);
                 }
