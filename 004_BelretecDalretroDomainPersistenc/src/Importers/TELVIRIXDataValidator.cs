@@ -63,7 +63,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
             {
                 bool bImport = true;
 
-                string boring_id = boring.BoringId;
+                string boring_id = boring.BoringId ?? string.Empty;
 
                 if (!_errors.ContainsKey(boring_id))
                 {
