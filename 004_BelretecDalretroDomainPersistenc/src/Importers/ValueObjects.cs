@@ -14,7 +14,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
             Encoding enc = Encoding.Default;
 
             byte[] buffer = new byte[5];
-            System.IO.FileStream file = new System.IO.FileStream(filePath, System.IO.FileMode.Open);
+            System.IO.FileStream file = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             // A file shorter than five bytes leaves the rest of the buffer zero, which matches
             // none of the marks that are checked.
             file.Read(buffer, 0, 5);
