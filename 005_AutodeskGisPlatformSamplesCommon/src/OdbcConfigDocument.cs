@@ -106,6 +106,8 @@ namespace Autodesk.GisPlatformSamples.Common
             ovClassDef.Table = ovTable;
 
             OvClassCollection ovClassCollection = null;
+            if (string.IsNullOrWhiteSpace(schemaName))
+                schemaName = this.Schemas.Count > 0 ? this.Schemas[0].Name : defaultSchemaNameField;
             // The loop does not stop at the first match, so with duplicate mapping names the last
             // one wins.
             for (int i = 0; i < this.SchemaMappings.Count; i++)
@@ -130,7 +132,7 @@ namespace Autodesk.GisPlatformSamples.Common
 
             FeatureSchema schema = null;
             // A blank schema name uses the first schema, or creates one under the default name
-            // when there is none, while the mapping above is still keyed by the blank name.
+            // when there is none, and the mapping above is keyed by that same schema name.
             if (string.IsNullOrWhiteSpace(schemaName))
             {
                 if (this.Schemas.Count <= 0)
