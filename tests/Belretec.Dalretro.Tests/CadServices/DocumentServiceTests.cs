@@ -50,6 +50,11 @@ public class DocumentServiceTests
         read = repository.GetApplicationSettings();
         Assert.False(read.IsManageDataSettingsSaved || read.IsBuildSurfacesSettingsSaved);
         Assert.Null(read.ProjectId);
+
+        // Subsurface profiles that draw strata read back as strata.
+        read.ProfileStickLogSettings.StratumType = Belretec.Dalretro.CADServices.ApplicationSettings.StratumType.Stratum;
+        repository.SaveApplicationSettings(read, doc, ApplicationSettingsRepository.SettingsType.SubsurfaceProfiles);
+        Assert.Equal(Belretec.Dalretro.CADServices.ApplicationSettings.StratumType.Stratum, repository.GetApplicationSettings().ProfileStickLogSettings.StratumType);
     }
 
     [Fact]

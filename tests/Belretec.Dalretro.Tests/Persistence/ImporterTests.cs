@@ -32,7 +32,11 @@ public class ImporterTests : TestDatabase
     [Fact]
     public void TELVIRIX_ImportsLocationsStrataNamesSamplesAndWater()
     {
+        // On a machine whose decimal separator is a comma.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         var (error, message, result) = new TELVIRIXDataImporter(Repository).ImportBoreholesFromTELVIRIX(new Project("T1", "", "", "UTM-32N"), Data("TELVIRIX/Sample.telvirix"));
+        System.Globalization.CultureInfo.CurrentCulture = culture;
 
         var bh1 = AssertSampleImported("T1", error, message, result, "101", "203")[0];
         Assert.Equal(1, result.SamplesInserted);
@@ -82,6 +86,7 @@ public class ImporterTests : TestDatabase
 
         var bh1 = AssertSampleImported("F1", error, message, result, "101", "203")[0];
         Assert.Equal(new[] { "TPSL", "LC" }, bh1.Strata.Select(s => s.BGSCode));
+        Assert.Equal("Firm brown CLAY, sandy", bh1.Strata[1].Description);
         Assert.Equal(("Fixed", "CS2"), (Repository.GetProject("F1").ProjectName, Repository.GetProject("F1").CSCode));
     }
 }
