@@ -51,7 +51,7 @@ namespace Belretec.Dalretro.AutoCADPlugin
 				.LifeStyle.Scoped(),
 
 				Component
-					.For<TELVIRIXDataImporter>()
+					.For<AGSDataImporter>()
 					.LifeStyle.Scoped(),
 
 				Component

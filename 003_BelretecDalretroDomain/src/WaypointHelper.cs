@@ -9,11 +9,11 @@ namespace Belretec.Dalretro.Domain;
 /// </summary>
 public static class WaypointHelper
 {
-    public static void LogImportTELVIRIX(FileInfo importFile)
+    public static void LogImportAGS(FileInfo importFile)
     {
-        var waypoint = new AdpWaypoint("CIV3D.DALRETRO.ImportTELVIRIX");
+        var waypoint = new AdpWaypoint("CIV3D.DALRETRO.ImportAGS");
         // The file size is sent formatted with group separators for the current culture.
-        waypoint.addAttribute("CIV3D.DALRETRO.ImportTELVIRIX.SizeInBytes", importFile.Length.ToString("N0"), true);
+        waypoint.addAttribute("CIV3D.DALRETRO.ImportAGS.SizeInBytes", importFile.Length.ToString("N0"), true);
         waypoint.reached();
     }
 

@@ -459,8 +459,8 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
     {
         switch (dataSourceType)
         {
-            case ImportFileType.TELVIRIX:
-                ImportBoreholeDataFromTELVIRIX();
+            case ImportFileType.AGS:
+                ImportBoreholeDataFromAGS();
                 break;
             case ImportFileType.CustomCSV:
                 ImportBoreholeDataFromCustomCSV();
@@ -474,14 +474,14 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
     }
 
     /// <summary>
-    /// TELVIRIX import. It reads the file, inserts or updates boreholes for the selected project, then
+    /// AGS import. It reads the file, inserts or updates boreholes for the selected project, then
     /// reports counts.
     /// </summary>
-    private void ImportBoreholeDataFromTELVIRIX()
+    private void ImportBoreholeDataFromAGS()
     {
         var openFileDialog1 = new OpenFileDialog();
-        openFileDialog1.Title = "Select TELVIRIX File";
-        openFileDialog1.Filter = "TELVIRIX (4.0 or 4.1) files (*.telvirix)|*.telvirix";
+        openFileDialog1.Title = "Select AGS File";
+        openFileDialog1.Filter = "AGS (4.0 or 4.1) files (*.ags)|*.ags";
 
         if (openFileDialog1.ShowDialog() != DialogResult.OK)
         {
@@ -496,10 +496,10 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
             // The importer gets no other project fields.
             var projectId = _view.GetSelectedProject().ProjectId;
             var csCode = _view.GetProjectCoordinateSystem().CSCode;
-            var telvirixFileDirectory = Path.GetDirectoryName(filePath);
-            var projectTableImporter = Domain.IoC.Container.Resolve<TELVIRIXDataImporter>();
+            var agsFileDirectory = Path.GetDirectoryName(filePath);
+            var projectTableImporter = Domain.IoC.Container.Resolve<AGSDataImporter>();
             Project project = new Project(projectId, "", "", csCode);
-            (bool failed, string? errorDetails, InsertBoreholeProjectResult? importResult) results = projectTableImporter.ImportBoreholesFromTELVIRIX(project, filePath);
+            (bool failed, string? errorDetails, InsertBoreholeProjectResult? importResult) results = projectTableImporter.ImportBoreholesFromAGS(project, filePath);
 
             // A failure without details returns silently. The finally block still closes the
             // progress form.
@@ -512,7 +512,7 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
                 return;
             }
 
-            WaypointHelper.LogImportTELVIRIX(new FileInfo(filePath));
+            WaypointHelper.LogImportAGS(new FileInfo(filePath));
 
             var importResult = results.importResult;
             var boreholesInserted = importResult.BoreholesInserted;

@@ -371,7 +371,7 @@ public class ManageDataView : DialogView, IManageDataView, IViewBase
             lblDrawingCoordinateSystem, tbDrawingCoordinateSystem, btnSetDrawingCoordinateSystem, lblBoreholeCount });
 
         cmsImport = new ContextMenuStrip(components);
-        cmsImport.Items.Add("TELVIRIX File...", null, (s, e) => _presenter.ImportBoreholeDataFromFile(ImportFileType.TELVIRIX));
+        cmsImport.Items.Add("AGS File...", null, (s, e) => _presenter.ImportBoreholeDataFromFile(ImportFileType.AGS));
         cmsImport.Items.Add("CSV Files...", null, (s, e) => _presenter.ImportBoreholeDataFromFile(ImportFileType.CustomCSV));
         cmsImport.Items.Add("gINT CSV File...", null, (s, e) => _presenter.ImportBoreholeDataFromFile(ImportFileType.GintCSV));
         btnImportBoreholes = NewButton("Import Data From File  \u25BC", 12, 164, 180, btnImportBoreholes_Click);

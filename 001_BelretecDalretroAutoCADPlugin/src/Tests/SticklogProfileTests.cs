@@ -40,7 +40,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.Tests
         /// These values pre-fill the InsertSticklog prompts. Each one is replaced only after a
         /// successful entry, so the next run offers the last valid choice.
         /// </summary>
-        string _selectedInsertSticklogProjectId = "Evvorix TELVIRIX";
+        string _selectedInsertSticklogProjectId = "Evvorix AGS";
         string _selectedInsertSticklogBoreholeId = "BH135";
         string _selectedInsertSticklogGeologyField = "LegendCode";
         string _selectedInsertSticklogAlignmentName = "Alignment - (1)";

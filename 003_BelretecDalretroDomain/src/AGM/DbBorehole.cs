@@ -1,4 +1,4 @@
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain.AGS;
 using Dapper.Contrib.Extensions;
 using System;
 using System.Collections.Generic;

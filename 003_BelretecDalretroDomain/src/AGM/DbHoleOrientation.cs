@@ -1,4 +1,4 @@
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain.AGS;
 using Dapper.Contrib.Extensions;
 
 namespace Belretec.Dalretro.Domain.AGM
@@ -24,12 +24,12 @@ namespace Belretec.Dalretro.Domain.AGM
         /// The orientation and inclination are copied with no conversion and no default, so missing
         /// values stay null.
         /// </summary>
-        public DbHoleOrientation(string projectId, HORN telvirixHorn)
+        public DbHoleOrientation(string projectId, HORN agsHorn)
         {
             ProjectId = projectId;
-            BoringId = telvirixHorn.LOCA_ID;
-            Azimuth = telvirixHorn.HORN_ORNT;
-            Inclination = telvirixHorn.HORN_INCL;
+            BoringId = agsHorn.LOCA_ID;
+            Azimuth = agsHorn.HORN_ORNT;
+            Inclination = agsHorn.HORN_INCL;
         }
     }
 }

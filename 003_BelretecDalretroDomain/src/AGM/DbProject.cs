@@ -1,4 +1,4 @@
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain.AGS;
 using Dapper.Contrib.Extensions;
 
 namespace Belretec.Dalretro.Domain.AGM

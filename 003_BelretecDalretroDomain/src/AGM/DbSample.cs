@@ -1,4 +1,4 @@
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain.AGS;
 using Dapper.Contrib.Extensions;
 
 namespace Belretec.Dalretro.Domain.AGM
@@ -25,14 +25,14 @@ namespace Belretec.Dalretro.Domain.AGM
         /// <summary>
         /// The depths keep their nulls, and the blow count stays as the raw SAMP_UBLO text.
         /// </summary>
-        public DbSample(string projectId, SAMP telvirixSamp)
+        public DbSample(string projectId, SAMP agsSamp)
         {
             ProjectId = projectId;
-            BoringId= telvirixSamp.LOCA_ID;
-            SampleType = telvirixSamp.SAMP_TYPE;
-            TopDepth = telvirixSamp.SAMP_TOP;
-            BottomDepth = telvirixSamp.SAMP_BASE;
-            BlowCount = telvirixSamp.SAMP_UBLO;
+            BoringId= agsSamp.LOCA_ID;
+            SampleType = agsSamp.SAMP_TYPE;
+            TopDepth = agsSamp.SAMP_TOP;
+            BottomDepth = agsSamp.SAMP_BASE;
+            BlowCount = agsSamp.SAMP_UBLO;
         }
     }
 }

@@ -1,4 +1,4 @@
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain.AGS;
 using Dapper.Contrib.Extensions;
 using System.Collections.Generic;
 
@@ -42,24 +42,24 @@ namespace Belretec.Dalretro.Domain.AGM
         /// The abbreviation dictionary is keyed by the heading name, such as "GEOL_LEG", and then
         /// by code. Any code without an entry keeps the code itself as its name.
         /// </summary>
-        public DbStratum(string projectId, GEOL telvirixGeol, Dictionary<string, Dictionary<string, string>> abbrDict)
+        public DbStratum(string projectId, GEOL agsGeol, Dictionary<string, Dictionary<string, string>> abbrDict)
         {
             ProjectId = projectId;
-            BoringId = telvirixGeol.LOCA_ID;
-            TopDepth = telvirixGeol.GEOL_TOP;
-            BaseDepth = telvirixGeol.GEOL_BASE;
+            BoringId = agsGeol.LOCA_ID;
+            TopDepth = agsGeol.GEOL_TOP;
+            BaseDepth = agsGeol.GEOL_BASE;
 
-            LegendCode = telvirixGeol.GEOL_LEG;
+            LegendCode = agsGeol.GEOL_LEG;
             // Each name starts out equal to its code, so a failed lookup still leaves a readable
             // value.
             LegendName = LegendCode;
-            GeologyCode1 = telvirixGeol.GEOL_GEOL;
+            GeologyCode1 = agsGeol.GEOL_GEOL;
             GeologyName1 = GeologyCode1;
-            GeologyCode2 = telvirixGeol.GEOL_GEO2;
+            GeologyCode2 = agsGeol.GEOL_GEO2;
             GeologyName2 = GeologyCode2;
-            BGSCode = telvirixGeol.GEOL_BGS;
+            BGSCode = agsGeol.GEOL_BGS;
             BGSName = BGSCode;
-            Description = telvirixGeol.GEOL_DESC;
+            Description = agsGeol.GEOL_DESC;
 
             if (abbrDict.TryGetValue("GEOL_LEG", out var legVal))
             {

@@ -6,7 +6,7 @@ public enum ImportFileType
     /// Zero default, so an unassigned field reads as NotSet rather than a real format.
     /// </summary>
     NotSet = 0,
-    TELVIRIX = 1,
+    AGS = 1,
     CustomCSV = 2,
     GintCSV = 3,
     GintGPV = 4

@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 
 using Belretec.Dalretro.Domain.AGM;
-using Belretec.Dalretro.Domain.TELVIRIX;
+using Belretec.Dalretro.Domain.AGS;
 using Belretec.Dalretro.Domain.CSV;
 
 #endregion

@@ -74,14 +74,14 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 
             var (dbStrata, dbStrataIssues) = dataConverter.ConvertCSVFieldGeologicalDescriptionsToStratum(csvFieldGeologicalDescriptions);
 
-            var telvirixProject = new BoreholeProject();
-            telvirixProject.CSCode = csCode;
-            telvirixProject.Project = new DbProject
+            var agsProject = new BoreholeProject();
+            agsProject.CSCode = csCode;
+            agsProject.Project = new DbProject
             {
                 ProjectId = projectId,
             };
-            telvirixProject.Boreholes = dbBoreholes;
-            telvirixProject.Strata = dbStrata;
+            agsProject.Boreholes = dbBoreholes;
+            agsProject.Strata = dbStrata;
 
             var project = _agmBoringRepos.GetProject(projectId);
             // A new project is inserted before its boreholes, and nothing is asked, because there
@@ -102,7 +102,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 
                     // A repeated Location ID is grouped so each id appears once before validation
                     // drops the duplicates.
-                    var existingBoreholesCsv = telvirixProject.Boreholes
+                    var existingBoreholesCsv = agsProject.Boreholes
                         .GroupBy(o => o.BoringId)
                         .ToDictionary(o => o.Key, o => o.First())
                         .Where(o => existingBoreholesDict.ContainsKey(o.Key))
@@ -113,7 +113,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                     {
                         // Counts distinct imported boreholes. Example: 10 imported with 4 already
                         // stored gives 4 to update and 6 to add.
-                        var boreholesToBeImported = telvirixProject.Boreholes.GroupBy(o => o.BoringId).Count();
+                        var boreholesToBeImported = agsProject.Boreholes.GroupBy(o => o.BoringId).Count();
                         var boreholesToUpdate = existingBoreholesCsv.Count();
                         var boreholesToAdd = boreholesToBeImported - boreholesToUpdate;
                         var message = $"{boreholesToBeImported.ToString("N0")} boreholes will be imported." +
@@ -137,7 +137,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                 }
             }
 
-            var result = ImportBoreholesFromCSV(telvirixProject);
+            var result = ImportBoreholesFromCSV(agsProject);
             return (error: false, errorMessage: null, result: result);
         }
 

@@ -30,12 +30,12 @@ public class ImporterTests : TestDatabase
     }
 
     [Fact]
-    public void TELVIRIX_ImportsLocationsStrataNamesSamplesAndWater()
+    public void AGS_ImportsLocationsStrataNamesSamplesAndWater()
     {
         // On a machine whose decimal separator is a comma.
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        var (error, message, result) = new TELVIRIXDataImporter(Repository).ImportBoreholesFromTELVIRIX(new Project("T1", "", "", "UTM-32N"), Data("TELVIRIX/Sample.telvirix"));
+        var (error, message, result) = new AGSDataImporter(Repository).ImportBoreholesFromAGS(new Project("T1", "", "", "UTM-32N"), Data("AGS/Sample.ags"));
         System.Globalization.CultureInfo.CurrentCulture = culture;
 
         var bh1 = AssertSampleImported("T1", error, message, result, "101", "203")[0];
