@@ -126,10 +126,10 @@ namespace Belretec.Dalretro.CADServices
                 }
 
                 // This is a deferred query; it is re-sorted each time it is enumerated below.
-                var orderedSticklogs = orderedStickLogs.OrderBy(o => o.Item1);
+                var sortedStickLogs = orderedStickLogs.OrderBy(o => o.Item1);
                 _logger.LogInfo("calculate the distance between each sticklog");
                 StickLogLocation lastStickLog = null;
-                foreach(var stickLog in orderedSticklogs)
+                foreach(var stickLog in sortedStickLogs)
                 {
                     var curStickLog = stickLog.Item2;
                     if (lastStickLog != null)
@@ -158,7 +158,7 @@ namespace Belretec.Dalretro.CADServices
                 {
                     //set the left width of the first sticklog.
                     _logger.LogInfo("set the left width of the first sticklog");
-                    var firstStickLog = orderedSticklogs.First().Item2;
+                    var firstStickLog = sortedStickLogs.First().Item2;
                     var alignmentDistance = Math.Abs(firstStickLog.XCoord - startX);
                     // The first stick's left width is its right width, capped by the distance to
                     // the view start. With a single stick, only the distance to the view start applies.
@@ -166,7 +166,7 @@ namespace Belretec.Dalretro.CADServices
                
                     //set the right width of the last stickLog.
                     _logger.LogInfo(" set the right width of the last sticklog");
-                    var lastStickLogTemp = orderedSticklogs.Last().Item2;
+                    var lastStickLogTemp = sortedStickLogs.Last().Item2;
                     alignmentDistance = Math.Abs(lastStickLogTemp.XCoord - endX);
                     // Uses the last stick's left width, capped by the distance to the view end.
                     lastStickLogTemp.rightWidth = (lastStickLogTemp.leftWidth < alignmentDistance) ? lastStickLogTemp.leftWidth : alignmentDistance;

@@ -385,21 +385,21 @@ public class GeologyHatchStyleConfiguration
 
     public void GenerateHatchStylesForGeologyNames(Dictionary<string, GeologyHatchStyle> hatchStyleLookup, List<Autodesk.AutoCAD.Colors.Color> standardHatchColors, IEnumerable<string> geologyNames)
     {
-        // Despite its name, this holds the existing styles among the given names. They are used to
+        // The existing styles among the given names. They are used to
         // skip those names and to collect colours already in use.
-        var hatchStylesToCreate = new Dictionary<string, GeologyHatchStyle>(StringComparer.OrdinalIgnoreCase);
+        var existingHatchStyles = new Dictionary<string, GeologyHatchStyle>(StringComparer.OrdinalIgnoreCase);
 
         // De-dupe geology names.
         foreach (var geologyName in geologyNames)
         {
-            if (!hatchStylesToCreate.ContainsKey(geologyName) && hatchStyleLookup.TryGetValue(geologyName, out GeologyHatchStyle hatchStyle))
+            if (!existingHatchStyles.ContainsKey(geologyName) && hatchStyleLookup.TryGetValue(geologyName, out GeologyHatchStyle hatchStyle))
             {
-                hatchStylesToCreate.Add(hatchStyle.GeologyCode, hatchStyle);
+                existingHatchStyles.Add(hatchStyle.GeologyCode, hatchStyle);
             }
         }
 
         List<string> existingColors = new List<string>();
-        foreach (var item in hatchStylesToCreate)
+        foreach (var item in existingHatchStyles)
         {
             var hatchStyle = item.Value;
             if (hatchStyle.HatchColor != null)
@@ -419,7 +419,7 @@ public class GeologyHatchStyleConfiguration
         // Iterate over the geology linework.
         foreach (var geologyName in geologyNames)
         {
-            if (hatchStylesToCreate.ContainsKey(geologyName) || hatchStyleLookup.ContainsKey(geologyName))
+            if (existingHatchStyles.ContainsKey(geologyName) || hatchStyleLookup.ContainsKey(geologyName))
             {
                 // Hatch style already exists for this geology name.
                 continue;

@@ -115,11 +115,13 @@ public class HatchAreaFactory
 
         // Fill in profile values for each station
         if (minStation.HasValue && maxStation.HasValue)
-        for (int i = (int)Math.Ceiling(minStation.Value); i <= (int)Math.Floor(maxStation.Value); i++)
         {
-            if (!surfaceElevations.ContainsKey(i))
+            for (int i = (int)Math.Ceiling(minStation.Value); i <= (int)Math.Floor(maxStation.Value); i++)
             {
-                surfaceElevations.Add(i, new SortedSet<SurfaceElev>(new SurfaceElevComparer()));
+                if (!surfaceElevations.ContainsKey(i))
+                {
+                    surfaceElevations.Add(i, new SortedSet<SurfaceElev>(new SurfaceElevComparer()));
+                }
             }
         }
 

@@ -74,14 +74,14 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 
             var (dbStrata, dbStrataIssues) = dataConverter.ConvertCSVFieldGeologicalDescriptionsToStratum(csvFieldGeologicalDescriptions);
 
-            var agsProject = new BoreholeProject();
-            agsProject.CSCode = csCode;
-            agsProject.Project = new DbProject
+            var csvProject = new BoreholeProject();
+            csvProject.CSCode = csCode;
+            csvProject.Project = new DbProject
             {
                 ProjectId = projectId,
             };
-            agsProject.Boreholes = dbBoreholes;
-            agsProject.Strata = dbStrata;
+            csvProject.Boreholes = dbBoreholes;
+            csvProject.Strata = dbStrata;
 
             var project = _agmBoringRepos.GetProject(projectId);
             // A new project is inserted before its boreholes, and nothing is asked, because there
@@ -102,7 +102,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 
                     // A repeated Location ID is grouped so each id appears once before validation
                     // drops the duplicates.
-                    var existingBoreholesCsv = agsProject.Boreholes
+                    var existingBoreholesCsv = csvProject.Boreholes
                         .GroupBy(o => o.BoringId)
                         .ToDictionary(o => o.Key, o => o.First())
                         .Where(o => existingBoreholesDict.ContainsKey(o.Key))
@@ -113,7 +113,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                     {
                         // Counts distinct imported boreholes. Example: 10 imported with 4 already
                         // stored gives 4 to update and 6 to add.
-                        var boreholesToBeImported = agsProject.Boreholes.GroupBy(o => o.BoringId).Count();
+                        var boreholesToBeImported = csvProject.Boreholes.GroupBy(o => o.BoringId).Count();
                         var boreholesToUpdate = existingBoreholesCsv.Count();
                         var boreholesToAdd = boreholesToBeImported - boreholesToUpdate;
                         var message = $"{boreholesToBeImported.ToString("N0")} boreholes will be imported." +
@@ -137,7 +137,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                 }
             }
 
-            var result = ImportBoreholesFromCSV(agsProject);
+            var result = ImportBoreholesFromCSV(csvProject);
             return (error: false, errorMessage: null, result: result);
         }
 

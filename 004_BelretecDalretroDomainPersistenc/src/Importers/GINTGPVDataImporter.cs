@@ -63,7 +63,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                 connection.Open();
                 // The ODBC Tables collection takes only catalog, schema and table name
                 // restrictions, so no type restriction is passed here.
-                var tt = connection.GetSchema("Tables", new string[] { null, null, null });
+                var tableSchema = connection.GetSchema("Tables", new string[] { null, null, null });
             }
             return new Domain.CustomCSV.ProjectData();
         }
