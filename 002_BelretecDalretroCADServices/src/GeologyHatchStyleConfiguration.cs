@@ -297,8 +297,8 @@ public class GeologyHatchStyleConfiguration
                 string hatchPattern = hatchStyle.HatchPattern ?? "";
                 string block = hatchStyle.BlockName ?? "";
                 // Numbers are written with four decimals, so 1 is saved as "1.0000".
-                string hatchScale = hatchStyle.HatchScale == null ? "" : ((double)hatchStyle.HatchScale.Value).ToString("0.0000");
-                string angle = hatchStyle.Angle == null ? "" : ((double)hatchStyle.Angle.Value).ToString("0.0000"); ;
+                string hatchScale = hatchStyle.HatchScale == null ? "" : hatchStyle.HatchScale.Value.ToString("0.0000");
+                string angle = hatchStyle.Angle == null ? "" : hatchStyle.Angle.Value.ToString("0.0000");
                 string hatchColor = hatchStyle.GetHatchColorString();
                 string backgroundColor = hatchStyle.GetBackgroundColorString();
 

@@ -1439,7 +1439,7 @@ namespace Belretec.Dalretro.CADServices
                 Folder folder = (Folder)id.GetObject(OpenMode.ForRead);
                 if (folder.Name.ToLower() == name.ToLower())
                 {
-                    return (Folder) folder;
+                    return folder;
                 }
             }
 

@@ -63,7 +63,7 @@ namespace Belretec.Dalretro.Domain.AGM
             // Defaults to azimuth 0 and inclination 90, which is used when the hole has no
             // orientation entry.
             Azimuth = default(double);
-            Inclination = (double)90;
+            Inclination = 90;
             // A matching entry replaces both values, including with nulls, so the 90 default is
             // lost if the lookup stores a null inclination.
             if (orientDict.TryGetValue(BoringId, out var wv))
