@@ -196,11 +196,11 @@ namespace Belretec.Dalretro.CADServices
                         }
                         stickLog.X = location.XCoord;
                         stickLog.Y = location.YCoord;
-                        // add blow count axis on left
+                        // add blow count axis on the configured side
                         _logger.LogInfo("add blow counts");
                         if (config.BlowCountVisible)
                         {
-                            StickLogAxis axis = CreateBlowCountAxis(stickLog, borehole, AxisSide.Left, config.BlowCountVisible);
+                            StickLogAxis axis = CreateBlowCountAxis(stickLog, borehole, config.SamplesAxisPosition, config.BlowCountVisible);
                             axis.Title = "BC";
                             axis.TickLabelHeight = config.AxisTickLabelHeight;
                             axis.TickLength = config.AxisTickLength;
@@ -211,7 +211,7 @@ namespace Belretec.Dalretro.CADServices
                         _logger.LogInfo("add sample types");
                         if (config.SampleTypeVisible)
                         {
-                            StickLogAxis stAxis = CreateSampleTypeAxis(stickLog, borehole, AxisSide.Left, config.SampleTypeVisible);
+                            StickLogAxis stAxis = CreateSampleTypeAxis(stickLog, borehole, config.SamplesAxisPosition, config.SampleTypeVisible);
                             stAxis.Title = "ST";
                             stAxis.TickLabelHeight = config.AxisTickLabelHeight;
                             stAxis.TickLength = config.AxisTickLength;

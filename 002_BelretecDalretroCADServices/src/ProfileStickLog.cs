@@ -231,6 +231,7 @@ namespace Belretec.Dalretro.CADServices
             }
 
             StickLogAxis axis = new StickLogAxis(_docService, _isMetric, this.Id, values);
+            axis.Id += " " + name;
             axis.Visible = visible;
             axis.Side = side;
             // Dictionary.Add throws on a duplicate name, so each axis name can be added only once

@@ -39,8 +39,8 @@ namespace Belretec.Dalretro.CADServices
         {
             _docService = docService;
             _isMetric = isMetric;
-            // The block definition is named from this id, so two axes built for the same stick log
-            // id share a name.
+            // The block definition is named from this id; ProfileStickLog.AddAxis appends the axis
+            // name, so each axis of a stick log gets its own block.
             _id = stickLogId + " ~ Axis";
             ValueList = values;
         }

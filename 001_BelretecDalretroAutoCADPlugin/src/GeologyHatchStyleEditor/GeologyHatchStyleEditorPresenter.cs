@@ -141,6 +141,7 @@ namespace Belretec.Dalretro.AutoCADPlugin.GeologyHatchStyleEditor
                     catch (Exception exc)
                     {
                         MessageHelper.ShowException(_view, exc);
+                        return false;
                     }
                     finally
                     {
@@ -148,7 +149,6 @@ namespace Belretec.Dalretro.AutoCADPlugin.GeologyHatchStyleEditor
                     }
                 }
             }
-            // True is returned even when an exception was reported in the catch block.
             return true;
         }
 

@@ -781,10 +781,8 @@ public class ManageDataPresenter : PresenterBase, IManageDataPresenter
 
         GeologyHatchingService.CreateHatchStylesForUnassignedGeologyNames(_docService, _appConfig.GeologyHatchStyleConfigurationPath, projectId);
 
-        // InitializeView reads the drawing count again. The line after it then overrides the
-        // display with 0 in the drawing and this run's inserted count.
+        // InitializeView reads the drawing's and the database's counts again and shows them.
         InitializeView();
-        _view.DisplayBoreholeCount(0, boreholesInserted);
 
         var userMessage = "";
         // With no updates only "added" totals are shown. Otherwise each line gives the total with

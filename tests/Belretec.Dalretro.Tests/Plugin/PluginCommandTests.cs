@@ -139,8 +139,10 @@ public class PluginCommandTests : PluginJob
     // view at the typed point (its foot at elevation 41, 5 times exaggerated by default) with a stick log at each
     // one's station and ground elevation: a box per stratum and a header that names the borehole and its offset.
     // Copy to 3D, selecting automatically, stands the view, its ground profile and the logs up along the alignment.
-    [Fact]
-    public void SubsurfaceProfiles_SelectBoreholesThenCreateProfile_DrawsAStickLogForEachSelectedBorehole()
+    // The site, F past the end of the alignment AL drawn across it and G before its start, in the drawing under a
+    // top surface; GM_SubsurfaceProfiles opened with no transaction running, and the named boreholes' points
+    // as typed at a selection prompt.
+    private (Form View, SubsurfaceProfilesPresenter Presenter, string Typed) OpenSubsurfaceProfiles(params string[] ids)
     {
         Store(Belretec.Dalretro.Tests.CadServices.BoreholeSurfaceTests.Site);
         Store(("F", 200, 200, "XX:0"), ("G", -20, -20, "XX:0"));
@@ -152,11 +154,16 @@ public class PluginCommandTests : PluginJob
         DocService.AppendEntity(pline);
         Alignment.Create(Land.CivilDoc, new PolylineOptions { PlineId = pline.ObjectId }, "AL", ObjectId.Null, ObjectId.Null, ObjectId.Null, ObjectId.Null);
         var points = Land.PointGroupManager.GetBoringIdCogoPointLookup(Land.PointGroupManager.GetPointGroup("GM - All Boreholes"));
-        var typed = string.Join(",", new[] { "A", "B", "E", "F" }.Select(id => points[id].Handle.ToString()));
         DrawingTransaction.CommitTransaction();
         var (profilesView, presenter) = Open<ISubsurfaceProfilesView, SubsurfaceProfilesPresenter>();
+        return ((Form)profilesView, presenter, string.Join(",", ids.Select(id => points[id].Handle.ToString())));
+    }
+
+    [Fact]
+    public void SubsurfaceProfiles_SelectBoreholesThenCreateProfile_DrawsAStickLogForEachSelectedBorehole()
+    {
+        var (view, presenter, typed) = OpenSubsurfaceProfiles("A", "B", "E", "F");
         presenter.LoggingEnabled = true;
-        var view = (Form)profilesView;
         view.Show();
 
         Doc.SendStringToExecute("-5,-5\n" + typed + "\n0,-200\n", true, false, false);
@@ -184,6 +191,32 @@ public class PluginCommandTests : PluginJob
             .Select(id => id.GetObject(OpenMode.ForRead)).Select(o => o is Polyline p ? $"{p.GeometricExtents.MinPoint.Y}" : o is DBText t ? t.TextString : null).Where(o => o != null));
         Assert.Equal("-5 TS -15 SA -30 CL", Content(blocks[2][0]));
         Assert.Equal("B El:50 Offset 70.7", Content(blocks[1][1]));
+    }
+
+    // GM_SubsurfaceProfiles with E's samples, the sample type and blow count axes on and on the right: Create
+    // Profile, then Update Profile, draw each axis in its own block, right of the stick.
+    [Fact]
+    public void SubsurfaceProfiles_BothSampleAxesOnTheRight_EachInItsOwnBlock_OnCreateAndUpdate()
+    {
+        var (view, _, typed) = OpenSubsurfaceProfiles("E");
+        Repository.InsertBoringProject(new BoreholeProject { Project = new DbProject { ProjectId = "P" }, Samples =
+            { new DbSample { ProjectId = "P", BoringId = "E", SampleType = "U", TopDepth = 1, BottomDepth = 1.5, BlowCount = "12" } } });
+        view.Show();
+        var controls = view.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).ToList();
+        controls.OfType<CheckBox>().Where(c => c.Text is "Sample type" or "Blow count").ToList().ForEach(c => c.Checked = true);
+        controls.OfType<RadioButton>().Single(r => r.Text == "Axis on right").Checked = true;
+
+        Doc.SendStringToExecute(typed + "\n0,-200\n", true, false, false);
+        Click(view, "Select Boreholes");
+        Click(view, "Create Profile");
+        Click(view, "Update Profile");
+
+        Assert.Equal(new[] { "1 sticklogs have been created.", "1 sticklogs have been created." }, Boxes.Skip(1));
+        DocService.StartTransaction(Doc);
+        var log = DocService.GetGroupLookup().Single(g => g.Key.StartsWith("GM - Profile - 2D - StickLog ~ AL ~ ")).Value.GetAllEntityIds()
+            .Select(id => id.GetObject(OpenMode.ForRead)).OfType<BlockReference>().ToList();
+        var axes = log.Where(b => b.Name.Contains(" ~ Axis")).Select(b => (b.Name, b.Position.X > log[0].Position.X));
+        Assert.Equal(new[] { (log[0].Name + " ~ Axis BC", true), (log[0].Name + " ~ Axis ST", true) }, axes);
     }
 
     // GM_HatchStyleEditor: Save writes the grid back to the style file, its Default entry with the others.
