@@ -228,11 +228,18 @@ public class PluginCommandTests : PluginJob
         var before = Entries();
         var view = (Form)Open<IGeologyHatchStyleEditorView, GeologyHatchStyleEditorPresenter>().View;
         view.Show();
+        var status = view.Controls.OfType<StatusStrip>().Single().Items[0];
+        // A save that cannot write the file shows the error and does not say "saved".
+        using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            Click(view, "Save");
+        Assert.NotEqual("Hatch styles saved", status.Text);
+        Assert.Single(Boxes);
         Click(view, "Save");
 
+        Assert.Equal("Hatch styles saved", status.Text);
         Assert.Contains("Default", before);
         Assert.Equal(before, Entries());
         Assert.Contains("Default = [\"SOLID\", \"\", \"1.0000\", \"0.0000\", \"8\", \"\"]", File.ReadAllText(path));
-        Assert.Empty(Boxes);
+        Assert.Single(Boxes);
     }
 }
