@@ -133,12 +133,6 @@ public class PluginCommandTests : PluginJob
         Assert.Equal(new[] { false, true, false }, layers.Select(l => l.IsFrozen));
     }
 
-    // GM_SubsurfaceProfiles with debug logging on, as a click comes, with no transaction running: Pick Start begins
-    // the view at a typed point; Select Boreholes takes the typed boreholes along the dialog's alignment, leaving
-    // out one past its end; Create Profile logs its steps and draws the profile
-    // view at the typed point (its foot at elevation 41, 5 times exaggerated by default) with a stick log at each
-    // one's station and ground elevation: a box per stratum and a header that names the borehole and its offset.
-    // Copy to 3D, selecting automatically, stands the view, its ground profile and the logs up along the alignment.
     // The site, F past the end of the alignment AL drawn across it and G before its start, in the drawing under a
     // top surface; GM_SubsurfaceProfiles opened with no transaction running, and the named boreholes' points
     // as typed at a selection prompt.
@@ -159,6 +153,12 @@ public class PluginCommandTests : PluginJob
         return ((Form)profilesView, presenter, string.Join(",", ids.Select(id => points[id].Handle.ToString())));
     }
 
+    // GM_SubsurfaceProfiles with debug logging on, as a click comes, with no transaction running: Pick Start begins
+    // the view at a typed point; Select Boreholes takes the typed boreholes along the dialog's alignment, leaving
+    // out one past its end; Create Profile logs its steps and draws the profile
+    // view at the typed point (its foot at elevation 41, 5 times exaggerated by default) with a stick log at each
+    // one's station and ground elevation: a box per stratum and a header that names the borehole and its offset.
+    // Copy to 3D, selecting automatically, stands the view, its ground profile and the logs up along the alignment.
     [Fact]
     public void SubsurfaceProfiles_SelectBoreholesThenCreateProfile_DrawsAStickLogForEachSelectedBorehole()
     {
