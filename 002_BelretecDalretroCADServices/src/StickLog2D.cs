@@ -45,7 +45,7 @@ namespace Belretec.Dalretro.CADServices
             _width = (double)_settings.Width.Value * _drawingScale;
             _verticalExag = (double)_settings.VerticalExaggeration.Value;
 
-            ObjectId layer = _docService.GetLayerId("GM-PROF-STICKLOG-2D", true);
+            ObjectId layer = _docService.GetLayerId("GM-STICKLOG-2D", true);
 
             // Unlike ProfileStickLog, the strata are fetched with the call's default unit
             // conversion.

@@ -1,6 +1,7 @@
 using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.Domain.AGM;
 using Belretec.Dalretro.Domain.CustomCSV;
+using System.Globalization;
 
 namespace Belretec.Dalretro.DomainPersistence.Converters;
 
@@ -123,14 +124,14 @@ public class CustomCSVDataConverter
   }
 
   /// <summary>
-  /// Parsing uses the current culture, so "1,5" and "1.5" can parse differently on machines with
-  /// different regional settings. Text that fails to parse becomes null rather than zero.
+  /// Numbers are read with a dot as the decimal separator on every machine. Text that fails to
+  /// parse becomes null rather than zero.
   /// </summary>
   private double? GetDoubleFromRecord(string fieldName, Record record)
   {
     var fieldAsString = GetStringFromRecord(fieldName, record);
     if (fieldAsString != null &&
-        double.TryParse(fieldAsString, out double value))
+        double.TryParse(fieldAsString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
     {
       return value;
     }
@@ -139,7 +140,7 @@ public class CustomCSVDataConverter
   }
 
   /// <summary>
-  /// Dates are also read with the current culture, so "03/04/2020" may come out as March or April
+  /// Dates are read with the current culture, so "03/04/2020" may come out as March or April
   /// depending on the machine.
   /// </summary>
   private DateTime? GetDateFromRecord(string fieldName, Record record)

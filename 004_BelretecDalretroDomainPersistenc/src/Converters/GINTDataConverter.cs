@@ -1,6 +1,7 @@
 using Belretec.Dalretro.Domain;
 using Belretec.Dalretro.Domain.AGM;
 using Belretec.Dalretro.Domain.CustomCSV;
+using System.Globalization;
 
 namespace Belretec.Dalretro.DomainPersistence.Converters;
 
@@ -184,13 +185,14 @@ public class GINTDataConverter
   }
 
   /// <summary>
-  /// Parsing uses the current culture; text that fails to parse becomes null, not zero.
+  /// Numbers are read with a dot as the decimal separator on every machine; text that fails to
+  /// parse becomes null, not zero.
   /// </summary>
   private double? GetDoubleFromRecord(string fieldName, Record record)
   {
     var fieldAsString = GetStringFromRecord(fieldName, record);
     if (fieldAsString != null &&
-        double.TryParse(fieldAsString, out double value))
+        double.TryParse(fieldAsString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
     {
       return value;
     }
@@ -199,7 +201,7 @@ public class GINTDataConverter
   }
 
   /// <summary>
-  /// Dates are also read with the current culture, so the day and month order depends on the
+  /// Dates are read with the current culture, so the day and month order depends on the
   /// machine.
   /// </summary>
   private DateTime? GetDateFromRecord(string fieldName, Record record)

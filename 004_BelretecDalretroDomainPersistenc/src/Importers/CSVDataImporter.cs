@@ -5,6 +5,7 @@ using Belretec.Dalretro.DomainPersistence.Converters;
 using Microsoft.VisualBasic.FileIO;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -221,10 +222,10 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                         {
                             LocationId = fields[fieldIndices["Location ID"]],
                             LocationType = fields[fieldIndices["Location Type"]],
-                            Easting = string.IsNullOrWhiteSpace(fields[fieldIndices["Easting"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Easting"]]),
-                            Northing = string.IsNullOrWhiteSpace(fields[fieldIndices["Northing"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Northing"]]),
-                            GroundLevel = string.IsNullOrWhiteSpace(fields[fieldIndices["Ground Level"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Ground Level"]]),
-                            FinalDepth = string.IsNullOrWhiteSpace(fields[fieldIndices["Final Depth"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Final Depth"]])
+                            Easting = string.IsNullOrWhiteSpace(fields[fieldIndices["Easting"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Easting"]], CultureInfo.InvariantCulture),
+                            Northing = string.IsNullOrWhiteSpace(fields[fieldIndices["Northing"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Northing"]], CultureInfo.InvariantCulture),
+                            GroundLevel = string.IsNullOrWhiteSpace(fields[fieldIndices["Ground Level"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Ground Level"]], CultureInfo.InvariantCulture),
+                            FinalDepth = string.IsNullOrWhiteSpace(fields[fieldIndices["Final Depth"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Final Depth"]], CultureInfo.InvariantCulture)
                         };
 
                         result.Add(locationDetail);
@@ -297,8 +298,8 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                         var orientationAndInclination = new OrientationAndInclination
                         {
                             LocationId = fields[fieldIndices["Location ID"]],
-                            Orientation = string.IsNullOrWhiteSpace(fields[fieldIndices["Orientation"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Orientation"]]),
-                            Inclination = string.IsNullOrWhiteSpace(fields[fieldIndices["Inclination"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Inclination"]]),
+                            Orientation = string.IsNullOrWhiteSpace(fields[fieldIndices["Orientation"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Orientation"]], CultureInfo.InvariantCulture),
+                            Inclination = string.IsNullOrWhiteSpace(fields[fieldIndices["Inclination"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Inclination"]], CultureInfo.InvariantCulture),
                         };
 
                         result.Add(orientationAndInclination);
@@ -364,8 +365,8 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
                         var fieldGeologicalDescription = new FieldGeologicalDescription
                         {
                             LocationId = fields[fieldIndices["Location ID"]],
-                            DepthTop = string.IsNullOrWhiteSpace(fields[fieldIndices["Depth Top"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Depth Top"]]),
-                            DepthBase = string.IsNullOrWhiteSpace(fields[fieldIndices["Depth Base"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Depth Base"]]),
+                            DepthTop = string.IsNullOrWhiteSpace(fields[fieldIndices["Depth Top"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Depth Top"]], CultureInfo.InvariantCulture),
+                            DepthBase = string.IsNullOrWhiteSpace(fields[fieldIndices["Depth Base"]]) ? 0 : Convert.ToDouble(fields[fieldIndices["Depth Base"]], CultureInfo.InvariantCulture),
                             LegendCode = fields[fieldIndices["Legend Code"]],
                             GeologyCode = fields[fieldIndices["Geology Code"]],
                             GeologyCode2 = fields[fieldIndices["Geology Code 2"]],

@@ -18,7 +18,7 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
             _agmBoringRepos = agmBoringRepository;
         }
 
-        public (bool isSuccessful, string error, InsertBoreholeProjectResult result) ImportBoreholesFromCustomCsvData(Project projectInfo, FieldMapConfiguration fieldMapConfig)
+        public (bool hasError, string error, InsertBoreholeProjectResult result) ImportBoreholesFromCustomCsvData(Project projectInfo, FieldMapConfiguration fieldMapConfig)
         {
             string error;
             ProjectData projectData = new ProjectData();
@@ -108,9 +108,8 @@ namespace Belretec.Dalretro.DomainPersistence.Importers
 
                         // There are boreholes to be updated.
                         DialogResult dResult = MessageBox.Show(message, "Update Existing Boreholes", MessageBoxButtons.YesNo);
-                        // Declining returns isSuccessful as true with no result, and a finished
-                        // import returns false, so callers must read the flag this way round
-                        // rather than as a success marker.
+                        // Declining returns hasError as true with no error text, so the caller
+                        // stops without a message.
                         if (dResult != DialogResult.Yes)
                         {
                             // User does not choose to continue

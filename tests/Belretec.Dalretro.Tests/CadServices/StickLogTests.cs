@@ -43,7 +43,8 @@ public class StickLogTests : CadJob
         Assert.Equal(new[] { (50d, 48d), (48, 44), (44, 38) }, e.OfType<Polyline>().Select(p => (p.GeometricExtents.MaxPoint.Y, p.GeometricExtents.MinPoint.Y)));
         Assert.Equal(new[] { "SOLID 34", "SOLID 8", "ANSI31 30" }, e.OfType<Hatch>().Select(h => $"{h.PatternName} {h.Color.ColorIndex}"));
         Assert.Empty(Members("GM - StickLog - 2D - F"));
-        // Drawn in plan view, where the 2D layer shows.
+        // Drawn in plan view, where the 2D layer shows, on the layer that the service freezes.
+        Assert.All(e.Cast<Autodesk.AutoCAD.DatabaseServices.Entity>(), x => Assert.Equal("GM-STICKLOG-2D", x.Layer));
         Assert.False(((LayerTableRecord)DocService.GetLayerId("GM-STICKLOG-2D", false).GetObject(OpenMode.ForRead)).IsFrozen);
     }
 

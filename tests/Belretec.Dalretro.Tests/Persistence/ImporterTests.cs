@@ -29,14 +29,19 @@ public class ImporterTests : TestDatabase
         return boreholes;
     }
 
+    // Runs an import on a machine whose decimal separator is a comma; the files use dots.
+    private static T OnCommaDecimalMachine<T>(Func<T> import)
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { return import(); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
     [Fact]
     public void AGS_ImportsLocationsStrataNamesSamplesAndWater()
     {
-        // On a machine whose decimal separator is a comma.
-        var culture = System.Globalization.CultureInfo.CurrentCulture;
-        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        var (error, message, result) = new AGSDataImporter(Repository).ImportBoreholesFromAGS(new Project("T1", "", "", "UTM-32N"), Data("AGS/Sample.ags"));
-        System.Globalization.CultureInfo.CurrentCulture = culture;
+        var (error, message, result) = OnCommaDecimalMachine(() => new AGSDataImporter(Repository).ImportBoreholesFromAGS(new Project("T1", "", "", "UTM-32N"), Data("AGS/Sample.ags")));
 
         var bh1 = AssertSampleImported("T1", error, message, result, "101", "203")[0];
         Assert.Equal(1, result.SamplesInserted);
@@ -55,7 +60,7 @@ public class ImporterTests : TestDatabase
         var importer = new GINTCSVDataImporter(Repository);
         var delimiter = importer.RetrieveDataPreviewFromFile(Data("gINT/Sample.csv"), true).Tables[0].DataPreview.AutoDetectedDelimiter;
 
-        var (error, message, result) = importer.ImportBoreholesFromGintData(new Project("G1", "", "", ""), Data("gINT/Sample.csv"), FieldMapConfiguration.CreateForGintCsv(delimiter));
+        var (error, message, result) = OnCommaDecimalMachine(() => importer.ImportBoreholesFromGintData(new Project("G1", "", "", ""), Data("gINT/Sample.csv"), FieldMapConfiguration.CreateForGintCsv(delimiter)));
 
         var bh1 = AssertSampleImported("G1", error, message, result, "OL", "CL")[0];
         Assert.Equal(new[] { "Topsoil", "Clay" }, bh1.Strata.Select(s => s.GeologyCode2));
@@ -71,7 +76,7 @@ public class ImporterTests : TestDatabase
         var delimiter = preview.Tables[0].DataPreview.AutoDetectedDelimiter;
         var fieldMap = FieldMapConfiguration.CreateForGeotechnicalModelerCsv(Data("CustomCSV/Locations.csv"), Data("CustomCSV/Field Geological Descriptions.csv"), Data("CustomCSV/Orientation and Inclination.csv"), delimiter);
 
-        var (error, message, result) = importer.ImportBoreholesFromCustomCsvData(new Project("C1", "", "", "CS1"), fieldMap);
+        var (error, message, result) = OnCommaDecimalMachine(() => importer.ImportBoreholesFromCustomCsvData(new Project("C1", "", "", "CS1"), fieldMap));
 
         Assert.Equal(";", delimiter);
         var bh1 = AssertSampleImported("C1", error, message, result, "101", "203")[0];
@@ -82,7 +87,7 @@ public class ImporterTests : TestDatabase
     [Fact]
     public void Csv_ImportsTheThreeFixedFiles()
     {
-        var (error, message, result) = new CSVDataImporter(Repository).ImportBoreholesFromCSV("F1", "Fixed", "Town", Data("CSV"), "CS2");
+        var (error, message, result) = OnCommaDecimalMachine(() => new CSVDataImporter(Repository).ImportBoreholesFromCSV("F1", "Fixed", "Town", Data("CSV"), "CS2"));
 
         var bh1 = AssertSampleImported("F1", error, message, result, "101", "203")[0];
         Assert.Equal(new[] { "TPSL", "LC" }, bh1.Strata.Select(s => s.BGSCode));
